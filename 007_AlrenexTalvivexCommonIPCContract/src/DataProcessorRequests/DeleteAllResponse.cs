@@ -1,0 +1,17 @@
+namespace Alrenex.Talvivex.Common.IPC.Contracts.DataProcessorRequests
+{
+    [ProtoBuf.ProtoContract]
+    public class DeleteAllResponse
+    {
+        /// <summary>
+        /// Number of instances removed, which is zero when the owner had none.
+        /// </summary>
+        [ProtoBuf.ProtoMember(1)]
+        public int DeleteCount { get; set; }
+
+        public static RpcRoute CreateRoute()
+        {
+            return Common.CreateRoute(4, 3);
+        }
+    }
+}

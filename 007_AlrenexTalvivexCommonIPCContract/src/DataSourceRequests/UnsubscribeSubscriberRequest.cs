@@ -1,0 +1,35 @@
+using System;
+using ProtoBuf;
+
+namespace Alrenex.Talvivex.Common.IPC.Contracts.DataSourceRequests
+{
+    /// <summary>
+    /// Class representing a request to unsubscribe all subscriptions of a specific subscriber in the IPC domain.
+    /// </summary>
+    [ProtoContract]
+    public class UnsubscribeSubscriberRequest
+    {
+        /// <summary>
+        /// ID to route the correct recipient.
+        /// </summary>
+        public static RpcRoute CreateRoute() => Common.CreateRoute(2, 6);
+
+        /// <summary>
+        /// Gets or sets the subscriber identifier.
+        /// </summary>
+        [ProtoMember(1)]
+        public Guid subscriberId { get; set; }
+        
+        /// <summary>
+        /// Gets or sets trace parent identifier for tracing purpose.
+        /// </summary>
+        [ProtoMember(2)]
+        public string TraceParentId { get; set; }
+
+        /// <summary>
+        /// Gets or sets trace state for tracing purpose.
+        /// </summary>
+        [ProtoMember(3)]
+        public string TraceState { get; set; }
+    }
+}

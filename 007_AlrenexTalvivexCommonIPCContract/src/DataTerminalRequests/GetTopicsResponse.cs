@@ -1,0 +1,24 @@
+using ProtoBuf;
+
+namespace Alrenex.Talvivex.Common.IPC.Contracts.DataTerminalRequests
+{
+    /// <summary>
+    /// Response containing a collection of data topics.
+    /// </summary>
+    [ProtoContract]
+    public class GetTopicsResponse
+    {
+        /// <summary>
+        /// Route targetId
+        /// </summary>
+        public static RpcRoute CreateRoute() => Common.CreateRoute(
+            targetId: 1,
+            operationId: 2);
+
+        /// <summary>
+        /// Gets or sets the topics.
+        /// </summary>
+        [ProtoMember(1)]
+        public DataTopicCollection Topics { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using ProtoBuf;
+
+namespace Alrenex.Talvivex.Common.IPC.Contracts.StatusProviderRequests
+{
+    /// <summary>
+    /// Asks target 6, operation 1 for the status node with the given identifier.
+    /// </summary>
+    [ProtoContract]
+    public class GetStatusRequest
+    {
+        public static RpcRoute CreateRoute() => Common.CreateRoute(
+            targetId: 6, 
+            operationId: 1);
+
+        [ProtoMember(1)]
+        public int statusNodeId { get; set; }
+    }
+}

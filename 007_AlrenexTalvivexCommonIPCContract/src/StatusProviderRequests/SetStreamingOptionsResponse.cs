@@ -1,0 +1,18 @@
+using ProtoBuf;
+
+namespace Alrenex.Talvivex.Common.IPC.Contracts.StatusProviderRequests
+{
+    /// <summary>
+    /// Uses the same route as the request it answers, target 6, operation 2.
+    /// </summary>
+    [ProtoContract]
+    public class SetStreamingOptionsResponse
+    {
+        public static RpcRoute CreateRoute() => Common.CreateRoute(
+            targetId: 6, 
+            operationId: 2);
+
+        [ProtoMember(1)]
+        public StreamingOptions options { get; set; }
+    }
+}

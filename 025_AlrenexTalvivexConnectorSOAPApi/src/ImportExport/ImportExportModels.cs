@@ -1,0 +1,3 @@
+namespace Alrenex.Talvivex.Connector.SOAP.Api.ImportExport
+{
+}

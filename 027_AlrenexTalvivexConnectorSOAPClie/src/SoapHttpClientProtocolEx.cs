@@ -1,0 +1,23 @@
+using System.ComponentModel;
+using System.Net;
+using System.Web.Services.Protocols;
+
+namespace Alrenex.Talvivex.Connector.SOAP.Client
+{
+    [DesignerCategory("code")]
+    public class SoapHttpClientProtocolEx : SoapHttpClientProtocol
+    {
+        protected override WebRequest GetWebRequest(System.Uri uri)
+        {
+            WebRequest request = base.GetWebRequest(uri);
+
+            NetworkCredential networkCreedentials = request.Credentials as NetworkCredential;
+
+            if (networkCreedentials != null)
+                request.Headers.Add("Authorization", "Bearer " + networkCreedentials.Password);
+
+            request.Credentials = null;
+            return request;
+        }
+    }
+}
