@@ -43,7 +43,7 @@ namespace Alrenex.Talvivex.Common.ApiHost
         bool HasReverseProxy { get; }
         string GetSetting(string key);
         Task RegisterServiceEndpoint(ICollection<string> addresses);
-        void ConfigureDataProtection(IServiceCollection services, ILoggerFactory loggerFactory);
+        void ConfigureDataProtection(IServiceCollection services, Microsoft.Extensions.Logging.ILoggerFactory loggerFactory);
     }
 
     public class HostSettings : IHostSettings
@@ -300,7 +300,7 @@ namespace Alrenex.Talvivex.Common.ApiHost
                 {
                     logFolder = GetLogFolder(dataPath, "modules", moduleName, apiServiceName);
                 }
-                var loggerFactory = new LoggerFactory();
+                var loggerFactory = new Alrenex.Talvivex.Common.Logging.LoggerFactory();
 
                 ILogger logger = loggerFactory.CreateLogger(apiServiceName, true, logFolder);
 
@@ -456,7 +456,7 @@ namespace Alrenex.Talvivex.Common.ApiHost
 
 
 
-        public void ConfigureDataProtection(IServiceCollection services, ILoggerFactory loggerFactory)
+        public void ConfigureDataProtection(IServiceCollection services, Microsoft.Extensions.Logging.ILoggerFactory loggerFactory)
         {
             // On Windows the default Data Protection key storage is used; elsewhere keys are kept
             // under the secret folder, which must be set.

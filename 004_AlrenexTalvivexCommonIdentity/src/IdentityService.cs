@@ -34,7 +34,7 @@ public class IdentityService : IIdentityService
 
         ApplicationDbContext.UacDataFolder = uacDataFolder;
             
-        var secureStore = new SecureStore(secretFolder, "", "identity", "Alrenex.Talvivex.Common.Identity.IdentityService");
+        var secureStore = new Alrenex.Talvivex.Common.DataProtection.SecureStore(secretFolder, "", "identity", "Alrenex.Talvivex.Common.Identity.IdentityService");
         if (!isReadOnly)
         {
             using(var context = new ApplicationDbContext(isReadOnly)) {

@@ -239,7 +239,7 @@ namespace Alrenex.Talvivex.Common.IPC.Client
         /// <param name="activeSubscriptionIds"></param>
         public void KeepAlive(List<Guid> activeSubscriptionIds)
         {
-            byte[] payload = Serializer.Serialize(new KeepAliveRequest() 
+            byte[] payload = Serializer.Serialize(new Contracts.DataSourceRequests.KeepAliveRequest() 
                 { ActiveSubscriptionIds=activeSubscriptionIds});
 
             RpcRoute route = new RpcRoute();

@@ -61,12 +61,10 @@ namespace Alrenex.Talvivex.Common.IPC.Client
             byte[] payload = Serializer.Serialize(new GetTopicCountRequest()
                                                   { AccessFilter = accessFilter});
 
-            // The channel gets a null payload, so the serialized filter above never leaves this
-            // method.
             byte[] responsePayload = await _channel.SendAndReceiveAsync(
                 1, 
                 3, 
-                null);
+                payload);
 
             GetTopicCountResponse response = Serializer.Deserialize<GetTopicCountResponse>(responsePayload);
 

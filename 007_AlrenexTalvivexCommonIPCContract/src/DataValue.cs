@@ -1,4 +1,3 @@
-using Alrenex.Talvivex.Common.Interfaces.Format;
 using System;
 using System.Buffers.Binary;
 using System.Globalization;

@@ -152,7 +152,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
             public SubscribedTopic(int topicId)
             {
                 TopicId = topicId;
-                TopicState = DataTerminalStatusType.Activating;
+                TopicState = DataTerminalStatusType.Starting;
             }
         }
 
@@ -164,7 +164,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
             public SubscribedTopics()
             {
                 TopicsById = new Dictionary<int, SubscribedTopic>();
-                CollectiveState = DataTerminalStatusType.Activating;
+                CollectiveState = DataTerminalStatusType.Starting;
             }
         }
 
@@ -290,7 +290,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                 {
                     // Status is set before unsubscribing, because UnsubscribeSubscription removes
                     // the topic maps SetTopicState uses to find the stale subscriptions.
-                    SetTopicState(topicId, DataTerminalStatusType.FaildDisconnected, "Removing topic subscriptions because the subscriber has failed to keep the subscription alive.", true);
+                    SetTopicState(topicId, DataTerminalStatusType.Interrupted, "Removing topic subscriptions because the subscriber has failed to keep the subscription alive.", true);
                 }
                 foreach (var subscriptionId in staleSubscriptions)
                 {
@@ -309,7 +309,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
             DataSubscription response = new DataSubscription();
             response.SubscriptionId = subscriptionId;
             response.ConnectionDescriptor = "";
-            response.Status = DataTerminalStatusType.Normal;
+            response.Status = DataTerminalStatusType.Running;
             response.StatusMessage = "";
 
             if (topics == null)
@@ -382,7 +382,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                         {
                             // Topic already exists and is NOT in the activating state
                             // Don't send activating state details because the connector already started the topic
-                            subscribedTopic.TopicState = DataTerminalStatusType.Normal;
+                            subscribedTopic.TopicState = DataTerminalStatusType.Running;
 
                             sendTopicStateTopics.Add(topic);
                         }
@@ -439,7 +439,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
             {
                 _logger.LogDebug(ex.ToString());
                 _logger.LogError(ex.Message);
-                response.Status = DataTerminalStatusType.Faild;
+                response.Status = DataTerminalStatusType.Aborted;
                 response.StatusMessage = ex.Message;
                 // On failure the empty GUID is returned and every partial map entry for the ID is
                 // rolled back.
@@ -906,7 +906,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                 foreach (var subscriptionId in subscriptions)
                 {
                     bool topicChange = false;
-                    DataTerminalStatusType maxTopicState = DataTerminalStatusType.Normal;
+                    DataTerminalStatusType maxTopicState = DataTerminalStatusType.Running;
                     if (_subscriptionIdToTopics.TryGetValue(subscriptionId, out var subscribedTopics))
                     {
                         topicChange = false;
@@ -955,7 +955,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                                     // values are cleared. With compareValues on, the next value
                                     // after reconnection then always counts as changed and is
                                     // published, even if it equals the last value seen.
-                                    if (topicChange && (status == DataTerminalStatusType.FaildDisconnected) && _compareValues)
+                                    if (topicChange && (status == DataTerminalStatusType.Interrupted) && _compareValues)
                                     {
                                         if (_subscriptionIdToTagIds.TryGetValue(subscription.SubscriptionId, out var subscriptionTags))
                                         {
@@ -1097,8 +1097,8 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                 try
                 {
                     // Post the data straight to the client's outgoing queue
-                    var routeToClient = DataSubscriberRequests.OnDataChangeRequest.CreateRoute();
-                    var message = new DataSubscriberRequests.OnDataChangeRequest
+                    var routeToClient = Contracts.DataSubscriberRequests.OnDataChangeRequest.CreateRoute();
+                    var message = new Contracts.DataSubscriberRequests.OnDataChangeRequest
                     {
                         SubscriptionId = subscriptionId,
                         Values = values,
@@ -1142,8 +1142,8 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                     try
                     {
                         // Post the data straight to the client's outgoing queue
-                        var routeToClient = DataSubscriberRequests.OnStatusChangeRequestEx.CreateRoute();
-                        var message = new DataSubscriberRequests.OnStatusChangeRequestEx
+                        var routeToClient = Contracts.DataSubscriberRequests.OnStatusChangeRequestEx.CreateRoute();
+                        var message = new Contracts.DataSubscriberRequests.OnStatusChangeRequestEx
                         {
                             SubscriptionId = subscriptionId,
                             CollectiveStatus = collectiveStatus,

@@ -59,7 +59,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
 
                         // Only the route header is read here; the dispatcher reads the rest of the
                         // request from the stream.
-                        RpcRoute requestId = Serializer.DeserializeWithLengthPrefix<RpcRoute>(stream, PrefixStyle.Base128);
+                        RpcRoute requestId = ProtoBuf.Serializer.DeserializeWithLengthPrefix<RpcRoute>(stream, PrefixStyle.Base128);
                         _targetDispatch.DispatchToTarget(requestId, stream);
                         stream.Disconnect();
                     }

@@ -83,7 +83,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                 {
                     using (var stream = client.GetStream())
                     {
-                        RpcRoute requestId = Serializer.DeserializeWithLengthPrefix<RpcRoute>(stream, PrefixStyle.Base128);
+                        RpcRoute requestId = ProtoBuf.Serializer.DeserializeWithLengthPrefix<RpcRoute>(stream, PrefixStyle.Base128);
                         _targetDispatch.DispatchToTarget(requestId, stream);
 
                         stream.Close();

@@ -71,7 +71,7 @@ public class StatusNodeConverter
                 ipcNode.Status = IPC.Contracts.StatusNode.StatusType.Error;
                 break;
             default:
-                ipcNode.Status = IPC.Contracts.StatusNode.StatusType.Unknown;
+                ipcNode.Status = IPC.Contracts.StatusNode.StatusType.Undefined;
                 break;
         }
 

@@ -421,7 +421,7 @@ public class StatusProviderService : IStatusProvider, IStatusReceiver, ITargetDi
 					outgoingStream.Options = options;
 				}
 			    
-			    if (options == StreamingOptions.StreamLogMessages)
+			    if (options == StreamingOptions.Logs)
 			    {
 				    SendLogMessagesIfRequired(stream);
 			    }
