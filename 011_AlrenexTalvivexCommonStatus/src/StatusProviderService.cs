@@ -494,7 +494,8 @@ public class StatusProviderService : IStatusProvider, IStatusReceiver, ITargetDi
 			await _semLock.WaitAsync();
 			
 			// Target 7 operation 2 carries log messages from downstream; target 6 operation 2 sets
-			// streaming options.
+			// streaming options, and its other operations (the status tree) go through the status
+			// provider dispatch.
 			if (route.TargetId == 7)
 			{
 				if (route.OperationId == 2)
@@ -515,7 +516,7 @@ public class StatusProviderService : IStatusProvider, IStatusReceiver, ITargetDi
 					await ProcessSetStreamingOptionsRequestAsync(stream, route, request.options, false);
 				}
 				else
-					throw new Exception($"Unexpected operation ID {route.OperationId}");
+					await new StatusProviderDispatch(this).DispatchToOperation(stream, route, payload);
 			}
 			else
 				throw new Exception($"Invalid target ID {route.TargetId}");
