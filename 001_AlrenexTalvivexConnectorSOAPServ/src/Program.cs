@@ -35,8 +35,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Service
             {
                 // Settings come first because the secret store's folder is taken from them. A
                 // failure here surfaces when the host creates this service, before any start.
-                ServiceSettings serviceSettings = new ServiceSettings(null, CommonSOAP64.ModuleName, CommonSOAP64.ShortModuleName);
-                SecureStore secureStore = new SecureStore(serviceSettings.SecretFolder);
+                ServiceSettings serviceSettings = new ServiceSettings(null, CommonSOAP64.ModuleName, CommonSOAP64.ShortModuleName, CommonSOAP64.DefaultPodServicePort, CommonSOAP64.DefaultPodStatusServicePort, false);
+                Common.DataProtection.SecureStore secureStore = new Common.DataProtection.SecureStore(serviceSettings.SecretFolder, serviceSettings.ModuleParentFolder, serviceSettings.ModuleName, "Alrenex.Talvivex.Connector.SOAP.Service");
 
                 _coreService = new Core.Service(secureStore, serviceSettings);
                 _cancellationTokenSource = new CancellationTokenSource();

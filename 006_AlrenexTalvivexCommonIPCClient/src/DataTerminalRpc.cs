@@ -23,6 +23,7 @@ namespace Alrenex.Talvivex.Common.IPC.Client
             _dataTerminalDispatch = dataTerminalDispatch;
             // The dispatch object is stored but not given to the channel.
             _channel = channelFactory.CreateChannel(name, serviceInstanceId, ipAddress, null, logger, 15000, 15000);
+            _channel.Start();
         }
 
         /// <summary>

@@ -29,63 +29,63 @@ namespace Alrenex.Talvivex.Common.IPC.Server
 
         public async Task<int> DispatchToOperation(IChannel stream, RpcRoute route, byte[] payload)
         {
-            object response;
+            byte[] response;
             switch (route.OperationId)
             {
                 case Contracts.Common.DataTerminalOpIdGetTopic:
                 {
                     var request = Serializer.Deserialize<GetTopicRequest>(payload);
-                    response = new GetTopicResponse { Topic = await _dataTerminal.GetTopicAsync(request.TopicId) };
+                    response = Serializer.Serialize(new GetTopicResponse { Topic = await _dataTerminal.GetTopicAsync(request.TopicId) });
                     break;
                 }
                 case Contracts.Common.DataTerminalOpIdGetTopics:
                 {
                     var request = Serializer.Deserialize<GetTopicsRequest>(payload);
-                    response = new GetTopicsResponse { Topics = await _dataTerminal.GetTopicsAsync(request.AccessFilter, request.TopicIdFilter) };
+                    response = Serializer.Serialize(new GetTopicsResponse { Topics = await _dataTerminal.GetTopicsAsync(request.AccessFilter, request.TopicIdFilter) });
                     break;
                 }
                 case Contracts.Common.DataTerminalOpIdGetTopicCount:
                 {
                     var request = Serializer.Deserialize<GetTopicCountRequest>(payload);
-                    response = new GetTopicCountResponse { TopicCount = await _dataTerminal.GetTopicCountAsync(request.AccessFilter) };
+                    response = Serializer.Serialize(new GetTopicCountResponse { TopicCount = await _dataTerminal.GetTopicCountAsync(request.AccessFilter) });
                     break;
                 }
                 case Contracts.Common.DataTerminalOpIdGetTags:
                 {
                     var request = Serializer.Deserialize<GetTagsRequest>(payload);
-                    response = new GetTagsResponse { TopicsWithDataPoints = await _dataTerminal.GetTagsAsync(request.topicIds) };
+                    response = Serializer.Serialize(new GetTagsResponse { TopicsWithDataPoints = await _dataTerminal.GetTagsAsync(request.topicIds) });
                     break;
                 }
                 case Contracts.Common.DataTerminalOpIdValidateTopics:
                 {
                     var request = Serializer.Deserialize<ValidateTopicsRequest>(payload);
-                    response = new ValidateTopicsResponse { Result = await _dataTerminal.ValidateTopicsAsync(request.Topics, request.RequiredAccess, request.Credentials) };
+                    response = Serializer.Serialize(new ValidateTopicsResponse { Result = await _dataTerminal.ValidateTopicsAsync(request.Topics, request.RequiredAccess, request.Credentials) });
                     break;
                 }
                 case Contracts.Common.DataTerminalOpIdKeepAlive:
                 {
                     var request = Serializer.Deserialize<KeepAliveRequest>(payload);
                     _dataTerminal.KeepAlive(request.ActiveState);
-                    response = new KeepAliveResponse();
+                    response = Serializer.Serialize(new KeepAliveResponse());
                     break;
                 }
                 case Contracts.Common.DataTerminalOpIdGetVersion:
-                    response = new GetVersionResponse { ModuleVersion = _dataTerminal.GetModuleVersion(), ProtocolVersion = _dataTerminal.GetProtocolVersion() };
+                    response = Serializer.Serialize(new GetVersionResponse { ModuleVersion = _dataTerminal.GetModuleVersion(), ProtocolVersion = _dataTerminal.GetProtocolVersion() });
                     break;
                 case Contracts.Common.DataTerminalOpIdApplyTelemetrySettings:
                 {
                     var r = Serializer.Deserialize<ApplyTelemetrySettingsRequest>(payload);
-                    response = new ApplyTelemetrySettingsResponse
+                    response = Serializer.Serialize(new ApplyTelemetrySettingsResponse
                     {
                         Success = _dataTerminal.ApplyTelemetrySettings(r.ServiceInstanceNamePrefix, r.IsTracingEnabled, r.IsMeteringEnabled, r.IsLoggingEnabled,
                             r.EndpointUrl, r.Protocol, r.MetricsExportIntervalMilliseconds, r.AuthenticationScheme, r.Username, r.Password, r.ApiKeyHeaderName, r.ApiKey)
-                    };
+                    });
                     break;
                 }
                 default:
                     throw new InvalidOperationException($"Unexpected operation Id {route.OperationId}");
             }
-            stream.Send(route, Serializer.Serialize(response));
+            stream.Send(route, response);
             return 0;
         }
     }

@@ -49,7 +49,7 @@ public class DataSinkService : DataSinkServiceBase, IDataSinkService, IDataSinkR
         foreach (var dataTopic in dataSinkTopics)
         {
             Method? method = null;
-            if (dataTopic.Generics == DataTopic.GenericsType.Specific)
+            if (dataTopic.Generics == DataTopic.GenericsType.None)
             {
                 method = await unitOfWork.MethodRepository.GetByIdAsync(dataTopic.Id)
                     .ConfigureAwait(false);
@@ -177,7 +177,7 @@ public class DataSinkService : DataSinkServiceBase, IDataSinkService, IDataSinkR
                 tag.Id = ++tagId;
                 dataMap.Add(new GenericDataPointMapping(dataPoint.Id, tag.Id));
                 MethodParam? parm;
-                if (dataPoint.Direction == DataPoint.DirectionType.In)
+                if (dataPoint.Direction == DataPoint.DirectionType.Input)
                 {
                     inParams.TryGetValue(dataPoint.Name, out parm);
                 }
@@ -197,7 +197,7 @@ public class DataSinkService : DataSinkServiceBase, IDataSinkService, IDataSinkR
                         foreach (var param in outParams)
                         {
                             var outParam = param.Value;
-                            if (outParam.Direction == MethodParam.ParamDirectionType.OutReference &&
+                            if (outParam.Direction == MethodParam.ParamDirectionType.Result &&
                                 string.IsNullOrEmpty(outParam.PropertyName))
                             {
                                 parm = param.Value;
@@ -227,7 +227,7 @@ public class DataSinkService : DataSinkServiceBase, IDataSinkService, IDataSinkR
                 SinkTag opTag = new SinkTag(topic, tag);
                 // Tag ids are unique by construction, so this Add cannot collide.
                 tagMap.Add(tag.Id, opTag);
-                if (dataPoint.Direction == DataPoint.DirectionType.Out)
+                if (dataPoint.Direction == DataPoint.DirectionType.Output)
                 {
                     topic.OutputTags.Add(tag);
                 }

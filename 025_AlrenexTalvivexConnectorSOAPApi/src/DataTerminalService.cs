@@ -182,9 +182,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
         /// <inheritdoc />
         public async Task<int> GetTopicCountAsync(DataTopicAccessFilterType accessFilter)
         {
-            // All uses the service count directly. The other filters load every topic and count in
+            // None uses the service count directly. The other filters load every topic and count in
             // memory.
-            if (accessFilter == DataTopicAccessFilterType.All)
+            if (accessFilter == DataTopicAccessFilterType.None)
             {
                 return await _topicService.GetTopicCount().ConfigureAwait(false);
             }
@@ -196,14 +196,13 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
             {
                 switch (accessFilter)
                 {
-                    // ReadOnly and WriteOnly never match, so the count is 0 for them. ReadWrite
-                    // and unrecognised values count every topic.
-                    case DataTopicAccessFilterType.ReadOnly:
-                    case DataTopicAccessFilterType.WriteOnly:
+                    // Readable and Writable never match, so the count is 0 for them. Other values
+                    // count every topic.
+                    case DataTopicAccessFilterType.Readable:
+                    case DataTopicAccessFilterType.Writable:
                         // No current support for read-only or write-only
                         break;
 
-                    case DataTopicAccessFilterType.ReadWrite:
                     default:
                         filteredCount++;
                         break;
@@ -235,12 +234,11 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
                 {
                     // Same access rule as GetTopicCountAsync, so the counts and the listed topics
                     // stay consistent.
-                    case DataTopicAccessFilterType.ReadOnly:
-                    case DataTopicAccessFilterType.WriteOnly:
+                    case DataTopicAccessFilterType.Readable:
+                    case DataTopicAccessFilterType.Writable:
                         // No current support for read-only or write-only
                         break;
 
-                    case DataTopicAccessFilterType.ReadWrite:
                     default:
                         topics.Add(MethodConverter.ToDataTopic(topic));
                         break;
@@ -289,8 +287,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
         /// <inheritdoc />
         public void KeepAlive(ModuleActiveStateType activeState)
         {
-            // Offline states are not forwarded to the data sink. Every other state is.
-            if (activeState != ModuleActiveStateType.Offline)
+            // Inactive states are not forwarded to the data sink. Every other state is.
+            if (activeState != ModuleActiveStateType.Inactive)
             {
                 _dataSinkService.KeepAlive(activeState);
             }

@@ -17,6 +17,10 @@ using Alrenex.Talvivex.Common.IPC.Contracts.ProjectRequests;
 using Alrenex.Talvivex.Connector.SOAP.Api.Common;
 using Alrenex.Talvivex.Connector.SOAP.IPC.Contracts;
 using WebService = Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.WebService;
+using Method = Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.Method;
+using MethodParam = Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.MethodParam;
+using WebServiceConverter = Alrenex.Talvivex.Connector.SOAP.Api.ImportExport.WebServiceConverter;
+using MethodConverter = Alrenex.Talvivex.Connector.SOAP.Api.ImportExport.MethodConverter;
 
 namespace Alrenex.Talvivex.Connector.SOAP.Api
 {
@@ -130,9 +134,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
                 return null;
             }
 
-            // Only the Encrypt option produces output. Every other option returns null. The
+            // Only the PasswordEncryption option produces output. Every other option returns null. The
             // password argument is not used in this method.
-            if (encryptionOption != ProjectFormatTypes.EncryptionOptionType.Encrypt)
+            if (encryptionOption != ProjectFormatTypes.EncryptionOptionType.PasswordEncryption)
             {
                 // for now we only implement to encrypt the project content
                 return null;
@@ -544,7 +548,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
             string fv = version.FileVersion;
             project.Version = fv;
             project.Name = _serviceIds.ConnectorServiceName;
-            project.Category = ModuleProjectCategory.ModuleServer;
+            project.Category = ModuleProjectCategory.Connector;
             project.TypeId = _serviceIds.ConnectorTypeId;
             project.ServiceId = _serviceIds.ConnectorServiceId;
             return project;

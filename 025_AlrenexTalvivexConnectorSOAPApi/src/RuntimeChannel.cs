@@ -55,16 +55,16 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
                 return;
             }
 
-            // Both the connect timeout and the idle disconnect are 15000 ms (15 s). Reconnect
+            // Both the connect and the receive timeout are 15000 ms (15 s). Reconnect
             // behaviour follows the constructor flag, which defaults to true.
-            _channel = new ClientTcpStream(domain: 0,
-                                           className: _name,
-                                           classInstanceId: _serviceInstanceId,
-                                           targetDispatchConcurrent: this,
+            _channel = new ClientTcpStream(channelId: 0,
+                                           name: _name,
+                                           serverInstanceId: _serviceInstanceId,
+                                           targetDispatch: this,
                                            serviceEndpoints: _serviceEndpoints,
                                            logger: _logger,
-                                           connectTimeout: 15000,
-                                           idleDisconnectMilliseconds: 15000,
+                                           receiveTimeoutMs: 15000,
+                                           connectTimeoutMs: 15000,
                                            shouldReconnect: _shouldReconnect);
             _channel.Start();
         }

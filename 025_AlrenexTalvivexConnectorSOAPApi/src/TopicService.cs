@@ -74,9 +74,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
 
             using var unitOfWork = _unitOfWorkFactory.Create();
 
-            // The stored record is a new DTO, and the name and method name below are the only
-            // values set on it.
+            // The stored record is a new DTO; its web service comes from the topic, and the name
+            // and method name below are the only other values set on it.
             Persistence.Interfaces.DTO.Method dto = new Persistence.Interfaces.DTO.Method();
+            dto.WebServiceId = topic.WebServiceId;
 
             if (string.IsNullOrEmpty(dto.Name))
             {
@@ -202,8 +203,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
                 counter++;
             }
 
-            // A zero id makes the store assign a new key instead of updating the source topic.
+            // Zero ids make the store assign new keys instead of updating the source topic and params.
             topic.Id = 0; // Set ID to 0 so that a new topic is created
+            topic.Params?.ForEach(p => { p.Id = 0; p.MethodId = 0; });
             topic.Name = newName;
 
             await unitOfWork.MethodRepository.CreateAsync(topic).ConfigureAwait(false);

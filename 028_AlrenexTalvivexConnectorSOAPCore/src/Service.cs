@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Alrenex.Talvivex.Common.IPC;
 using Alrenex.Talvivex.Common.Interfaces;
@@ -198,11 +199,13 @@ public class Service : IActivityFactory
 		if(!_serviceSettings.LaunchApi)
 			return;
 
-		var path = Process.GetCurrentProcess().MainModule!.FileName;
+		// The entry assembly (X.Service.dll) names this executable, also when started as "dotnet X.dll".
+		var path = Path.ChangeExtension(Assembly.GetEntryAssembly()!.Location, ".exe");
 		// Derives the helper name from this executable's name. For example, X.Service.exe becomes
-		// X.Api.Service.exe, looked up in a sibling "api" folder one level up. If the name lacks
-		// ".Service.exe", Replace leaves it unchanged.
-		var name = Path.GetFileName(path).Replace(".Service.exe", ".Api.Service.exe");
+		// X.Api.Service.exe (X.Api.Service off Windows, where the apphost has no extension), looked
+		// up in a sibling "api" folder one level up. If the name lacks ".Service.exe", Replace
+		// leaves it unchanged.
+		var name = Path.GetFileName(path).Replace(".Service.exe", OperatingSystem.IsWindows() ? ".Api.Service.exe" : ".Api.Service");
 		var apiPath = Path.Combine(Path.GetDirectoryName(path)!, "..", "api", name);
 
 		try
@@ -230,9 +233,9 @@ public class Service : IActivityFactory
 
 	private void StartRuntimeService()
 	{
-		var path = Process.GetCurrentProcess().MainModule!.FileName;
-		// For example, X.Service.exe becomes X.Runtime.exe in a sibling "runtime" folder one level
-		// up.
+		var path = Path.ChangeExtension(Assembly.GetEntryAssembly()!.Location, ".exe");
+		// For example, X.Service.exe becomes X.Runtime.exe (run through mono off Windows) in a
+		// sibling "runtime" folder one level up.
 		var name = Path.GetFileName(path).Replace(".Service.exe", ".Runtime.exe");
 		var runtimePath = Path.Combine(Path.GetDirectoryName(path)!, "..", "runtime", name);
 

@@ -8,6 +8,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.IPC.Contracts
     /// </summary>
     public class CommonSOAP64
     {
+        public const int DefaultPodApiPort = 7322;
+        public const int DefaultPodServicePort = 7352;
+        public const int DefaultPodStatusServicePort = 7382;
+
         public static readonly string ModuleName = "SOAP Connector";
         public static readonly string ShortModuleName = "SOAP";
 

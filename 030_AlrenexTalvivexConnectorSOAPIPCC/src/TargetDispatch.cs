@@ -8,11 +8,11 @@ namespace Alrenex.Talvivex.Connector.SOAP.IPC.Contracts
     /// <summary>
     /// Routes incoming RPC calls by target id.
     /// </summary>
-    public class TargetDispatch : ITargetDispatch
+    public class TopicProviderTargetDispatch : ITargetDispatch
     {
         IOperationDispatch _dispatch;
 
-        public TargetDispatch(IOperationDispatch dispatch)
+        public TopicProviderTargetDispatch(IOperationDispatch dispatch)
         {
             _dispatch = dispatch;
         }

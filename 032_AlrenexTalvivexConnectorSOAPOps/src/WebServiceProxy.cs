@@ -19,7 +19,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
     private Boolean _enableCallLogs;
     private Guid _endpointId;
     private ILogger _logger;
-    private WebService.AuthenticationType _authentication;
+    private IpcContracts.WebService.AuthenticationType _authentication;
     private String? _username;
     private String? _password;
     private String? _oauthAuthorizationUrl;
@@ -32,7 +32,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
       ISoapRuntimeService runtimeService,
       Int32 webServiceId,
       String name,
-      WebService.AuthenticationType authentication,
+      IpcContracts.WebService.AuthenticationType authentication,
       String? username,
       String? password,
       String? oauthAuthorizationUrl,
@@ -49,7 +49,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
       this._authentication = authentication;
       // Both fields must be non-empty, and the stored password must be Base64 text that
       // SecureStore can decrypt; otherwise construction fails.
-      if (authentication == WebService.AuthenticationType.UsernamePassword) {
+      if (authentication == IpcContracts.WebService.AuthenticationType.Basic) {
         try {
           if (String.IsNullOrEmpty(username) || String.IsNullOrEmpty(password)) {
             throw new ArgumentException();
@@ -65,7 +65,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
         this._username = username;
         this._password = password;
       }
-      else if (authentication == WebService.AuthenticationType.OAuth) {
+      else if (authentication == IpcContracts.WebService.AuthenticationType.OAuth) {
         try {
           // The URL must be absolute and the client id non-empty; the client secret may be null
           // and then stays null.
@@ -159,7 +159,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
     ) {
       SoapEndpointMethodCallResult? result = await this._runtimeService.CallEndpointMethodAsync(
         endpointId: this._endpointId,
-        webServiceBindingName: webServiceBindingName,
+        serviceName: webServiceBindingName,
         methodName: methodName,
         valuesByPropertyName: valuesByPropertyName
       ).ConfigureAwait(false);
@@ -219,7 +219,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
       String username,
       String password
     ) {
-      if (this._authentication == WebService.AuthenticationType.UsernamePassword) {
+      if (this._authentication == IpcContracts.WebService.AuthenticationType.Basic) {
         try {
           password = SecureStore.Data.Retrieve(Convert.FromBase64String(password));
           if (this._username == username && this._password == password) {
@@ -245,7 +245,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
       String oauthClientId,
       String oauthClientSecret
     ) {
-      if (this._authentication == WebService.AuthenticationType.OAuth) {
+      if (this._authentication == IpcContracts.WebService.AuthenticationType.OAuth) {
         try {
           oauthClientSecret = SecureStore.Data.Retrieve(Convert.FromBase64String(oauthClientSecret));
           if (this._oauthAuthorizationUrl == oauthAuthorizationUrl

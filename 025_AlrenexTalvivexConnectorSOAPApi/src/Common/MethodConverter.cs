@@ -35,7 +35,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
             m.Name = dto.Name;
             m.MethodName = dto.MethodName;
 
-            // Any direction other than Input or Output maps to InputOutput, so an unknown value
+            // Any direction other than Input or Output maps to Function, so an unknown value
             // never fails.
             switch (dto.Direction)
             {
@@ -46,7 +46,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
                     m.Direction = Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.Method.DirectionType.Output;
                     break;
                 default:
-                    m.Direction = Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.Method.DirectionType.InputOutput;
+                    m.Direction = Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.Method.DirectionType.Function;
                     break;
             }
 
@@ -74,17 +74,17 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
                 mp.PropertyName = p.PropertyName;
                 mp.TypeName = p.TypeName;
 
-                // As for methods, an unrecognised parameter direction becomes InputOutput.
+                // As for methods, an unrecognised parameter direction becomes Result.
                 switch (p.Direction)
                 {
-                    case Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.MethodParam.ParamDirectionType.Input:
-                        mp.Direction = Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.MethodParam.DirectionType.Input;
+                    case Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.MethodParam.ParamDirectionType.In:
+                        mp.Direction = Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.MethodParam.DirectionType.In;
                         break;
-                    case Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.MethodParam.ParamDirectionType.Output:
-                        mp.Direction = Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.MethodParam.DirectionType.Output;
+                    case Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.MethodParam.ParamDirectionType.Out:
+                        mp.Direction = Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.MethodParam.DirectionType.Out;
                         break;
                     default:
-                        mp.Direction = Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.MethodParam.DirectionType.InputOutput;
+                        mp.Direction = Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.MethodParam.DirectionType.Result;
                         break;
                 }
 
@@ -136,7 +136,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
                     dto.Direction = Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.Method.MethodDirection.Output;
                     break;
                 default:
-                    dto.Direction = Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.Method.MethodDirection.InputOutput;
+                    dto.Direction = Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.Method.MethodDirection.Function;
                     break;
             }
 
@@ -163,14 +163,14 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
 
                 switch (p.Direction)
                 {
-                    case Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.MethodParam.DirectionType.Input:
-                        mp.Direction = Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.MethodParam.ParamDirectionType.Input;
+                    case Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.MethodParam.DirectionType.In:
+                        mp.Direction = Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.MethodParam.ParamDirectionType.In;
                         break;
-                    case Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.MethodParam.DirectionType.Output:
-                        mp.Direction = Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.MethodParam.ParamDirectionType.Output;
+                    case Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.MethodParam.DirectionType.Out:
+                        mp.Direction = Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.MethodParam.ParamDirectionType.Out;
                         break;
                     default:
-                        mp.Direction = Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.MethodParam.ParamDirectionType.InputOutput;
+                        mp.Direction = Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.MethodParam.ParamDirectionType.Result;
                         break;
                 }
 
@@ -193,7 +193,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
             {
                 Id = t.Id,
                 Name = t.Name,
-                Generics = Alrenex.Talvivex.Common.IPC.Contracts.DataTopic.GenericsType.Any,
+                Generics = Alrenex.Talvivex.Common.IPC.Contracts.DataTopic.GenericsType.None,
                 DataPoints = new List<Alrenex.Talvivex.Common.IPC.Contracts.DataPoint>(),
                 Access = Alrenex.Talvivex.Common.IPC.Contracts.DataTopic.AccessType.ReadWrite
             };
@@ -217,15 +217,14 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
                         dp.Name = mp.Name;
                     }
 
-                    // Only Input parameters are FromDevice. Output and InputOutput both map to
-                    // ToDevice.
-                    if (mp.Direction == Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.MethodParam.DirectionType.Input)
+                    // Only In parameters are Input. Out and Result both map to Output.
+                    if (mp.Direction == Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.MethodParam.DirectionType.In)
                     {
-                        dp.Direction = Alrenex.Talvivex.Common.IPC.Contracts.DataPoint.DirectionType.FromDevice;
+                        dp.Direction = Alrenex.Talvivex.Common.IPC.Contracts.DataPoint.DirectionType.Input;
                     }
                     else
                     {
-                        dp.Direction = Alrenex.Talvivex.Common.IPC.Contracts.DataPoint.DirectionType.ToDevice;
+                        dp.Direction = Alrenex.Talvivex.Common.IPC.Contracts.DataPoint.DirectionType.Output;
                     }
 
                     dt.DataPoints.Add(dp);

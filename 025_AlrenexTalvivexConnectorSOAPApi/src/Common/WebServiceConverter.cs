@@ -21,7 +21,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
         }
 
         /// <summary>
-        /// Any value other than None or OAuth2ClientCredentials maps to Basic, so a mode added to
+        /// Any value other than None or OAuth maps to Basic, so a mode added to
         /// the stored enum later is treated as Basic until listed here.
         /// </summary>
         public static Ops.WebService.AuthenticationType DtoToOps(Persistence.Interfaces.DTO.WebService.AuthenticationType authentication)
@@ -30,8 +30,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
             {
                 case Persistence.Interfaces.DTO.WebService.AuthenticationType.None:
                     return Ops.WebService.AuthenticationType.None;
-                case Persistence.Interfaces.DTO.WebService.AuthenticationType.OAuth2ClientCredentials:
-                    return Ops.WebService.AuthenticationType.OAuth2ClientCredentials;
+                case Persistence.Interfaces.DTO.WebService.AuthenticationType.OAuth:
+                    return Ops.WebService.AuthenticationType.OAuth;
                 default:
                     return Ops.WebService.AuthenticationType.Basic;
             }
@@ -46,8 +46,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
             {
                 case Persistence.Interfaces.DTO.WebService.AuthenticationType.None:
                     return WebService.AuthenticationType.None;
-                case Persistence.Interfaces.DTO.WebService.AuthenticationType.OAuth2ClientCredentials:
-                    return WebService.AuthenticationType.OAuth2ClientCredentials;
+                case Persistence.Interfaces.DTO.WebService.AuthenticationType.OAuth:
+                    return WebService.AuthenticationType.OAuth;
                 default:
                     return WebService.AuthenticationType.Basic;
             }
@@ -108,8 +108,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
             {
                 case WebService.AuthenticationType.None:
                     return Persistence.Interfaces.DTO.WebService.AuthenticationType.None;
-                case WebService.AuthenticationType.OAuth2ClientCredentials:
-                    return Persistence.Interfaces.DTO.WebService.AuthenticationType.OAuth2ClientCredentials;
+                case WebService.AuthenticationType.OAuth:
+                    return Persistence.Interfaces.DTO.WebService.AuthenticationType.OAuth;
                 default:
                     return Persistence.Interfaces.DTO.WebService.AuthenticationType.Basic;
             }
@@ -131,7 +131,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
             // Each authentication branch also clears the fields the mode does not use, so a record
             // switched between modes never keeps old credentials. Id is never written here; the
             // caller's dto keeps its own.
-            if (webService.Authentication == WebService.AuthenticationType.OAuth2ClientCredentials)
+            if (webService.Authentication == WebService.AuthenticationType.OAuth)
             {
                 dto.OauthAuthorizationUrl = webService.OauthAuthorizationUrl;
                 dto.OauthClientId = webService.OauthClientId;

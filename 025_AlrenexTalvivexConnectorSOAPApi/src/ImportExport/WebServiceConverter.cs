@@ -45,7 +45,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.ImportExport
             // Secrets are copied out only when credentials are kept. Otherwise authentication is
             // forced to None and every credential field is cleared, so no user name, client id or
             // secret leaves in the export.
-            if (credentialsOption == ProjectFormatTypes.CredentialsOptionType.KeepCredentials)
+            if (credentialsOption == ProjectFormatTypes.CredentialsOptionType.Retain)
             {
                 // Passwords :
                 if (!string.IsNullOrEmpty(dto.Password))
@@ -81,7 +81,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.ImportExport
             }
             // Host rewriting runs after the credential step and works on the exported values,
             // never on the stored record.
-            if (networkHostOption == ProjectFormatTypes.NetworkHostOptionType.Localhost)
+            if (networkHostOption == ProjectFormatTypes.NetworkHostOptionType.ConvertToLocalHost)
             {
                 ws.ServiceUrl = TryConvertToLocalhost(ws.ServiceUrl);
                 ws.OauthAuthorizationUrl = TryConvertToLocalhost(ws.OauthAuthorizationUrl);
