@@ -8,6 +8,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using System.Timers;
+using Method = Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.Method;
+using MethodParam = Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.MethodParam;
+using WebService = Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.WebService;
+using WsdlPart = Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.WsdlPart;
 
 namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Platform
 {
@@ -192,7 +196,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Platform
                                         }
                                         else
                                         {
-                                            methodRes.Direction = Method.DirectionType.Both;
+                                            methodRes.Direction = Method.DirectionType.Function;
                                         }
 
                                         if (method.Params != null)
@@ -217,18 +221,18 @@ namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Platform
                                                 var typeId = DataValue.GetTypeId(tNameStr);
                                                 paramRes.TypeName = DataValue.GetTypeName(typeId);
 
-                                                // Any direction other than Input or Output maps to
-                                                // Both.
+                                                // Any direction other than In or Out maps to
+                                                // Result.
                                                 switch (param.Direction)
                                                 {
-                                                    case Client.MethodParam.ParamDirectionType.Input:
-                                                        paramRes.Direction = MethodParam.DirectionType.Input;
+                                                    case Client.MethodParam.ParamDirectionType.In:
+                                                        paramRes.Direction = MethodParam.DirectionType.In;
                                                         break;
-                                                    case Client.MethodParam.ParamDirectionType.Output:
-                                                        paramRes.Direction = MethodParam.DirectionType.Output;
+                                                    case Client.MethodParam.ParamDirectionType.Out:
+                                                        paramRes.Direction = MethodParam.DirectionType.Out;
                                                         break;
                                                     default:
-                                                        paramRes.Direction = MethodParam.DirectionType.Both;
+                                                        paramRes.Direction = MethodParam.DirectionType.Result;
                                                         break;
                                                 }
                                                 paramRes.IsOptional = param.IsOptional;
@@ -258,7 +262,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Platform
         }
 
         /// <summary>
-        /// Any authentication value other than Basic or OAuth2 falls back to None.
+        /// Any authentication value other than Basic or OAuth falls back to None.
         /// </summary>
         private Endpoint.AuthenticationType ToClientAuth(WebService.AuthenticationType authentication)
         {
@@ -266,8 +270,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Platform
             {
                 case WebService.AuthenticationType.Basic:
                     return Endpoint.AuthenticationType.Basic;
-                case WebService.AuthenticationType.OAuth2:
-                    return Endpoint.AuthenticationType.OAuth2;
+                case WebService.AuthenticationType.OAuth:
+                    return Endpoint.AuthenticationType.OAuth;
                 default:
                     return Endpoint.AuthenticationType.None;
             }

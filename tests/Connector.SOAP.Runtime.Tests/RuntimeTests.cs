@@ -1,0 +1,142 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using Alrenex.Talvivex.Common.IPC;
+using Alrenex.Talvivex.Common.IPC.Client;
+using Alrenex.Talvivex.Common.Logging;
+using Alrenex.Talvivex.Common.ServiceHost;
+using Alrenex.Talvivex.Connector.SOAP.IPC.Client;
+using Alrenex.Talvivex.Connector.SOAP.IPC.Contracts;
+using Alrenex.Talvivex.Win.ChildProcess;
+using Xunit;
+using Auth = Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.WebService.AuthenticationType;
+
+namespace Connector.SOAP.Runtime.Tests;
+
+// The SOAP stand-in, a copy of the built runtime (out/soap/runtime) run under mono through JobService as the
+// service launches it, and the SOAP service (028) in this process, all on a temporary data folder.
+public sealed class RuntimeFixture : IDisposable
+{
+    public readonly string Url;
+    public readonly WebServicesRpc WebServices;
+    readonly Process _stub;
+    readonly JobService _jobs = new(false);
+    readonly Alrenex.Talvivex.Connector.SOAP.Core.Service _service;
+    readonly ClientTcpStream _channel;
+
+    public RuntimeFixture()
+    {
+        var root = Directory.CreateTempSubdirectory("talvivex-soap-runtime").FullName;
+        var data = Path.Combine(root, "data");
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
+        listener.Stop();
+        _stub = Process.Start("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Alrenex.Talvivex.Stubs.SoapServer.dll")}\" --port {new Uri(Url).Port}");
+
+        // The runtime reads its data folder from its exe.config: run a copy that points at ours.
+        var runtime = Directory.CreateDirectory(Path.Combine(root, "runtime")).FullName;
+        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "../../../../../out/soap/runtime")))
+            File.Copy(file, Path.Combine(runtime, Path.GetFileName(file)));
+        var exe = Path.Combine(runtime, "Alrenex.Talvivex.Connector.SOAP.Runtime.exe");
+        File.WriteAllText(exe + ".config", File.ReadAllText(exe + ".config").Replace("/tmp/talvivex/data", data));
+
+        File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "appsettings.json"),
+            $"{{\"Vendor\":\"Alrenex\",\"Product\":\"Talvivex\",\"LaunchAPI\":\"false\",\"DataFolder\":\"{data}\",\"SecretFolder\":\"{Path.Combine(root, "secret")}\"}}");
+        var settings = new ServiceSettings(null, CommonSOAP64.ModuleName, CommonSOAP64.ShortModuleName, CommonSOAP64.DefaultPodServicePort, CommonSOAP64.DefaultPodStatusServicePort, false);
+        _service = new Alrenex.Talvivex.Connector.SOAP.Core.Service(new Alrenex.Talvivex.Common.DataProtection.SecureStore(settings.SecretFolder, settings.ModuleParentFolder, settings.ModuleName, "tests"), settings);
+        _service.Initialize();
+        // After Initialize, which clears a stale runtime endpoint, as the service's own Start launches it.
+        Assert.NotEqual(IntPtr.Zero, _jobs.CreateProcess(exe, null, null, null));
+        var endpoint = Path.Combine(data, "core", "services", CommonSOAP64.ConnectorRuntimeServiceId + ".ep");
+        for (var i = 0; i < 150 && !(File.Exists(endpoint) && StubListens()); i++)
+            Thread.Sleep(200);
+        _service.Start();
+        _channel = new ClientTcpStream(0, "tests", CommonSOAP64.ConnectorServiceId, null, new ServiceEndpoints(data, new NullLogger()), new NullLogger(), 60000);
+        _channel.Start();
+        WebServices = new WebServicesRpc(_channel);
+    }
+
+    bool StubListens()
+    {
+        try { using var client = new TcpClient("127.0.0.1", new Uri(Url).Port); return true; }
+        catch (SocketException) { return false; }
+    }
+
+    public void Dispose()
+    {
+        _channel.Stop();
+        _service.Stop();
+        _jobs.Shutdown();
+        _stub.Kill();
+    }
+}
+
+public class RuntimeTests : IClassFixture<RuntimeFixture>
+{
+    readonly RuntimeFixture _fx;
+
+    public RuntimeTests(RuntimeFixture fx) => _fx = fx;
+
+    static Task<T> Timed<T>(Task<T> task) => task.WaitAsync(TimeSpan.FromSeconds(60));
+
+    Task<ParseWsdlResult> Parse(string path) => Timed(_fx.WebServices.ParseWsdl(_fx.Url + path + "Calculator.asmx?wsdl", null, false));
+
+    // Stores the parsed stand-in service with the given authentication, as the web API does after a parse.
+    async Task<WebService> Add(string path, Auth auth)
+    {
+        var ws = (await Parse(path)).WebServices.Single();
+        ws.Name = path + auth;
+        ws.Authentication = auth;
+        if (auth == Auth.OAuth)
+            (ws.OauthAuthorizationUrl, ws.OauthClientId, ws.OauthClientSecret) = (_fx.Url + "/token", "client", "secret");
+        return await Timed(_fx.WebServices.AddWebService(ws));
+    }
+
+    async Task<MethodCallResult> Call(WebService ws, string method, string user, string password, params string[] inputs)
+    {
+        var id = (await Timed(_fx.WebServices.GetWebServiceMethodsAsync(ws.Id))).Single(m => m.Name == method).Id;
+        return await Timed(_fx.WebServices.CallMethod(ws.Id, id, user, password, false,
+            inputs.Select(i => i.Split('=')).Select(p => new MethodParamValue { PropertyName = p[0], Value = p[1] }).ToList()));
+    }
+
+    static string Outputs(MethodCallResult result) => string.Join(" ", result.OutputValues.Select(v => $"{v.PropertyName}={v.Value}"));
+
+    [Fact] // J9 and the flattening rule: complex inputs become arg.Type.Prop, complex results .Type.Prop, plus a virtual Trigger
+    public async Task Wsdl_parse_returns_services_methods_and_flattened_params()
+    {
+        var ws = (await Parse("/")).WebServices.Single();
+        Assert.Equal(_fx.Url + "/Calculator.asmx", ws.ServiceUrl);
+        Assert.Equal(new[] { "Add", "Concat", "GetAreaOfRectangle", "ScaleRectangle" }, ws.Methods.Select(m => m.Name).Order());
+        var scale = ws.Methods.Single(m => m.Name == "ScaleRectangle").Params;
+        Assert.Equal(new[] { "rect.Rectangle.Width:In", "rect.Rectangle.Height:In", "factor:In", ".Rectangle.Width:Result", ".Rectangle.Height:Result", ":In" },
+            scale.Select(p => $"{p.PropertyName}:{p.Direction}"));
+        Assert.True(scale.Last().IsVirtual);
+    }
+
+    [Fact]
+    public async Task Wsdl_parse_of_an_unreachable_url_fails()
+    {
+        var result = await Timed(_fx.WebServices.ParseWsdl("http://127.0.0.1:1/Calculator.asmx?wsdl", null, false));
+        Assert.NotEqual(0, result.ResultCode);
+    }
+
+    [Fact] // J10 and the conversion rule: string inputs are converted to the parameter types
+    public async Task Test_call_converts_inputs_and_returns_outputs()
+    {
+        var ws = await Add("/", Auth.None);
+        Assert.Equal("=5", Outputs(await Call(ws, "Add", null, null, "a=2", "b=3")));
+        Assert.Equal("=7", Outputs(await Call(ws, "GetAreaOfRectangle", null, null, "rect.Rectangle.Width=3.5", "rect.Rectangle.Height=2")));
+        Assert.Equal(".Rectangle.Width=6 .Rectangle.Height=4", Outputs(await Call(ws, "ScaleRectangle", null, null, "rect.Rectangle.Width=3", "rect.Rectangle.Height=2", "factor=2")));
+        Assert.Equal(-1, (await Call(ws, "Add", null, null, "a=two", "b=3")).ResultCode);
+    }
+
+    [Fact] // J10 with Basic (right and wrong password) and OAuth client credentials (token from the stand-in)
+    public async Task Test_call_authenticates_with_basic_and_oauth()
+    {
+        var basic = await Add("/basic/", Auth.Basic);
+        Assert.Equal("=5", Outputs(await Call(basic, "Add", "user", "password", "a=2", "b=3")));
+        Assert.Equal(-1, (await Call(basic, "Add", "user", "wrong", "a=2", "b=3")).ResultCode);
+        Assert.Equal("=9", Outputs(await Call(await Add("/bearer/", Auth.OAuth), "Add", null, null, "a=4", "b=5")));
+    }
+}
