@@ -8,6 +8,7 @@ using Alrenex.Talvivex.Connector.CSV.Ops;
 using Alrenex.Talvivex.Connector.CSV.Persistence.Interfaces;
 using Alrenex.Talvivex.Common.Interfaces;
 using Alrenex.Talvivex.Common.Telemetry;
+using Topic = Alrenex.Talvivex.Connector.CSV.Ops.Topic;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -92,7 +93,7 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
 
                     // FetchTopics throws for every non-generic topic, so no non-generic entry
                     // reaches this branch.
-                    if (dataSinkTopic.Generics == DataTopic.GenericsType.NonGeneric)
+                    if (dataSinkTopic.Generics == DataTopic.GenericsType.None)
                     {
                         var opsTopic = Common.TopicConverter.FromDTO(dtoTopic);
                         opsTopic.Tags = new List<Tag>();
@@ -109,7 +110,7 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                 Dictionary<int, DataSink.DataSinkTagRef> specificDataPointById = new Dictionary<int, DataSink.DataSinkTagRef>();
                 foreach (var dataSinkTopic in dataSinkTopics)
                 {
-                    if (dataSinkTopic.Generics == DataTopic.GenericsType.NonGeneric)
+                    if (dataSinkTopic.Generics == DataTopic.GenericsType.None)
                     {
                         if (dataSinkTopic.Id > maxTopicId)
                         {
@@ -163,28 +164,28 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                         // writing. An unknown stored value throws and stops preparation.
                         switch (generatingTopic.TextEncoding)
                         {
-                            case Persistence.Interfaces.DTO.Topic.TextEncodingType.ASCII:
-                                textEncoding = Topic.TextEncodingType.ASCII;
+                            case Persistence.Interfaces.DTO.Topic.TextEncodingType.Ascii:
+                                textEncoding = Topic.TextEncodingType.Ascii;
                                 break;
-                            case Persistence.Interfaces.DTO.Topic.TextEncodingType.UTF16:
-                                textEncoding = Topic.TextEncodingType.UTF16;
+                            case Persistence.Interfaces.DTO.Topic.TextEncodingType.Utf16:
+                                textEncoding = Topic.TextEncodingType.Utf16;
                                 break;
-                            case Persistence.Interfaces.DTO.Topic.TextEncodingType.UTF8:
-                                textEncoding = Topic.TextEncodingType.UTF8;
+                            case Persistence.Interfaces.DTO.Topic.TextEncodingType.Utf8:
+                                textEncoding = Topic.TextEncodingType.Utf8;
                                 break;
                             default:
                                 throw new Exception("Invalid DTO topic text encoding value.");
                         }
                         switch (generatingTopic.BeginNewFileOption)
                         {
-                            case Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.Hourly:
-                                beginNewFileOption = Topic.BeginNewFileOptionType.Hourly;
+                            case Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.EveryHour:
+                                beginNewFileOption = Topic.BeginNewFileOptionType.EveryHour;
                                 break;
-                            case Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.Daily:
-                                beginNewFileOption = Topic.BeginNewFileOptionType.Daily;
+                            case Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.EveryDay:
+                                beginNewFileOption = Topic.BeginNewFileOptionType.EveryDay;
                                 break;
-                            case Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.Monthly:
-                                beginNewFileOption = Topic.BeginNewFileOptionType.Monthly;
+                            case Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.Never:
+                                beginNewFileOption = Topic.BeginNewFileOptionType.Never;
                                 break;
                             default:
                                 throw new Exception("Invalid topic begin new file option value.");
@@ -194,17 +195,20 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                             case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Comma:
                                 valueSeparatorOption = Topic.ValueSeparatorOptionType.Comma;
                                 break;
-                            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.SemiColon:
-                                valueSeparatorOption = Topic.ValueSeparatorOptionType.SemiColon;
+                            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Semicolon:
+                                valueSeparatorOption = Topic.ValueSeparatorOptionType.Semicolon;
                                 break;
                             case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Tab:
                                 valueSeparatorOption = Topic.ValueSeparatorOptionType.Tab;
                                 break;
-                            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Space:
-                                valueSeparatorOption = Topic.ValueSeparatorOptionType.Space;
+                            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.CommaWithIndicator:
+                                valueSeparatorOption = Topic.ValueSeparatorOptionType.CommaWithIndicator;
                                 break;
-                            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Pipe:
-                                valueSeparatorOption = Topic.ValueSeparatorOptionType.Pipe;
+                            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.SemicolonWithIndicator:
+                                valueSeparatorOption = Topic.ValueSeparatorOptionType.SemicolonWithIndicator;
+                                break;
+                            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.CustomWithIndicator:
+                                valueSeparatorOption = Topic.ValueSeparatorOptionType.CustomWithIndicator;
                                 break;
                             default:
                                 throw new Exception("Invalid topic begin new file option value.");
@@ -212,30 +216,30 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                         Topic.WriteValueOptionType writeValueOption;
                         switch (generatingTopic.WriteUncertainValueOption)
                         {
-                            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WithStatus:
-                                writeValueOption = Topic.WriteValueOptionType.WithStatus;
+                            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteNull:
+                                writeValueOption = Topic.WriteValueOptionType.WriteNull;
                                 break;
-                            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.AsBadStatus:
-                                writeValueOption = Topic.WriteValueOptionType.AsBadStatus;
+                            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteValue:
+                                writeValueOption = Topic.WriteValueOptionType.WriteValue;
                                 break;
-                            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.NoValue:
-                                writeValueOption = Topic.WriteValueOptionType.NoValue;
+                            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.Ignore:
+                                writeValueOption = Topic.WriteValueOptionType.Ignore;
                                 break;
                             default:
                                 throw new Exception("Invalid topic uncertain value write option value.");
                         }
                         Topic.WriteValueOptionType writeBadValueOption;
-                        // Only WithStatus and NoValue are accepted for bad values. AsBadStatus is
+                        // Only WriteNull and Ignore are accepted for bad values. WriteValue is
                         // rejected here even though it is allowed for uncertain values.
                         switch (generatingTopic.WriteBadValueOption)
                         {
-                            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WithStatus:
-                                writeBadValueOption = Topic.WriteValueOptionType.WithStatus;
+                            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteNull:
+                                writeBadValueOption = Topic.WriteValueOptionType.WriteNull;
                                 break;
-                            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.NoValue:
-                                writeBadValueOption = Topic.WriteValueOptionType.NoValue;
+                            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.Ignore:
+                                writeBadValueOption = Topic.WriteValueOptionType.Ignore;
                                 break;
-                            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.AsBadStatus:
+                            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteValue:
                                 throw new Exception("Invalid DTO topic bad value write option value.");
                             default:
                                 throw new Exception("Invalid DTO topic bad value write option value.");
@@ -251,6 +255,7 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                             generatingTopic.WriteSampleDateTimeLocal, generatingTopic.WriteValueTimestamp,
                             generatingTopic.WriteValueStatus, writeValueOption, writeBadValueOption,
                             generatingTopic.OverwriteFileContent, generatingTopic.LegacyStorageFormat);
+                        sinkTopic.CustomValueSeparator = generatingTopic.CustomValueSeparator;
                         // Generated topics are numbered after the highest client-supplied
                         // non-generic topic ID. For example, client topics 3 and 7 give generated
                         // topics 8, 9 and so on, so they cannot collide with IDs already in use.

@@ -103,12 +103,12 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
 
 
         /// <summary>
-        /// Counts the topics visible under an access filter. All uses the service's own count.
-        /// WriteOnly always yields 0. Every other filter counts each listed topic.
+        /// Counts the topics visible under an access filter. None uses the service's own count.
+        /// Writable always yields 0. Every other filter counts each listed topic.
         /// </summary>
         public async Task<int> GetTopicCountAsync(DataTopicAccessFilterType accessFilter)
         {
-            if (accessFilter == DataTopicAccessFilterType.All)
+            if (accessFilter == DataTopicAccessFilterType.None)
             {
                 return await _topicService.GetTopicCount();
             }
@@ -117,7 +117,7 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
             IEnumerable<IPC.Contracts.Topic> topics = await _topicService.GetTopicsAsync();
             foreach (var item in topics)
             {
-                if (accessFilter == DataTopicAccessFilterType.WriteOnly)
+                if (accessFilter == DataTopicAccessFilterType.Writable)
                 {
                     // No write-only input topics for this module
                 }
@@ -153,18 +153,17 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
 
                 switch (accessFilter)
                 {
-                    case DataTopicAccessFilterType.All:
+                    case DataTopicAccessFilterType.None:
                         topics.Add(TopicConverter.ToDataTopic(dataTopicInternal));
                         break;
 
                     // Write-only topics are dropped, so this filter always returns an empty
                     // collection.
-                    case DataTopicAccessFilterType.WriteOnly:
+                    case DataTopicAccessFilterType.Writable:
                         // No write-only input topics for this module
                         break;
 
-                    case DataTopicAccessFilterType.ReadWrite:
-                    // ReadWrite and any unlisted filter value return the same topics as All.
+                    // Readable and any unlisted filter value return the same topics as None.
                     default:
                         topics.Add(TopicConverter.ToDataTopic(dataTopicInternal));
                         break;
@@ -176,8 +175,8 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
         public async Task<DataTopic?> GetTopicAsync(int topicId)
         {
             IPC.Contracts.Topic? dataTopicInternal = await _topicService.GetTopicByIdAsync(topicId);
-            // The lookup result is passed to the converter even when it is null.
-            return TopicConverter.ToDataTopic(dataTopicInternal);
+            // An unknown id gives null.
+            return dataTopicInternal is null ? null : TopicConverter.ToDataTopic(dataTopicInternal);
         }
 
         /// <summary>
@@ -214,9 +213,9 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
 
         public void KeepAlive(ModuleActiveStateType activeState)
         {
-            // The Ready state is never forwarded to the data sink. Every other state is passed
+            // The Active state is never forwarded to the data sink. Every other state is passed
             // through.
-            if( activeState != ModuleActiveStateType.Ready)
+            if( activeState != ModuleActiveStateType.Active)
             {
                     _dataSinkService.KeepAlive(activeState);   
             }

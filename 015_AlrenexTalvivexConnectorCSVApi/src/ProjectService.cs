@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Alrenex.Talvivex.Common.IPC;
 using Alrenex.Talvivex.Common.IPC.Contracts;
+using ProjectRequests = Alrenex.Talvivex.Common.IPC.Contracts.ProjectRequests;
 using Alrenex.Talvivex.Connector.CSV.Api.ImportExport;
 using Alrenex.Talvivex.Connector.CSV.IPC.Contracts;
 using Alrenex.Talvivex.Connector.CSV.Persistence.Interfaces;
@@ -119,7 +120,7 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
 
         /// <summary>
         /// A null formatVersion falls back to the full zipped backup, and every other option is
-        /// ignored. Any other version except ProjectFormatVersion yields null. Only the Encrypted
+        /// ignored. Any other version except ProjectFormatVersion yields null. Only the PasswordEncryption
         /// option produces output. taskIdFilter, credentialsOption, networkHostOption and
         /// encryptionPassword are not read.
         /// </summary>
@@ -141,7 +142,7 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                 return null;
             }
 
-            if (encryptionOption != ProjectFormatTypes.EncryptionOptionType.Encrypted)
+            if (encryptionOption != ProjectFormatTypes.EncryptionOptionType.PasswordEncryption)
             {
                 return null;
             }

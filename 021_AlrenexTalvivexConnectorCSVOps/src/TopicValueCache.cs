@@ -48,9 +48,10 @@ namespace Alrenex.Talvivex.Connector.CSV.Ops {
 
         /// <summary>
         /// Values with an unknown tag Id are ignored. Only the latest value per tag is kept, so a
-        /// later entry in the list overwrites an earlier one for the same tag.
+        /// later entry in the list overwrites an earlier one for the same tag. Returns the values
+        /// that were taken.
         /// </summary>
-        public virtual void UpdateValues(List<SinkValue> values) {
+        public virtual List<SinkValue> UpdateValues(List<SinkValue> values) {
             var updated = new List<SinkValue>();
             foreach(var sinkValue in values) {
                 var tagId = sinkValue.Id;
@@ -98,6 +99,7 @@ namespace Alrenex.Talvivex.Connector.CSV.Ops {
 
                 }
             }
+            return updated;
         }
 
         public List<TypedValue> Values {

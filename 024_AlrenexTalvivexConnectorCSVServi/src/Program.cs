@@ -43,9 +43,9 @@ namespace Alrenex.Talvivex.Connector.CSV.Service
             public CSVConnectorService()
             {
                 // Create the settings for the module
-                var settings = new Alrenex.Talvivex.Common.ServiceHost.ServiceSettings(null, CommonCSV64.ModuleName, CommonCSV64.ShortModuleName);
+                var settings = new Alrenex.Talvivex.Common.ServiceHost.ServiceSettings(null, CommonCSV64.ModuleName, CommonCSV64.ShortModuleName, CommonCSV64.DefaultPodServicePort, CommonCSV64.DefaultPodStatusServicePort, false);
                 // Create the secure store
-                var secureStore = new Alrenex.Talvivex.Common.DataProtection.SecureStore(secretFolder: settings.SecretFolder);
+                var secureStore = new Alrenex.Talvivex.Common.DataProtection.SecureStore(secretFolder: settings.SecretFolder, settings.ModuleParentFolder, settings.ModuleName, "Alrenex.Talvivex.Connector.CSV.Service");
                 // Create the core service
                 _coreService = new Core.Service(serviceIds: new ServiceIds64bit(), secureStore: secureStore, settings: settings);
                 _cancellationTokenSource = new CancellationTokenSource();

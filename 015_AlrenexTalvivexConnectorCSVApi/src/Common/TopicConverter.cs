@@ -28,7 +28,7 @@ public class TopicConverter
         topic.AddHeader = dto.AddHeader;
         switch(dto.TextEncoding)
         {
-            case Persistence.Interfaces.DTO.Topic.TextEncodingType.Utf7: topic.TextEncoding = Topic.TextEncodingType.Utf7; break;
+            case Persistence.Interfaces.DTO.Topic.TextEncodingType.Utf16: topic.TextEncoding = Topic.TextEncodingType.Utf16; break;
             case Persistence.Interfaces.DTO.Topic.TextEncodingType.Ascii: topic.TextEncoding = Topic.TextEncodingType.Ascii; break;
             case Persistence.Interfaces.DTO.Topic.TextEncodingType.Utf8: topic.TextEncoding = Topic.TextEncodingType.Utf8; break;
             default: throw new Exception("Invalid DTO topic text encoding value.");
@@ -38,30 +38,31 @@ public class TopicConverter
             case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Comma: topic.ValueSeparatorOption = Topic.ValueSeparatorOptionType.Comma; break;
             case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Semicolon: topic.ValueSeparatorOption = Topic.ValueSeparatorOptionType.Semicolon; break;
             case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Tab: topic.ValueSeparatorOption = Topic.ValueSeparatorOptionType.Tab; break;
-            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.WhiteSpace: topic.ValueSeparatorOption = Topic.ValueSeparatorOptionType.WhiteSpace; break;
-            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Custom: topic.ValueSeparatorOption = Topic.ValueSeparatorOptionType.Custom; break;
+            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.CommaWithIndicator: topic.ValueSeparatorOption = Topic.ValueSeparatorOptionType.CommaWithIndicator; break;
+            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.SemicolonWithIndicator: topic.ValueSeparatorOption = Topic.ValueSeparatorOptionType.SemicolonWithIndicator; break;
+            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.CustomWithIndicator: topic.ValueSeparatorOption = Topic.ValueSeparatorOptionType.CustomWithIndicator; break;
             default: throw new Exception("Invalid DTO topic value separator option value.");
         }
         switch(dto.BeginNewFileOption)
         {
-            case Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.EveryMinute: topic.BeginNewFileOption = Topic.BeginNewFileOptionType.EveryMinute; break;
+            case Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.Never: topic.BeginNewFileOption = Topic.BeginNewFileOptionType.Never; break;
             case Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.EveryHour: topic.BeginNewFileOption = Topic.BeginNewFileOptionType.EveryHour; break;
             case Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.EveryDay: topic.BeginNewFileOption = Topic.BeginNewFileOptionType.EveryDay; break;
             default: throw new Exception("Invalid DTO topic begin-new-file option value.");
         }
         switch(dto.WriteUncertainValueOption)
         {
-            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.Disabled : topic.WriteUncertainValueOption = Topic.WriteValueOptionType.Disabled; break;
-            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteNonEmpty: topic.WriteUncertainValueOption = Topic.WriteValueOptionType.WriteNonEmpty; break;
+            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.Ignore : topic.WriteUncertainValueOption = Topic.WriteValueOptionType.Ignore; break;
+            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteNull: topic.WriteUncertainValueOption = Topic.WriteValueOptionType.WriteNull; break;
             case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteValue: topic.WriteUncertainValueOption = Topic.WriteValueOptionType.WriteValue; break;
             default: throw new Exception("Invalid DTO topic uncertain value write option value.");
         }
         switch(dto.WriteBadValueOption)
         {
-            // Only Disabled and WriteNonEmpty are accepted for bad values; a stored WriteValue
+            // Only Ignore and WriteNull are accepted for bad values; a stored WriteValue
             // throws here, unlike the uncertain-value option.
-            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.Disabled : topic.WriteBadValueOption = Topic.WriteValueOptionType.Disabled; break;
-            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteNonEmpty: topic.WriteBadValueOption = Topic.WriteValueOptionType.WriteNonEmpty; break;
+            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.Ignore : topic.WriteBadValueOption = Topic.WriteValueOptionType.Ignore; break;
+            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteNull: topic.WriteBadValueOption = Topic.WriteValueOptionType.WriteNull; break;
             default: throw new Exception("Invalid DTO topic bad value write option value.");
         }
         topic.WriteSampleDateTimeUtc = dto.WriteSampleDateTimeUtc;
@@ -88,7 +89,7 @@ public class TopicConverter
         dto.AddHeader = topic.AddHeader;
         switch(topic.TextEncoding)
         {
-            case Topic.TextEncodingType.Utf7: dto.TextEncoding = Persistence.Interfaces.DTO.Topic.TextEncodingType.Utf7; break;
+            case Topic.TextEncodingType.Utf16: dto.TextEncoding = Persistence.Interfaces.DTO.Topic.TextEncodingType.Utf16; break;
             case Topic.TextEncodingType.Ascii: dto.TextEncoding = Persistence.Interfaces.DTO.Topic.TextEncodingType.Ascii; break;
             case Topic.TextEncodingType.Utf8: dto.TextEncoding = Persistence.Interfaces.DTO.Topic.TextEncodingType.Utf8; break;
             // This message says DTO although the value read here comes from the message form.
@@ -99,21 +100,22 @@ public class TopicConverter
             case Topic.ValueSeparatorOptionType.Comma: dto.ValueSeparatorOption = Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Comma; break;
             case Topic.ValueSeparatorOptionType.Semicolon: dto.ValueSeparatorOption = Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Semicolon; break;
             case Topic.ValueSeparatorOptionType.Tab: dto.ValueSeparatorOption = Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Tab; break;
-            case Topic.ValueSeparatorOptionType.WhiteSpace: dto.ValueSeparatorOption = Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.WhiteSpace; break;
-            case Topic.ValueSeparatorOptionType.Custom: dto.ValueSeparatorOption = Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Custom; break;
+            case Topic.ValueSeparatorOptionType.CommaWithIndicator: dto.ValueSeparatorOption = Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.CommaWithIndicator; break;
+            case Topic.ValueSeparatorOptionType.SemicolonWithIndicator: dto.ValueSeparatorOption = Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.SemicolonWithIndicator; break;
+            case Topic.ValueSeparatorOptionType.CustomWithIndicator: dto.ValueSeparatorOption = Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.CustomWithIndicator; break;
             default: throw new Exception("Invalid topic value separator option value.");
         }
         switch(topic.BeginNewFileOption)
         {
-            case Topic.BeginNewFileOptionType.EveryMinute: dto.BeginNewFileOption = Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.EveryMinute; break;
+            case Topic.BeginNewFileOptionType.Never: dto.BeginNewFileOption = Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.Never; break;
             case Topic.BeginNewFileOptionType.EveryHour: dto.BeginNewFileOption = Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.EveryHour; break;
             case Topic.BeginNewFileOptionType.EveryDay: dto.BeginNewFileOption = Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.EveryDay; break;
             default: throw new Exception("Invalid topic begin-new-file option value.");
         }
         switch(topic.WriteUncertainValueOption)
         {
-            case Topic.WriteValueOptionType.Disabled : dto.WriteUncertainValueOption = Persistence.Interfaces.DTO.Topic.WriteValueOptionType.Disabled; break;
-            case Topic.WriteValueOptionType.WriteNonEmpty: dto.WriteUncertainValueOption = Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteNonEmpty; break;
+            case Topic.WriteValueOptionType.Ignore : dto.WriteUncertainValueOption = Persistence.Interfaces.DTO.Topic.WriteValueOptionType.Ignore; break;
+            case Topic.WriteValueOptionType.WriteNull: dto.WriteUncertainValueOption = Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteNull; break;
             case Topic.WriteValueOptionType.WriteValue: dto.WriteUncertainValueOption = Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteValue; break;
             default: throw new Exception("Invalid DTO topic uncertain value write option value.");
         }
@@ -121,8 +123,8 @@ public class TopicConverter
         {
             // As with reading, a WriteValue option for bad values is rejected, so it can never
             // reach storage through this path.
-            case Topic.WriteValueOptionType.Disabled : dto.WriteBadValueOption = Persistence.Interfaces.DTO.Topic.WriteValueOptionType.Disabled; break;
-            case Topic.WriteValueOptionType.WriteNonEmpty: dto.WriteBadValueOption = Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteNonEmpty; break;
+            case Topic.WriteValueOptionType.Ignore : dto.WriteBadValueOption = Persistence.Interfaces.DTO.Topic.WriteValueOptionType.Ignore; break;
+            case Topic.WriteValueOptionType.WriteNull: dto.WriteBadValueOption = Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteNull; break;
             default: throw new Exception("Invalid DTO topic bad value write option value.");
         }
         dto.WriteSampleDateTimeUtc = topic.WriteSampleDateTimeUtc;
@@ -144,7 +146,7 @@ public class TopicConverter
             Id = t.Id,
             Name = t.Name,
             Version = t.Version,
-            Generics = DataTopic.GenericsType.stringGenerics,
+            Generics = DataTopic.GenericsType.Generic,
             DataPoints = new List<DataPoint>()
         };
         return dataTopic;
@@ -194,7 +196,7 @@ public class TopicConverter
         topic.AddHeader = t.AddHeader;
         switch(t.TextEncoding)
         {
-            case Topic.TextEncodingType.Utf7: topic.TextEncoding = Ops.Topic.TextEncodingType.Utf7; break;
+            case Topic.TextEncodingType.Utf16: topic.TextEncoding = Ops.Topic.TextEncodingType.Utf16; break;
             case Topic.TextEncodingType.Ascii: topic.TextEncoding = Ops.Topic.TextEncodingType.Ascii; break;
             case Topic.TextEncodingType.Utf8: topic.TextEncoding = Ops.Topic.TextEncodingType.Utf8; break;
             default: throw new Exception("Invalid DTO topic text encoding value.");
@@ -204,29 +206,30 @@ public class TopicConverter
             case Topic.ValueSeparatorOptionType.Comma: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.Comma; break;
             case Topic.ValueSeparatorOptionType.Semicolon: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.Semicolon; break;
             case Topic.ValueSeparatorOptionType.Tab: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.Tab; break;
-            case Topic.ValueSeparatorOptionType.WhiteSpace: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.WhiteSpace; break;
-            case Topic.ValueSeparatorOptionType.Custom: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.Custom; break;
+            case Topic.ValueSeparatorOptionType.CommaWithIndicator: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.CommaWithIndicator; break;
+            case Topic.ValueSeparatorOptionType.SemicolonWithIndicator: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.SemicolonWithIndicator; break;
+            case Topic.ValueSeparatorOptionType.CustomWithIndicator: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.CustomWithIndicator; break;
             default: throw new Exception("Invalid topic value separator option value.");
         }
         switch(t.BeginNewFileOption)
         {
-            case Topic.BeginNewFileOptionType.EveryMinute: topic.BeginNewFileOption = Ops.Topic.BeginNewFileOptionType.EveryMinute; break;
+            case Topic.BeginNewFileOptionType.Never: topic.BeginNewFileOption = Ops.Topic.BeginNewFileOptionType.Never; break;
             case Topic.BeginNewFileOptionType.EveryHour: topic.BeginNewFileOption = Ops.Topic.BeginNewFileOptionType.EveryHour; break;
             case Topic.BeginNewFileOptionType.EveryDay: topic.BeginNewFileOption = Ops.Topic.BeginNewFileOptionType.EveryDay; break;
             default: throw new Exception("Invalid topic begin-new-file option value.");
         }
         switch(t.WriteUncertainValueOption)
         {
-            case Topic.WriteValueOptionType.Disabled : topic.WriteUncertainValueOption = Ops.Topic.WriteValueOptionType.Disabled; break;
-            case Topic.WriteValueOptionType.WriteNonEmpty: topic.WriteUncertainValueOption = Ops.Topic.WriteValueOptionType.WriteNonEmpty; break;
+            case Topic.WriteValueOptionType.Ignore : topic.WriteUncertainValueOption = Ops.Topic.WriteValueOptionType.Ignore; break;
+            case Topic.WriteValueOptionType.WriteNull: topic.WriteUncertainValueOption = Ops.Topic.WriteValueOptionType.WriteNull; break;
             case Topic.WriteValueOptionType.WriteValue: topic.WriteUncertainValueOption = Ops.Topic.WriteValueOptionType.WriteValue; break;
             default: throw new Exception("Invalid topic uncertain value write option value.");
         }
         switch(t.WriteBadValueOption)
         {
-            case Topic.WriteValueOptionType.Disabled : topic.WriteBadValueOption = Ops.Topic.WriteValueOptionType.Disabled; break;
-            case Topic.WriteValueOptionType.WriteNonEmpty: topic.WriteBadValueOption = Ops.Topic.WriteValueOptionType.WriteNonEmpty; break;
-            // Bad values accept only Disabled and WriteNonEmpty, matching the rule applied in the
+            case Topic.WriteValueOptionType.Ignore : topic.WriteBadValueOption = Ops.Topic.WriteValueOptionType.Ignore; break;
+            case Topic.WriteValueOptionType.WriteNull: topic.WriteBadValueOption = Ops.Topic.WriteValueOptionType.WriteNull; break;
+            // Bad values accept only Ignore and WriteNull, matching the rule applied in the
             // other conversions.
             default: throw new Exception("Invalid topic bad value write option value.");
         }
@@ -253,7 +256,7 @@ public class TopicConverter
         topic.AddHeader = dto.AddHeader;
         switch(dto.TextEncoding)
         {
-            case Persistence.Interfaces.DTO.Topic.TextEncodingType.Utf7: topic.TextEncoding = Ops.Topic.TextEncodingType.Utf7; break;
+            case Persistence.Interfaces.DTO.Topic.TextEncodingType.Utf16: topic.TextEncoding = Ops.Topic.TextEncodingType.Utf16; break;
             case Persistence.Interfaces.DTO.Topic.TextEncodingType.Ascii: topic.TextEncoding = Ops.Topic.TextEncodingType.Ascii; break;
             case Persistence.Interfaces.DTO.Topic.TextEncodingType.Utf8: topic.TextEncoding = Ops.Topic.TextEncodingType.Utf8; break;
             default: throw new Exception("Invalid DTO topic text encoding value.");
@@ -263,28 +266,29 @@ public class TopicConverter
             case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Comma: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.Comma; break;
             case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Semicolon: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.Semicolon; break;
             case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Tab: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.Tab; break;
-            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.WhiteSpace: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.WhiteSpace; break;
-            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.Custom: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.Custom; break;
+            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.CommaWithIndicator: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.CommaWithIndicator; break;
+            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.SemicolonWithIndicator: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.SemicolonWithIndicator; break;
+            case Persistence.Interfaces.DTO.Topic.ValueSeparatorOptionType.CustomWithIndicator: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.CustomWithIndicator; break;
             default: throw new Exception("Invalid topic value separator option value.");
         }
         switch(dto.BeginNewFileOption)
         {
-            case Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.EveryMinute: topic.BeginNewFileOption = Ops.Topic.BeginNewFileOptionType.EveryMinute; break;
+            case Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.Never: topic.BeginNewFileOption = Ops.Topic.BeginNewFileOptionType.Never; break;
             case Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.EveryHour: topic.BeginNewFileOption = Ops.Topic.BeginNewFileOptionType.EveryHour; break;
             case Persistence.Interfaces.DTO.Topic.BeginNewFileOptionType.EveryDay: topic.BeginNewFileOption = Ops.Topic.BeginNewFileOptionType.EveryDay; break;
             default: throw new Exception("Invalid topic begin-new-file option value.");
         }
         switch(dto.WriteUncertainValueOption)
         {
-            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.Disabled : topic.WriteUncertainValueOption = Ops.Topic.WriteValueOptionType.Disabled; break;
-            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteNonEmpty: topic.WriteUncertainValueOption = Ops.Topic.WriteValueOptionType.WriteNonEmpty; break;
+            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.Ignore : topic.WriteUncertainValueOption = Ops.Topic.WriteValueOptionType.Ignore; break;
+            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteNull: topic.WriteUncertainValueOption = Ops.Topic.WriteValueOptionType.WriteNull; break;
             case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteValue: topic.WriteUncertainValueOption = Ops.Topic.WriteValueOptionType.WriteValue; break;
             default: throw new Exception("Invalid DTO topic uncertain value write option value.");
         }
         switch(dto.WriteBadValueOption)
         {
-            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.Disabled : topic.WriteBadValueOption = Ops.Topic.WriteValueOptionType.Disabled; break;
-            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteNonEmpty: topic.WriteBadValueOption = Ops.Topic.WriteValueOptionType.WriteNonEmpty; break;
+            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.Ignore : topic.WriteBadValueOption = Ops.Topic.WriteValueOptionType.Ignore; break;
+            case Persistence.Interfaces.DTO.Topic.WriteValueOptionType.WriteNull: topic.WriteBadValueOption = Ops.Topic.WriteValueOptionType.WriteNull; break;
             // A stored WriteValue bad-value option throws here too, so a topic saved with it
             // cannot be loaded.
             default: throw new Exception("Invalid DTO topic bad value write option value.");

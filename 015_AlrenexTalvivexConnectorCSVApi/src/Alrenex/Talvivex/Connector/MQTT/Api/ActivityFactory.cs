@@ -2,7 +2,7 @@ using System.Diagnostics;
 using Alrenex.Talvivex.Common.IPC.Server;
 using Alrenex.Talvivex.Common.Telemetry;
 
-namespace Alrenex.Talvivex.Connector.MQTT.Api;
+namespace Alrenex.Talvivex.Connector.CSV.Api;
 
 /// <summary>
 /// Starts tracing activities through the connector telemetry; when no telemetry is set, every call

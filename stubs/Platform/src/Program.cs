@@ -1,0 +1,227 @@
+// Stands in for the central platform that drives a connector service: it finds the running service through the
+// ServiceEndpoints files in the DataFolder and calls it with the project's own IPC clients (006 DataTerminalRpc,
+// DataSinkRpc and the 007 project requests over a ClientTcpStream), as the platform does.
+// Usage: Platform [--datafolder=DIR] [--connector=csv|soap|<service guid>] <command> [arguments]
+//   topics                                   list the topics (data terminal) and their count
+//   tags <topicId>...                        the topics with their tags
+//   validate <topicId>...                    validate the topics for read-write access
+//   write <topicId> --tags=a,b [--name=N] --row=v1,v2 [--row=...]
+//                                            begin a receive on a topic generated from template <topicId> with the
+//                                            tags, write one transaction per row, end the receive. A value ending
+//                                            in '?' is sent as uncertain, in '!' as bad; numbers go as doubles.
+//   download <file> [--format=2]             download the project (binary, or the JSON of format "2")
+//   upload <file> [--format=2] [--replace]   upload a project file written by download (or a format "2" JSON file)
+// DataFolder comes from --datafolder or from appsettings.json beside this program.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using Alrenex.Talvivex.Common.IPC;
+using Alrenex.Talvivex.Common.IPC.Client;
+using Alrenex.Talvivex.Common.IPC.Contracts;
+using Alrenex.Talvivex.Common.IPC.Contracts.Helpers;
+using Alrenex.Talvivex.Common.IPC.Contracts.ProjectRequests;
+using Alrenex.Talvivex.Common.Logging;
+
+namespace Alrenex.Talvivex.Stubs.Platform
+{
+	static class Program
+	{
+		static readonly Dictionary<string, Guid> Connectors = new Dictionary<string, Guid>
+		{
+			["csv"] = new Guid("e26809a3-492c-4b3b-89a2-a8b2a6506d49"),
+			["soap"] = new Guid("f3136a48-8fcc-4616-8d7d-66e59f9f96d4"),
+		};
+
+		static readonly TimeSpan Timeout = TimeSpan.FromSeconds(20);
+
+		// The IPC channels run on foreground threads, so the program exits explicitly.
+		static async Task Main(string[] args)
+		{
+			Environment.Exit(await Run(args));
+		}
+
+		static async Task<int> Run(string[] args)
+		{
+			var options = args.Where(a => a.StartsWith("--")).Select(a => a.Substring(2).Split('=', 2)).ToLookup(a => a[0], a => a.Length > 1 ? a[1] : "");
+			var words = args.Where(a => !a.StartsWith("--")).ToList();
+			if (words.Count == 0)
+			{
+				Console.Error.WriteLine("Usage: Platform [--datafolder=DIR] [--connector=csv|soap|<guid>] topics|tags|validate|write|download|upload ...");
+				return 2;
+			}
+			var dataFolder = options["datafolder"].FirstOrDefault()
+				?? JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "appsettings.json"))).RootElement.GetProperty("DataFolder").GetString();
+			var connector = options["connector"].FirstOrDefault() ?? "csv";
+			var serviceId = Connectors.TryGetValue(connector, out var id) ? id : Guid.Parse(connector);
+			var endpoints = new ServiceEndpoints(dataFolder, new NullLogger());
+			var channels = new ClientChannelFactory(endpoints);
+			var ids = words.Skip(1).Select(w => int.TryParse(w, out var n) ? n : 0).ToList();
+
+			switch (words[0])
+			{
+				case "topics":
+				{
+					var terminal = Terminal(channels, serviceId);
+					var topics = await terminal.GetTopicsAsync(DataTopicAccessFilterType.None).WaitAsync(Timeout);
+					foreach (var topic in topics?.DataTopics ?? new List<DataTopic>())
+						Console.WriteLine($"{topic.Id}\t{topic.Name}\t{topic.Generics}\t{topic.Version}");
+					Console.WriteLine($"count: {await terminal.GetTopicCountAsync(DataTopicAccessFilterType.None).WaitAsync(Timeout)}");
+					return 0;
+				}
+				case "tags":
+				{
+					var topics = await Terminal(channels, serviceId).GetTagsAsync(ids).WaitAsync(Timeout);
+					foreach (var topic in topics?.DataTopics ?? new List<DataTopic>())
+						Console.WriteLine($"{topic.Id}\t{topic.Name}: {string.Join(", ", (topic.DataPoints ?? new List<DataPoint>()).Select(p => $"{p.Id} {p.Name} ({p.Direction})"))}");
+					return topics == null ? 1 : 0;
+				}
+				case "validate":
+				{
+					var result = await Terminal(channels, serviceId).ValidateTopicsAsync(null, DataTopic.AccessType.ReadWrite, ids.Select(i => new SubscriptionTopic { TopicId = i }).ToList()).WaitAsync(Timeout);
+					Console.WriteLine($"errors: {result?.ErrorCount}");
+					return result?.ErrorCount == 0 ? 0 : 1;
+				}
+				case "write":
+					return await Write(channels, serviceId, ids.FirstOrDefault(), options);
+				case "download":
+				case "upload":
+					return await Project(channels, serviceId, words[0], words.ElementAtOrDefault(1), options);
+				default:
+					Console.Error.WriteLine($"Unknown command {words[0]}");
+					return 2;
+			}
+		}
+
+		static DataTerminalRpc Terminal(ClientChannelFactory channels, Guid serviceId)
+		{
+			return new DataTerminalRpc("Platform terminal", channels, serviceId, IPAddress.Loopback, null, new NullLogger());
+		}
+
+		static async Task<int> Write(ClientChannelFactory channels, Guid serviceId, int templateId, ILookup<string, string> options)
+		{
+			var tags = options["tags"].FirstOrDefault()?.Split(',') ?? new string[0];
+			var topic = new DataTopic
+			{
+				Id = 1, Name = options["name"].FirstOrDefault() ?? $"Task{templateId}", Generics = DataTopic.GenericsType.Generic, GeneratorTopicId = templateId,
+				DataPoints = tags.Select((t, i) => new DataPoint { Id = i + 1, Name = t }).ToList()
+			};
+			var client = new SinkClient();
+			var sink = new DataSinkRpc("Platform sink", serviceId, IPAddress.Loopback, channels, client, new NullLogger());
+			sink.Start();
+			try
+			{
+				const uint clientId = 1;
+				var begin = await sink.BeginReceive(clientId, "Platform", new List<DataTerminalCredentials>(), new List<DataTopic> { topic }).WaitAsync(Timeout);
+				if (begin == null || !begin.DataSinkEstablished)
+				{
+					Console.Error.WriteLine("BeginReceive failed (see the connector's log)");
+					return 1;
+				}
+				var sinkIds = begin.GenericMappings.ToDictionary(m => m.SourceId, m => m.SinkId);
+				Console.WriteLine($"receiving: {string.Join(", ", (topic.DataPoints ?? new List<DataPoint>()).Select(p => $"{p.Name} -> {sinkIds[p.Id]}"))}");
+				sink.KeepAlive(new List<uint> { clientId });
+				uint transactionId = 0;
+				foreach (var row in options["row"])
+				{
+					var now = DateTime.UtcNow;
+					var values = row.Split(',').Select((v, i) => Value(sinkIds[i + 1], v, now)).ToList();
+					sink.OnDataChange(clientId, ++transactionId, now, values);
+					var code = await client.Acks.Reader.ReadAsync().AsTask().WaitAsync(Timeout);
+					Console.WriteLine($"row {transactionId}: {row} -> {code}");
+				}
+				sink.EndReceive(clientId, new List<int> { topic.Id });
+				// EndReceive is one-way; give it time to leave before the channel closes.
+				await Task.Delay(500);
+				return 0;
+			}
+			finally
+			{
+				sink.Stop();
+			}
+		}
+
+		static DataValue Value(int sinkId, string text, DateTime timestamp)
+		{
+			uint status = 0;
+			if (text.EndsWith("?")) { status = 0x40000000; text = text[..^1]; }
+			else if (text.EndsWith("!")) { status = 0x80000000; text = text[..^1]; }
+			object value = double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : text;
+			return new DataValue(sinkId, value, timestamp.Ticks, status);
+		}
+
+		static async Task<int> Project(ClientChannelFactory channels, Guid serviceId, string command, string file, ILookup<string, string> options)
+		{
+			var format = options["format"].FirstOrDefault();
+			var channel = channels.CreateChannel("Platform project", serviceId, IPAddress.Loopback, null, new NullLogger(), 60000);
+			channel.Start();
+			try
+			{
+				async Task<T> Call<T>(ProjectServiceOperations op, byte[] request) =>
+					Serializer.Deserialize<T>(await channel.SendAndReceiveAsync(Common.IPC.Contracts.Common.TargetIdProject, (ushort)op, request).WaitAsync(Timeout));
+
+				if (command == "download")
+				{
+					byte[] content;
+					if (format == null)
+						content = (await Call<DownloadProjectResponse>(ProjectServiceOperations.DownloadProject, Serializer.Serialize(new DownloadProjectRequest()))).Content;
+					else
+					{
+						var response = await Call<DownloadProjectFormatResponse>(ProjectServiceOperations.DownloadProjectFormat, Serializer.Serialize(new DownloadProjectFormatRequest
+						{
+							FormatVersion = format, EncryptionOption = ProjectFormatTypes.EncryptionOptionType.PasswordEncryption, NetworkHostOption = ProjectFormatTypes.NetworkHostOptionType.Retain
+						}));
+						// The format's content is a ModuleProject whose content is the project JSON.
+						content = response.Content == null ? null : Serializer.Deserialize<ModuleProject>(response.Content).Content;
+					}
+					if (content == null)
+					{
+						Console.Error.WriteLine("No project returned");
+						return 1;
+					}
+					File.WriteAllBytes(file, content);
+					Console.WriteLine($"{file}: {content.Length} bytes");
+					return 0;
+				}
+
+				var bytes = File.ReadAllBytes(file);
+				if (format == null)
+				{
+					var result = await Call<UploadProjectResponse>(ProjectServiceOperations.UploadProject, Serializer.Serialize(new UploadProjectRequest { Content = bytes }));
+					Console.WriteLine($"result: {result?.Result?.ResultCode} {result?.Result?.Message}");
+					return result?.Result?.ResultCode == 0 ? 0 : 1;
+				}
+				var formatResult = await Call<UploadProjectFormatResponse>(ProjectServiceOperations.UploadProjectFormat, Serializer.Serialize(new UploadProjectFormatRequest { Content = bytes, ReplaceExisting = options.Contains("replace") }));
+				Console.WriteLine($"result: {formatResult?.Result?.ResultCode}");
+				foreach (var pair in formatResult?.TopicIdMap ?? new Dictionary<int, int>())
+					Console.WriteLine($"topic {pair.Key} -> {pair.Value} {formatResult.TopicNameMap?.GetValueOrDefault(pair.Key)}");
+				return formatResult?.Result?.ResultCode == 0 ? 0 : 1;
+			}
+			finally
+			{
+				channel.Stop();
+			}
+		}
+
+		/// <summary>
+		/// Receives the connector's acknowledgements of written transactions.
+		/// </summary>
+		class SinkClient : IDataSinkClient
+		{
+			public readonly System.Threading.Channels.Channel<int> Acks = System.Threading.Channels.Channel.CreateUnbounded<int>();
+
+			public void OnChannelConnected(IChannel channel) { }
+			public void OnChannelDisconnected(IChannel channel) { }
+			public void KeepAlive() { }
+			public Task AckWriteTransaction(uint transactionId, int resultCode) => Acks.Writer.WriteAsync(resultCode).AsTask();
+			public Task AckWriteTransactionWithValues(uint transactionId, int resultCode, List<DataValue> returnValues) => Acks.Writer.WriteAsync(resultCode).AsTask();
+			public Task NackWriteTransaction(uint transactionId, int resultCode) => Acks.Writer.WriteAsync(resultCode).AsTask();
+		}
+	}
+}
