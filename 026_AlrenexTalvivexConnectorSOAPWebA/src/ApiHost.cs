@@ -15,7 +15,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi
         {
             var hostSettings = new HostSettings();
 
-            hostSettings.Initialize(args, CommonSOAP64.ModuleName, CommonSOAP64.ShortModuleName, CommonSOAP64.ConnectorServiceId, CommonSOAP64.ConnectorServiceName, CommonSOAP64.ConnectorWebServiceId, CommonSOAP64.ConnectorWebServiceName);
+            hostSettings.Initialize(args, CommonSOAP64.ModuleName, CommonSOAP64.ShortModuleName, CommonSOAP64.ConnectorServiceId, CommonSOAP64.ConnectorServiceName, CommonSOAP64.ConnectorWebServiceId, CommonSOAP64.ConnectorWebServiceName, CommonSOAP64.DefaultPodApiPort);
             // Startup reads this static before the host is built, so it must be assigned before
             // BuildWebHost runs.
             Startup.HostSettings = hostSettings;

@@ -24,7 +24,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.IPC.Client
         /// With acceptAnyCertificate set, the service is asked to skip certificate checks while
         /// fetching the WSDL.
         /// </summary>
-        Task<ParseWsdlResult> ParseWsdl(string wsdlUrl, List<WsdlPart> wsdlParts, bool acceptAnyCertificate);
+        Task<ParseWsdlResult> ParseWsdl(string wsdlUrl, List<WsdlPart> wsdlParts, bool followRedirects, bool acceptAnyCertificate);
         /// <summary>
         /// With storeCredentials set, the service is asked to keep the given username and password
         /// for later calls.
@@ -97,9 +97,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.IPC.Client
             return result != null ? result.Methods : null;
         }
 
-        public async Task<ParseWsdlResult> ParseWsdl(string wsdlUrl, List<WsdlPart> wsdlParts, bool acceptAnyCertificate)
+        public async Task<ParseWsdlResult> ParseWsdl(string wsdlUrl, List<WsdlPart> wsdlParts, bool followRedirects, bool acceptAnyCertificate)
         {
-            var request = Serializer.Serialize(new ParseWsdlRequest {WsdlUrl = wsdlUrl, WsdlParts = wsdlParts, AcceptAnyCertificate = acceptAnyCertificate});
+            var request = Serializer.Serialize(new ParseWsdlRequest {WsdlUrl = wsdlUrl, WsdlParts = wsdlParts, FollowRedirects = followRedirects, AcceptAnyCertificate = acceptAnyCertificate});
             // Code 10 on this channel is WSDL parsing; the same number on channel 13 is method
             // cloning, so channel and code must both be right.
             var result = Serializer.Deserialize<ParseWsdlResponse>(await _channel.SendAndReceiveAsync(12, 10, request).ConfigureAwait(false));

@@ -80,7 +80,7 @@ public class RuntimeTests : IClassFixture<RuntimeFixture>
 
     static Task<T> Timed<T>(Task<T> task) => task.WaitAsync(TimeSpan.FromSeconds(60));
 
-    Task<ParseWsdlResult> Parse(string path) => Timed(_fx.WebServices.ParseWsdl(_fx.Url + path + "Calculator.asmx?wsdl", null, false));
+    Task<ParseWsdlResult> Parse(string path) => Timed(_fx.WebServices.ParseWsdl(_fx.Url + path + "Calculator.asmx?wsdl", null, false, false));
 
     // Stores the parsed stand-in service with the given authentication, as the web API does after a parse.
     async Task<WebService> Add(string path, Auth auth)
@@ -117,7 +117,7 @@ public class RuntimeTests : IClassFixture<RuntimeFixture>
     [Fact]
     public async Task Wsdl_parse_of_an_unreachable_url_fails()
     {
-        var result = await Timed(_fx.WebServices.ParseWsdl("http://127.0.0.1:1/Calculator.asmx?wsdl", null, false));
+        var result = await Timed(_fx.WebServices.ParseWsdl("http://127.0.0.1:1/Calculator.asmx?wsdl", null, false, false));
         Assert.NotEqual(0, result.ResultCode);
     }
 

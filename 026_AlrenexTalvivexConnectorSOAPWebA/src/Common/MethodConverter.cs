@@ -31,10 +31,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi.Common
                 switch (m.access)
                 {
                     case "input":
-                        c.Direction = Method.DirectionType.InputMethod;
+                        c.Direction = Method.DirectionType.Input;
                         break;
                     case "output":
-                        c.Direction = Method.DirectionType.OutputMethod;
+                        c.Direction = Method.DirectionType.Output;
                         break;
                     case "function":
                         c.Direction = Method.DirectionType.Function;
@@ -62,10 +62,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi.Common
                     switch (p.direction)
                     {
                         case "in":
-                            cp.Direction = MethodParam.DirectionType.InputParam;
+                            cp.Direction = MethodParam.DirectionType.In;
                             break;
                         case "out":
-                            cp.Direction = MethodParam.DirectionType.OutputParam;
+                            cp.Direction = MethodParam.DirectionType.Out;
                             break;
                         case "result":
                             cp.Direction = MethodParam.DirectionType.Result;
@@ -123,10 +123,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi.Common
             // throws, so a new DirectionType member needs a case here and in ModelToContract.
             switch (t.Direction)
             {
-                case Method.DirectionType.InputMethod:
+                case Method.DirectionType.Input:
                     m.access = "input";
                     break;
-                case Method.DirectionType.OutputMethod:
+                case Method.DirectionType.Output:
                     m.access = "output";
                     break;
                 case Method.DirectionType.Function:
@@ -151,10 +151,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi.Common
                     // round trips lossless.
                     switch (p.Direction)
                     {
-                        case MethodParam.DirectionType.InputParam:
+                        case MethodParam.DirectionType.In:
                             mp.direction = "in";
                             break;
-                        case MethodParam.DirectionType.OutputParam:
+                        case MethodParam.DirectionType.Out:
                             mp.direction = "out";
                             break;
                         case MethodParam.DirectionType.Result:

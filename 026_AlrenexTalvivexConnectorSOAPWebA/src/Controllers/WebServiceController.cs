@@ -153,7 +153,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi.Controllers
             // of, fetching the URL.
             var wsdlParts = WebServiceConverter.WsdlPartsToContract(wsdl.WsdlParts);
 
-            var parseWsdlResult = await _rpc.ParseWsdl(wsdl.WsdlUrl, wsdlParts, wsdl.AcceptAnyCertificate);
+            var parseWsdlResult = await _rpc.ParseWsdl(wsdl.WsdlUrl, wsdlParts, wsdl.FollowRedirects, wsdl.AcceptAnyCertificate);
             return new JsonResult(WebServiceConverter.ContractToModel(parseWsdlResult));
         }
 

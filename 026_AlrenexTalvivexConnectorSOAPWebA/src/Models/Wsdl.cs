@@ -9,6 +9,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi.Models
     {
         public string WsdlUrl { get; set; }
         public List<WsdlPart> WsdlParts { get; set; }
+        public bool FollowRedirects { get; set; }
         /// <summary>
         /// Applied to certificate checks when fetching the WSDL.
         /// </summary>
