@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using Alrenex.Talvivex.Common.IPC;
 using Alrenex.Talvivex.Common.IPC.Client;
+using Alrenex.Talvivex.Common.IPC.Contracts;
 using Alrenex.Talvivex.Common.Logging;
 using Alrenex.Talvivex.Common.ServiceHost;
 using Alrenex.Talvivex.Connector.SOAP.IPC.Client;
@@ -19,6 +20,7 @@ public sealed class RuntimeFixture : IDisposable
 {
     public readonly string Url;
     public readonly WebServicesRpc WebServices;
+    public readonly string DataFolder;
     readonly Process _stub;
     readonly JobService _jobs = new(false);
     readonly Alrenex.Talvivex.Connector.SOAP.Core.Service _service;
@@ -55,6 +57,7 @@ public sealed class RuntimeFixture : IDisposable
         _channel = new ClientTcpStream(0, "tests", CommonSOAP64.ConnectorServiceId, null, new ServiceEndpoints(data, new NullLogger()), new NullLogger(), 60000);
         _channel.Start();
         WebServices = new WebServicesRpc(_channel);
+        DataFolder = data;
     }
 
     bool StubListens()
@@ -138,5 +141,49 @@ public class RuntimeTests : IClassFixture<RuntimeFixture>
         Assert.Equal("=5", Outputs(await Call(basic, "Add", "user", "password", "a=2", "b=3")));
         Assert.Equal(-1, (await Call(basic, "Add", "user", "wrong", "a=2", "b=3")).ResultCode);
         Assert.Equal("=9", Outputs(await Call(await Add("/bearer/", Auth.OAuth), "Add", null, null, "a=4", "b=5")));
+    }
+
+    // The platform's side of a receive: the acknowledgement of a written transaction, with the values that came back.
+    class SinkClient : IDataSinkClient
+    {
+        public readonly TaskCompletionSource<(int Code, List<DataValue> Values)> Ack = new();
+        public void OnChannelConnected(IChannel channel) { }
+        public void OnChannelDisconnected(IChannel channel) { }
+        public void KeepAlive() { }
+        public Task AckWriteTransaction(uint transactionId, int resultCode) => Task.FromResult(Ack.TrySetResult((resultCode, null)));
+        public Task AckWriteTransactionWithValues(uint transactionId, int resultCode, List<DataValue> values) => Task.FromResult(Ack.TrySetResult((resultCode, values)));
+        public Task NackWriteTransaction(uint transactionId, int resultCode) => Task.FromResult(Ack.TrySetResult((resultCode, null)));
+    }
+
+    [Fact] // J13 with stored Basic credentials: written inputs become a call through a runtime endpoint, the outputs come with the ack
+    public async Task Data_sink_calls_the_method_and_acknowledges_with_its_outputs()
+    {
+        var ws = (await Parse("/basic/")).WebServices.Single();
+        (ws.Name, ws.Authentication, ws.Username, ws.Password, ws.StoreCredentials) = ("J13", Auth.Basic, "user", "password", true);
+        ws = await Timed(_fx.WebServices.AddWebService(ws));
+        var methodId = (await Timed(_fx.WebServices.GetWebServiceMethodsAsync(ws.Id))).Single(m => m.Name == "GetAreaOfRectangle").Id;
+        var channels = new ClientChannelFactory(new ServiceEndpoints(_fx.DataFolder, new NullLogger()));
+        var terminal = new DataTerminalRpc("tests", channels, CommonSOAP64.ConnectorServiceId, IPAddress.Loopback, null, new NullLogger());
+        var topic = (await Timed(terminal.GetTagsAsync(new List<int> { methodId }))).DataTopics.Single();
+
+        var client = new SinkClient();
+        var sink = new DataSinkRpc("tests", CommonSOAP64.ConnectorServiceId, IPAddress.Loopback, channels, client, new NullLogger());
+        sink.Start();
+        var begin = await Timed(sink.BeginReceive(1, "tests", null, new List<DataTopic> { topic }));
+        Assert.True(begin.DataSinkEstablished);
+        var sinkIds = begin.GenericMappings.ToDictionary(m => topic.DataPoints.Single(p => p.Id == m.SourceId).Name, m => m.SinkId);
+        sink.OnDataChange(1, 1, DateTime.UtcNow, new List<DataValue> { new(sinkIds["Width"], 3.5, DateTime.UtcNow.Ticks, 0),
+            new(sinkIds["Height"], 2.0, DateTime.UtcNow.Ticks, 0), new(sinkIds["Trigger"], true, DateTime.UtcNow.Ticks, 0) });
+        var ack = await Timed(client.Ack.Task);
+        Assert.Equal(0, ack.Code);
+        Assert.Equal(7.0, Assert.Single(ack.Values, v => v.valueId == sinkIds["Result"]).GetDecodedValue());
+        sink.EndReceive(1, new List<int> { methodId });
+        // Ending the receive destroys the runtime endpoint, which the runtime logs.
+        string RuntimeLog() => string.Concat(Directory.GetFiles(Path.Combine(_fx.DataFolder, "modules", CommonSOAP64.ModuleName, "logs"), "SOAP Connector Runtime*")
+            .Select(f => new StreamReader(new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)).ReadToEnd()));
+        for (var i = 0; i < 100 && !RuntimeLog().Contains("destroyed"); i++)
+            await Task.Delay(100);
+        sink.Stop();
+        Assert.Contains("destroyed", RuntimeLog());
     }
 }

@@ -567,6 +567,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Platform
                 {
                     endpoint.Endpoint.Dispose();
                     _activeEndpoints.Remove(endpointId);
+                    _logger.LogInfo("SOAP endpoint with ID {0} destroyed.", endpointId);
                 }
 
                 if (_activeEndpoints.Count == 0)
