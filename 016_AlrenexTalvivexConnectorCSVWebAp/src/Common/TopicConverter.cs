@@ -35,13 +35,13 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
             switch (m.TextEncoding)
             {
                 case "ascii":
-                    contractTopic.TextEncoding = IPC.Contracts.Topic.TextEncodingType.ascii;
+                    contractTopic.TextEncoding = IPC.Contracts.Topic.TextEncodingType.Ascii;
                     break;
                 case "utf8":
-                    contractTopic.TextEncoding = IPC.Contracts.Topic.TextEncodingType.utf8;
+                    contractTopic.TextEncoding = IPC.Contracts.Topic.TextEncodingType.Utf8;
                     break;
                 case "utf16":
-                    contractTopic.TextEncoding = IPC.Contracts.Topic.TextEncodingType.utf16;
+                    contractTopic.TextEncoding = IPC.Contracts.Topic.TextEncodingType.Utf16;
                     break;
                 default:
                     throw new System.Exception("Invalid topic text encoding value.");
@@ -50,19 +50,19 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
             switch (m.ValueSeparatorOption)
             {
                 case "comma":
-                    contractTopic.ValueSeparatorOption = IPC.Contracts.Topic.ValueSeparatorOptionType.comma;
+                    contractTopic.ValueSeparatorOption = IPC.Contracts.Topic.ValueSeparatorOptionType.Comma;
                     break;
                 case "semicolon":
-                    contractTopic.ValueSeparatorOption = IPC.Contracts.Topic.ValueSeparatorOptionType.semicolon;
+                    contractTopic.ValueSeparatorOption = IPC.Contracts.Topic.ValueSeparatorOptionType.Semicolon;
                     break;
                 case "tab":
-                    contractTopic.ValueSeparatorOption = IPC.Contracts.Topic.ValueSeparatorOptionType.tab;
+                    contractTopic.ValueSeparatorOption = IPC.Contracts.Topic.ValueSeparatorOptionType.Tab;
                     break;
                 case "commaWithIndicator":
-                    contractTopic.ValueSeparatorOption = IPC.Contracts.Topic.ValueSeparatorOptionType.commaWithIndicator;
+                    contractTopic.ValueSeparatorOption = IPC.Contracts.Topic.ValueSeparatorOptionType.CommaWithIndicator;
                     break;
                 case "semicolonWithIndicator":
-                    contractTopic.ValueSeparatorOption = IPC.Contracts.Topic.ValueSeparatorOptionType.semicolonWithIndicator;
+                    contractTopic.ValueSeparatorOption = IPC.Contracts.Topic.ValueSeparatorOptionType.SemicolonWithIndicator;
                     break;
                 default:
                     throw new System.Exception("Invalid topic value separator option value.");
@@ -71,13 +71,13 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
             switch (m.BeginNewFileOption)
             {
                 case "everyHour":
-                    contractTopic.BeginNewFileOption = IPC.Contracts.Topic.BeginNewFileOptionType.everyHour;
+                    contractTopic.BeginNewFileOption = IPC.Contracts.Topic.BeginNewFileOptionType.EveryHour;
                     break;
                 case "everyDay":
-                    contractTopic.BeginNewFileOption = IPC.Contracts.Topic.BeginNewFileOptionType.everyDay;
+                    contractTopic.BeginNewFileOption = IPC.Contracts.Topic.BeginNewFileOptionType.EveryDay;
                     break;
                 case "never":
-                    contractTopic.BeginNewFileOption = IPC.Contracts.Topic.BeginNewFileOptionType.never;
+                    contractTopic.BeginNewFileOption = IPC.Contracts.Topic.BeginNewFileOptionType.Never;
                     break;
                 default:
                     throw new System.Exception("Invalid topic begin new file option value.");
@@ -86,13 +86,13 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
             switch (m.WriteUncertainValueOption)
             {
                 case "writeValue":
-                    contractTopic.WriteUncertainValueOption = IPC.Contracts.Topic.WriteValueOptionType.writeValue;
+                    contractTopic.WriteUncertainValueOption = IPC.Contracts.Topic.WriteValueOptionType.WriteValue;
                     break;
                 case "writeNull":
-                    contractTopic.WriteUncertainValueOption = IPC.Contracts.Topic.WriteValueOptionType.writeNull;
+                    contractTopic.WriteUncertainValueOption = IPC.Contracts.Topic.WriteValueOptionType.WriteNull;
                     break;
                 case "ignore":
-                    contractTopic.WriteUncertainValueOption = IPC.Contracts.Topic.WriteValueOptionType.ignore;
+                    contractTopic.WriteUncertainValueOption = IPC.Contracts.Topic.WriteValueOptionType.Ignore;
                     break;
                 default:
                     throw new System.Exception("Invalid topic uncertain value write option value.");
@@ -103,10 +103,10 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
             switch (m.WriteBadValueOption)
             {
                 case "writeNull":
-                    contractTopic.WriteBadValueOption = IPC.Contracts.Topic.WriteValueOptionType.writeNull;
+                    contractTopic.WriteBadValueOption = IPC.Contracts.Topic.WriteValueOptionType.WriteNull;
                     break;
                 case "ignore":
-                    contractTopic.WriteBadValueOption = IPC.Contracts.Topic.WriteValueOptionType.ignore;
+                    contractTopic.WriteBadValueOption = IPC.Contracts.Topic.WriteValueOptionType.Ignore;
                     break;
                 default:
                     throw new System.Exception("Invalid topic bad value write option value.");
@@ -168,13 +168,13 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
 
             switch (t.TextEncoding)
             {
-                case IPC.Contracts.Topic.TextEncodingType.ascii:
+                case IPC.Contracts.Topic.TextEncodingType.Ascii:
                     modelTopic.TextEncoding = "ascii";
                     break;
-                case IPC.Contracts.Topic.TextEncodingType.utf8:
+                case IPC.Contracts.Topic.TextEncodingType.Utf8:
                     modelTopic.TextEncoding = "utf8";
                     break;
-                case IPC.Contracts.Topic.TextEncodingType.utf16:
+                case IPC.Contracts.Topic.TextEncodingType.Utf16:
                     modelTopic.TextEncoding = "utf16";
                     break;
                 default:
@@ -183,19 +183,19 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
 
             switch (t.ValueSeparatorOption)
             {
-                case IPC.Contracts.Topic.ValueSeparatorOptionType.comma:
+                case IPC.Contracts.Topic.ValueSeparatorOptionType.Comma:
                     modelTopic.ValueSeparatorOption = "comma";
                     break;
-                case IPC.Contracts.Topic.ValueSeparatorOptionType.semicolon:
+                case IPC.Contracts.Topic.ValueSeparatorOptionType.Semicolon:
                     modelTopic.ValueSeparatorOption = "semicolon";
                     break;
-                case IPC.Contracts.Topic.ValueSeparatorOptionType.tab:
+                case IPC.Contracts.Topic.ValueSeparatorOptionType.Tab:
                     modelTopic.ValueSeparatorOption = "tab";
                     break;
-                case IPC.Contracts.Topic.ValueSeparatorOptionType.commaWithIndicator:
+                case IPC.Contracts.Topic.ValueSeparatorOptionType.CommaWithIndicator:
                     modelTopic.ValueSeparatorOption = "commaWithIndicator";
                     break;
-                case IPC.Contracts.Topic.ValueSeparatorOptionType.semicolonWithIndicator:
+                case IPC.Contracts.Topic.ValueSeparatorOptionType.SemicolonWithIndicator:
                     modelTopic.ValueSeparatorOption = "semicolonWithIndicator";
                     break;
                 default:
@@ -204,13 +204,13 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
 
             switch (t.BeginNewFileOption)
             {
-                case IPC.Contracts.Topic.BeginNewFileOptionType.everyHour:
+                case IPC.Contracts.Topic.BeginNewFileOptionType.EveryHour:
                     modelTopic.BeginNewFileOption = "everyHour";
                     break;
-                case IPC.Contracts.Topic.BeginNewFileOptionType.everyDay:
+                case IPC.Contracts.Topic.BeginNewFileOptionType.EveryDay:
                     modelTopic.BeginNewFileOption = "everyDay";
                     break;
-                case IPC.Contracts.Topic.BeginNewFileOptionType.never:
+                case IPC.Contracts.Topic.BeginNewFileOptionType.Never:
                     modelTopic.BeginNewFileOption = "never";
                     break;
                 default:
@@ -219,13 +219,13 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
 
             switch (t.WriteUncertainValueOption)
             {
-                case IPC.Contracts.Topic.WriteValueOptionType.writeValue:
+                case IPC.Contracts.Topic.WriteValueOptionType.WriteValue:
                     modelTopic.WriteUncertainValueOption = "writeValue";
                     break;
-                case IPC.Contracts.Topic.WriteValueOptionType.writeNull:
+                case IPC.Contracts.Topic.WriteValueOptionType.WriteNull:
                     modelTopic.WriteUncertainValueOption = "writeNull";
                     break;
-                case IPC.Contracts.Topic.WriteValueOptionType.ignore:
+                case IPC.Contracts.Topic.WriteValueOptionType.Ignore:
                     modelTopic.WriteUncertainValueOption = "ignore";
                     break;
                 default:
@@ -236,10 +236,10 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
             // and any other value throws.
             switch (t.WriteBadValueOption)
             {
-                case IPC.Contracts.Topic.WriteValueOptionType.ignore:
+                case IPC.Contracts.Topic.WriteValueOptionType.Ignore:
                     modelTopic.WriteBadValueOption = "ignore";
                     break;
-                case IPC.Contracts.Topic.WriteValueOptionType.writeNull:
+                case IPC.Contracts.Topic.WriteValueOptionType.WriteNull:
                     modelTopic.WriteBadValueOption = "writeNull";
                     break;
                 default:
