@@ -76,7 +76,9 @@ namespace Alrenex.Talvivex.Common.Telemetry
                     TracerProvider = Sdk.CreateTracerProviderBuilder()
                         .AddOtlpExporter(opt =>
                         {
-                            opt.Endpoint = settings.EndpointUrl;
+                            // With HttpProtobuf an endpoint set in code is used as is, so the traces path is
+                            // added to it, as the log sink adds /v1/logs to the same endpoint.
+                            opt.Endpoint = settings.ExportProtocol == OtelExportProtocolType.HttpProtobuf ? new Uri(settings.EndpointUrl.AbsoluteUri.TrimEnd('/') + "/v1/traces") : settings.EndpointUrl;
                             opt.Protocol = ConvertExportProtocol(settings.ExportProtocol);
                             opt.Headers = AuthenticationHeaders;
                         })

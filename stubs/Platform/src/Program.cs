@@ -9,8 +9,13 @@
 //                                            begin a receive on a topic generated from template <topicId> with the
 //                                            tags, write one transaction per row, end the receive. A value ending
 //                                            in '?' is sent as uncertain, in '!' as bad; numbers go as doubles.
+//                                            A specific topic (a SOAP method) is used itself: the row values go to
+//                                            the tags named, its output tags are added, and the values that come
+//                                            back with the acknowledgement are shown.
 //   download <file> [--format=2]             download the project (binary, or the JSON of format "2")
 //   upload <file> [--format=2] [--replace]   upload a project file written by download (or a format "2" JSON file)
+//   status, telemetry                        see Status.cs
+//   uac, user                                see UserStore.cs
 // DataFolder comes from --datafolder or from appsettings.json beside this program.
 using System;
 using System.Collections.Generic;
@@ -93,6 +98,12 @@ namespace Alrenex.Talvivex.Stubs.Platform
 				case "download":
 				case "upload":
 					return await Project(channels, serviceId, words[0], words.ElementAtOrDefault(1), options);
+				case "status":
+				case "telemetry":
+					return await Status.Run(words[0], endpoints, channels, connector, serviceId, options);
+				case "uac":
+				case "user":
+					return await UserStore.Run(words, options);
 				default:
 					Console.Error.WriteLine($"Unknown command {words[0]}");
 					return 2;
@@ -107,11 +118,16 @@ namespace Alrenex.Talvivex.Stubs.Platform
 		static async Task<int> Write(ClientChannelFactory channels, Guid serviceId, int templateId, ILookup<string, string> options)
 		{
 			var tags = options["tags"].FirstOrDefault()?.Split(',') ?? new string[0];
-			var topic = new DataTopic
-			{
-				Id = 1, Name = options["name"].FirstOrDefault() ?? $"Task{templateId}", Generics = DataTopic.GenericsType.Generic, GeneratorTopicId = templateId,
-				DataPoints = tags.Select((t, i) => new DataPoint { Id = i + 1, Name = t }).ToList()
-			};
+			var topic = (await Terminal(channels, serviceId).GetTagsAsync(new List<int> { templateId }).WaitAsync(Timeout))?.DataTopics?.FirstOrDefault();
+			if (topic?.Generics == DataTopic.GenericsType.None)
+				topic.DataPoints = tags.Select(t => topic.DataPoints.Single(p => p.Name == t))
+					.Concat(topic.DataPoints.Where(p => p.Direction == DataPoint.DirectionType.Output && !tags.Contains(p.Name))).ToList();
+			else
+				topic = new DataTopic
+				{
+					Id = 1, Name = options["name"].FirstOrDefault() ?? $"Task{templateId}", Generics = DataTopic.GenericsType.Generic, GeneratorTopicId = templateId,
+					DataPoints = tags.Select((t, i) => new DataPoint { Id = i + 1, Name = t }).ToList()
+				};
 			var client = new SinkClient();
 			var sink = new DataSinkRpc("Platform sink", serviceId, IPAddress.Loopback, channels, client, new NullLogger());
 			sink.Start();
@@ -131,10 +147,10 @@ namespace Alrenex.Talvivex.Stubs.Platform
 				foreach (var row in options["row"])
 				{
 					var now = DateTime.UtcNow;
-					var values = row.Split(',').Select((v, i) => Value(sinkIds[i + 1], v, now)).ToList();
+					var values = row.Split(',').Select((v, i) => Value(sinkIds[topic.DataPoints[i].Id], v, now)).ToList();
 					sink.OnDataChange(clientId, ++transactionId, now, values);
-					var code = await client.Acks.Reader.ReadAsync().AsTask().WaitAsync(Timeout);
-					Console.WriteLine($"row {transactionId}: {row} -> {code}");
+					var (code, returned) = await client.Acks.Reader.ReadAsync().AsTask().WaitAsync(Timeout);
+					Console.WriteLine($"row {transactionId}: {row} -> {code}{string.Concat((returned ?? new List<DataValue>()).Select(v => $" {topic.DataPoints.Single(p => sinkIds[p.Id] == v.valueId).Name}={v.GetDecodedValue()}"))}");
 				}
 				sink.EndReceive(clientId, new List<int> { topic.Id });
 				// EndReceive is one-way; give it time to leave before the channel closes.
@@ -214,14 +230,14 @@ namespace Alrenex.Talvivex.Stubs.Platform
 		/// </summary>
 		class SinkClient : IDataSinkClient
 		{
-			public readonly System.Threading.Channels.Channel<int> Acks = System.Threading.Channels.Channel.CreateUnbounded<int>();
+			public readonly System.Threading.Channels.Channel<(int, List<DataValue>)> Acks = System.Threading.Channels.Channel.CreateUnbounded<(int, List<DataValue>)>();
 
 			public void OnChannelConnected(IChannel channel) { }
 			public void OnChannelDisconnected(IChannel channel) { }
 			public void KeepAlive() { }
-			public Task AckWriteTransaction(uint transactionId, int resultCode) => Acks.Writer.WriteAsync(resultCode).AsTask();
-			public Task AckWriteTransactionWithValues(uint transactionId, int resultCode, List<DataValue> returnValues) => Acks.Writer.WriteAsync(resultCode).AsTask();
-			public Task NackWriteTransaction(uint transactionId, int resultCode) => Acks.Writer.WriteAsync(resultCode).AsTask();
+			public Task AckWriteTransaction(uint transactionId, int resultCode) => Acks.Writer.WriteAsync((resultCode, null)).AsTask();
+			public Task AckWriteTransactionWithValues(uint transactionId, int resultCode, List<DataValue> returnValues) => Acks.Writer.WriteAsync((resultCode, returnValues)).AsTask();
+			public Task NackWriteTransaction(uint transactionId, int resultCode) => Acks.Writer.WriteAsync((resultCode, null)).AsTask();
 		}
 	}
 }
