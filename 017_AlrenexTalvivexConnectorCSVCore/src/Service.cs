@@ -101,7 +101,6 @@ public class Service : IActivityFactory
 		_jobService = new JobService(false);
 
 		_statusProviderService = new StatusProviderService(_serviceIds.ConnectorStatusServiceId, _serviceIds.ConnectorStatusServiceName, false, 0, _serviceEndpoints, _logger, _telemetry.MainLoggerCallback);
-		new StatusProviderDispatch(_statusProviderService);
 
 		var topicService = new TopicService(unitOfWorkFactory, _serviceIds.ModuleName, _logger);
 		var settingsService = new SettingsService(csvConfiguration.CsvDataFolder, _logger);
@@ -173,14 +172,11 @@ public class Service : IActivityFactory
 		if(!_serviceSettings.LaunchApi)
 			return;
 
-		var path = Environment.ProcessPath!;
-		// Started as "dotnet X.Service.dll" the process is dotnet; the apphost beside the dll is
-		// then taken as the executable.
-		if(Path.GetFileNameWithoutExtension(path) == "dotnet")
-			path = Path.ChangeExtension(Assembly.GetEntryAssembly()!.Location, OperatingSystem.IsWindows() ? ".exe" : null);
-		// X.Service.exe becomes X.Api.Service.exe (X.Service becomes X.Api.Service), looked up in
-		// a sibling "api" folder one level up.
-		var name = Path.GetFileName(path).Replace(".Service", ".Api.Service");
+		// The entry assembly (X.Service.dll) names this executable, also when started as "dotnet X.dll".
+		var path = Path.ChangeExtension(Assembly.GetEntryAssembly()!.Location, ".exe");
+		// X.Service.exe becomes X.Api.Service.exe (X.Api.Service off Windows, where the apphost has
+		// no extension), looked up in a sibling "api" folder one level up.
+		var name = Path.GetFileName(path).Replace(".Service.exe", OperatingSystem.IsWindows() ? ".Api.Service.exe" : ".Api.Service");
 		var apiPath = Path.Combine(Path.GetDirectoryName(path)!, "..", "api", name);
 
 		try

@@ -33,6 +33,8 @@ using Alrenex.Talvivex.Common.IPC.Contracts;
 using Alrenex.Talvivex.Common.IPC.Contracts.Helpers;
 using Alrenex.Talvivex.Common.IPC.Contracts.ProjectRequests;
 using Alrenex.Talvivex.Common.Logging;
+using Alrenex.Talvivex.Connector.CSV.IPC.Contracts;
+using Alrenex.Talvivex.Connector.SOAP.IPC.Contracts;
 
 namespace Alrenex.Talvivex.Stubs.Platform
 {
@@ -40,11 +42,11 @@ namespace Alrenex.Talvivex.Stubs.Platform
 	{
 		static readonly Dictionary<string, Guid> Connectors = new Dictionary<string, Guid>
 		{
-			["csv"] = new Guid("e26809a3-492c-4b3b-89a2-a8b2a6506d49"),
-			["soap"] = new Guid("f3136a48-8fcc-4616-8d7d-66e59f9f96d4"),
+			["csv"] = CommonCSV64.ConnectorServiceId,
+			["soap"] = CommonSOAP64.ConnectorServiceId,
 		};
 
-		static readonly TimeSpan Timeout = TimeSpan.FromSeconds(20);
+		internal static readonly TimeSpan Timeout = TimeSpan.FromSeconds(20);
 
 		// The IPC channels run on foreground threads, so the program exits explicitly.
 		static async Task Main(string[] args)

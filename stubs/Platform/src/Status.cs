@@ -17,6 +17,8 @@ using Alrenex.Talvivex.Common.IPC.Contracts.DataTerminalRequests;
 using Alrenex.Talvivex.Common.IPC.Contracts.StatusProviderRequests;
 using Alrenex.Talvivex.Common.IPC.Server;
 using Alrenex.Talvivex.Common.Logging;
+using Alrenex.Talvivex.Connector.CSV.IPC.Contracts;
+using Alrenex.Talvivex.Connector.SOAP.IPC.Contracts;
 
 namespace Alrenex.Talvivex.Stubs.Platform
 {
@@ -24,11 +26,11 @@ namespace Alrenex.Talvivex.Stubs.Platform
 	{
 		static readonly Dictionary<string, Guid> StatusServices = new Dictionary<string, Guid>
 		{
-			["csv"] = new Guid("64c90029-cbc2-4172-bed6-3c389017e31a"),
-			["soap"] = new Guid("0e130e38-a579-45f9-b6d0-d26825a5b4dd"),
+			["csv"] = CommonCSV64.ConnectorStatusServiceId,
+			["soap"] = CommonSOAP64.ConnectorStatusServiceId,
 		};
 
-		static readonly TimeSpan Timeout = TimeSpan.FromSeconds(20);
+		static readonly TimeSpan Timeout = Program.Timeout;
 
 		public static async Task<int> Run(string command, ServiceEndpoints endpoints, ClientChannelFactory channels, string connector, Guid serviceId, ILookup<string, string> options)
 		{
