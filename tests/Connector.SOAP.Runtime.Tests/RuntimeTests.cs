@@ -1,77 +1,42 @@
-using System.Diagnostics;
 using System.Net;
-using System.Net.Sockets;
 using Alrenex.Talvivex.Common.IPC;
 using Alrenex.Talvivex.Common.IPC.Client;
 using Alrenex.Talvivex.Common.IPC.Contracts;
 using Alrenex.Talvivex.Common.Logging;
-using Alrenex.Talvivex.Common.ServiceHost;
 using Alrenex.Talvivex.Connector.SOAP.IPC.Client;
 using Alrenex.Talvivex.Connector.SOAP.IPC.Contracts;
-using Alrenex.Talvivex.Win.ChildProcess;
 using Xunit;
 using Auth = Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.WebService.AuthenticationType;
 
 namespace Connector.SOAP.Runtime.Tests;
 
-// The SOAP stand-in, a copy of the built runtime (out/soap/runtime) run under mono through JobService as the
-// service launches it, and the SOAP service (028) in this process, all on a temporary data folder.
+// The SOAP stand-in, the built runtime under mono and the SOAP service (SoapStack), on a temporary data folder.
 public sealed class RuntimeFixture : IDisposable
 {
     public readonly string Url;
     public readonly WebServicesRpc WebServices;
     public readonly string DataFolder;
-    readonly Process _stub;
-    readonly JobService _jobs = new(false);
-    readonly Alrenex.Talvivex.Connector.SOAP.Core.Service _service;
+    readonly SoapStack _stack;
     readonly ClientTcpStream _channel;
 
     public RuntimeFixture()
     {
         var root = Directory.CreateTempSubdirectory("talvivex-soap-runtime").FullName;
         var data = Path.Combine(root, "data");
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-        listener.Stop();
-        _stub = Process.Start("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Alrenex.Talvivex.Stubs.SoapServer.dll")}\" --port {new Uri(Url).Port}");
-
-        // The runtime reads its data folder from its exe.config: run a copy that points at ours.
-        var runtime = Directory.CreateDirectory(Path.Combine(root, "runtime")).FullName;
-        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "../../../../../out/soap/runtime")))
-            File.Copy(file, Path.Combine(runtime, Path.GetFileName(file)));
-        var exe = Path.Combine(runtime, "Alrenex.Talvivex.Connector.SOAP.Runtime.exe");
-        File.WriteAllText(exe + ".config", File.ReadAllText(exe + ".config").Replace("/tmp/talvivex/data", data));
-
         File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "appsettings.json"),
             $"{{\"Vendor\":\"Alrenex\",\"Product\":\"Talvivex\",\"LaunchAPI\":\"false\",\"DataFolder\":\"{data}\",\"SecretFolder\":\"{Path.Combine(root, "secret")}\"}}");
-        var settings = new ServiceSettings(null, CommonSOAP64.ModuleName, CommonSOAP64.ShortModuleName, CommonSOAP64.DefaultPodServicePort, CommonSOAP64.DefaultPodStatusServicePort, false);
-        _service = new Alrenex.Talvivex.Connector.SOAP.Core.Service(new Alrenex.Talvivex.Common.DataProtection.SecureStore(settings.SecretFolder, settings.ModuleParentFolder, settings.ModuleName, "tests"), settings);
-        _service.Initialize();
-        // After Initialize, which clears a stale runtime endpoint, as the service's own Start launches it.
-        Assert.NotEqual(IntPtr.Zero, _jobs.CreateProcess(exe, null, null, null));
-        var endpoint = Path.Combine(data, "core", "services", CommonSOAP64.ConnectorRuntimeServiceId + ".ep");
-        for (var i = 0; i < 150 && !(File.Exists(endpoint) && StubListens()); i++)
-            Thread.Sleep(200);
-        _service.Start();
+        _stack = new SoapStack(root, data);
+        Url = _stack.StubUrl;
         _channel = new ClientTcpStream(0, "tests", CommonSOAP64.ConnectorServiceId, null, new ServiceEndpoints(data, new NullLogger()), new NullLogger(), 60000);
         _channel.Start();
         WebServices = new WebServicesRpc(_channel);
         DataFolder = data;
     }
 
-    bool StubListens()
-    {
-        try { using var client = new TcpClient("127.0.0.1", new Uri(Url).Port); return true; }
-        catch (SocketException) { return false; }
-    }
-
     public void Dispose()
     {
         _channel.Stop();
-        _service.Stop();
-        _jobs.Shutdown();
-        _stub.Kill();
+        _stack.Dispose();
     }
 }
 

@@ -1,17 +1,14 @@
-using System.Diagnostics;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
 using Alrenex.Talvivex.Common.Identity;
 using Alrenex.Talvivex.Common.IPC;
 using Alrenex.Talvivex.Common.Logging;
-using Alrenex.Talvivex.Common.ServiceHost;
 using Alrenex.Talvivex.Connector.SOAP.IPC.Contracts;
 using Alrenex.Talvivex.Connector.SOAP.WebApi;
-using Alrenex.Talvivex.Win.ChildProcess;
+using Connector.SOAP.Runtime.Tests;
 using Xunit;
 
 namespace Connector.SOAP.WebApi.Tests;
@@ -23,26 +20,13 @@ public sealed class WebApiFixture : IDisposable
     public readonly string StubUrl;
     public readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(90) };
     public readonly IIdentityService Identity;
-    readonly Process _stub;
-    readonly JobService _jobs = new(false);
-    readonly Alrenex.Talvivex.Connector.SOAP.Core.Service _service;
+    readonly SoapStack _stack;
     readonly string _root;
 
     public WebApiFixture()
     {
         var root = _root = Directory.CreateTempSubdirectory("talvivex-soap-webapi").FullName;
         var (data, secret) = (Path.Combine(root, "data"), Path.Combine(root, "secret"));
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        StubUrl = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-        listener.Stop();
-        _stub = Process.Start("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Alrenex.Talvivex.Stubs.SoapServer.dll")}\" --port {new Uri(StubUrl).Port}");
-
-        var runtime = Directory.CreateDirectory(Path.Combine(root, "runtime")).FullName;
-        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "../../../../../out/soap/runtime")))
-            File.Copy(file, Path.Combine(runtime, Path.GetFileName(file)));
-        var exe = Path.Combine(runtime, "Alrenex.Talvivex.Connector.SOAP.Runtime.exe");
-        File.WriteAllText(exe + ".config", File.ReadAllText(exe + ".config").Replace("/tmp/talvivex/data", data));
 
         // ServiceSettings and HostSettings both read appsettings.json beside their assemblies (here);
         // the API serves its admin pages from "static" beside it.
@@ -52,30 +36,20 @@ public sealed class WebApiFixture : IDisposable
         // The platform creates the user store that the API opens read-only.
         Identity = IdentityService.Create(secret, Directory.CreateDirectory(Path.Combine(secret, "Core", "uac")).FullName, false);
 
-        var settings = new ServiceSettings(null, CommonSOAP64.ModuleName, CommonSOAP64.ShortModuleName, CommonSOAP64.DefaultPodServicePort, CommonSOAP64.DefaultPodStatusServicePort, false);
-        _service = new Alrenex.Talvivex.Connector.SOAP.Core.Service(new Alrenex.Talvivex.Common.DataProtection.SecureStore(settings.SecretFolder, settings.ModuleParentFolder, settings.ModuleName, "tests"), settings);
-        _service.Initialize();
-        Assert.NotEqual(IntPtr.Zero, _jobs.CreateProcess(exe, null, null, null));
+        _stack = new SoapStack(root, data);
+        StubUrl = _stack.StubUrl;
         var endpoints = new ServiceEndpoints(data, new NullLogger());
-        for (var i = 0; i < 150 && endpoints.GetPort(CommonSOAP64.ConnectorRuntimeServiceId) == 0; i++)
-            Thread.Sleep(200);
-        _service.Start();
 
         new Thread(() => new ApiHost().Run(Array.Empty<string>())) { IsBackground = true }.Start();
         string api = null;
         for (var i = 0; i < 150 && (api = endpoints.GetApiServiceUrl(CommonSOAP64.ConnectorWebServiceId)) == null; i++)
             Thread.Sleep(200);
         Http.BaseAddress = new Uri(api + "/api/v2/");
-        for (var i = 0; i < 150; i++)
-            try { using var client = new TcpClient("127.0.0.1", new Uri(StubUrl).Port); break; }
-            catch (SocketException) { Thread.Sleep(200); }
     }
 
     public void Dispose()
     {
-        _service.Stop();
-        _jobs.Shutdown();
-        _stub.Kill();
+        _stack.Dispose();
         try { Directory.Delete(_root, true); } catch (IOException) { }
     }
 }
