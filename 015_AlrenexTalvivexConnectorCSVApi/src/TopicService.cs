@@ -325,8 +325,10 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
         {
             using (var unitOfWork = _unitOfWorkFactory.Create())
             {
-                var topics = new List<Persistence.Interfaces.DTO.Topic>();
-                foreach (var topicId in topicIds)
+                var topics = topicIds is null || topicIds.Length == 0
+                    ? await unitOfWork.TopicRepository.GetAllAsync().ConfigureAwait(false)
+                    : new List<Persistence.Interfaces.DTO.Topic>();
+                foreach (var topicId in topicIds ?? [])
                 {
                     var topic = await unitOfWork.TopicRepository.GetByIdAsync(topicId).ConfigureAwait(false);
                     if (topic is null)

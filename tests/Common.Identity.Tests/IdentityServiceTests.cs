@@ -1,4 +1,8 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
 using Alrenex.Talvivex.Common.Identity;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -33,6 +37,59 @@ public class IdentityServiceTests
         }
         finally
         {
+            SqliteConnection.ClearAllPools();
+            Directory.Delete(root, true);
+        }
+    }
+
+    [Fact]
+    public async Task BearerTokenFromTheSignInServiceSignsInTheOauthUserOfItsEmailAndAudience()
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}";
+        probe.Stop();
+        var stub = Process.Start("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Alrenex.Talvivex.Stubs.SoapServer.dll")}\" --port {new Uri(url).Port}");
+        using var http = new HttpClient();
+        async Task<string> Token(string email)
+        {
+            for (var i = 0; ; i++)
+            {
+                try
+                {
+                    var response = await http.PostAsync(url + "/token", new FormUrlEncodedContent(new Dictionary<string, string>
+                        { ["grant_type"] = "password", ["username"] = email, ["password"] = "password", ["client_id"] = "client", ["client_secret"] = "secret" }));
+                    return "Bearer " + JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("access_token").GetString();
+                }
+                catch (HttpRequestException) when (i < 100) { await Task.Delay(200); }
+            }
+        }
+        try
+        {
+            var secret = Path.Combine(root, "secret");
+            var uac = Directory.CreateDirectory(Path.Combine(root, "uac")).FullName;
+            var platform = IdentityService.Create(secret, uac, false);
+            await platform.CreateUser(new User("ann@example.com", "", User.UserRoleOperator, User.ProviderType.OAuth));
+            var settings = new OauthSettings { IsEnabled = true, Preference = OAuthPreferenceType.Preferred, IssuerUrl = url, JwksUrl = url + "/jwks", ClientId = "client" };
+            await platform.UpdateOauthSettings(settings);
+            SqliteConnection.ClearAllPools();
+
+            var webApi = IdentityService.Create(secret, uac, true);
+            var user = await webApi.AuthenticateAsync(await Token("ann@example.com"));
+            Assert.Equal(("ann@example.com", "Operator", User.ProviderType.OAuth), (user.Name, user.Role, user.Provider));
+            var unknown = await Token("bob@example.com");
+            await Assert.ThrowsAnyAsync<Exception>(() => webApi.AuthenticateAsync(unknown));
+
+            settings.ClientId = "another-client";
+            await platform.UpdateOauthSettings(settings);
+            SqliteConnection.ClearAllPools();
+            var token = await Token("ann@example.com");
+            await Assert.ThrowsAnyAsync<Exception>(() => IdentityService.Create(secret, uac, true).AuthenticateAsync(token));
+        }
+        finally
+        {
+            stub.Kill();
             SqliteConnection.ClearAllPools();
             Directory.Delete(root, true);
         }

@@ -86,7 +86,7 @@ public class StatusTelemetryTests : IClassFixture<ServicesFixture>
         while (!(await receiver.Messages.Reader.ReadAsync().AsTask().WaitAsync(Timeout)).Contains(text)) { }
     }
 
-    [Theory] // J16
+    [Theory]
     [InlineData("csv")]
     [InlineData("soap")]
     public async Task StatusServiceStreamsLogBacklogThenNewMessages(string connector)
@@ -117,7 +117,7 @@ public class StatusTelemetryTests : IClassFixture<ServicesFixture>
         }
     }
 
-    [Theory] // J17
+    [Theory]
     [InlineData("csv")]
     [InlineData("soap")]
     public async Task AppliedTelemetrySettingsAreStoredAndExportOverOtlpUntilSwitchedOff(string connector)

@@ -81,7 +81,7 @@ public class CsvServiceTests : IClassFixture<CsvServiceFixture>
         public Task NackWriteTransaction(uint transactionId, int resultCode) => AckWriteTransaction(transactionId, resultCode);
     }
 
-    [Fact] // J5
+    [Fact]
     public async Task Data_terminal_lists_templates_as_generic_topics_and_validates_them()
     {
         var template = await AddTemplate("J5");
@@ -95,7 +95,7 @@ public class CsvServiceTests : IClassFixture<CsvServiceFixture>
         Assert.Equal(1, validation.ErrorCount);
     }
 
-    [Fact] // J6
+    [Fact]
     public async Task Data_sink_writes_received_rows_into_the_templates_folder()
     {
         var template = await AddTemplate("J6");
@@ -118,7 +118,7 @@ public class CsvServiceTests : IClassFixture<CsvServiceFixture>
         Assert.Equal(new[] { "A,A Status,B,B Status", "1.5,0x00000000,\"x,y\",0x40000000", ",0x80000000,\"x,y\",0x40000000" }, File.ReadAllLines(file));
     }
 
-    [Fact] // J7
+    [Fact]
     public async Task Project_download_and_upload_restore_the_topics()
     {
         var template = await AddTemplate("J7");

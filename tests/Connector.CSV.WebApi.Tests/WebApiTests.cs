@@ -89,7 +89,7 @@ public class WebApiTests : IClassFixture<WebApiFixture>
         WriteUncertainValueOption = "writeValue", WriteBadValueOption = "writeNull"
     };
 
-    [Fact] // J1
+    [Fact]
     public async Task Topics_are_added_read_updated_cloned_and_deleted()
     {
         var a = await Send<Topic>(HttpMethod.Post, "topics", NewTopic("J1", "utf8", "comma"));
@@ -109,7 +109,7 @@ public class WebApiTests : IClassFixture<WebApiFixture>
         Assert.DoesNotContain(list, t => t.Id == clone.Id);
     }
 
-    [Fact] // J2
+    [Fact]
     public async Task Exported_topics_import_as_copies_or_update_the_filtered_topic()
     {
         var topic = await Send<Topic>(HttpMethod.Post, "topics", NewTopic("J2", "utf8", "tab"));
@@ -119,16 +119,18 @@ public class WebApiTests : IClassFixture<WebApiFixture>
         Assert.Equal(("J2 Copy", "tab"), (copies.Single().Name, copies.Single().ValueSeparatorOption));
         var updated = await Send<List<Topic>>(HttpMethod.Post, "topics/import", new ImportJsonParams { Json = json.Replace("\"Tab\"", "\"Comma\""), ItemFilterIds = new List<int> { topic.Id } });
         Assert.Equal((topic.Id, "comma"), (updated.Single().Id, updated.Single().ValueSeparatorOption));
+        var all = await Send<string>(HttpMethod.Post, "topics/export", Array.Empty<int>());
+        Assert.All(await Send<List<Topic>>(HttpMethod.Get, "topics"), t => Assert.Contains($"\"{t.Name}\"", all));
     }
 
-    [Fact] // J3
+    [Fact]
     public async Task Settings_name_the_csv_data_folder()
     {
         var settings = await Send<Settings>(HttpMethod.Get, "settings");
         Assert.Equal(Path.Combine(_fx.DataFolder, "modules", CommonCSV64.ModuleName, "data"), settings.DataRootFolder);
     }
 
-    [Fact] // J4
+    [Fact]
     public async Task Storage_lists_folders_and_files_and_reads_a_file()
     {
         var folder = Directory.CreateDirectory(Path.Combine(_fx.DataFolder, "modules", CommonCSV64.ModuleName, "data", "J4")).FullName;
@@ -148,7 +150,7 @@ public class WebApiTests : IClassFixture<WebApiFixture>
         return (await _http.SendAsync(request)).StatusCode;
     }
 
-    [Fact] // J15
+    [Fact]
     public async Task Sign_in_is_open_without_user_access_control_and_needs_an_admin_or_architect_with_it()
     {
         Assert.Equal(HttpStatusCode.OK, await Status(null, null));

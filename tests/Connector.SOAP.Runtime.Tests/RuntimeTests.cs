@@ -70,7 +70,7 @@ public class RuntimeTests : IClassFixture<RuntimeFixture>
 
     static string Outputs(MethodCallResult result) => string.Join(" ", result.OutputValues.Select(v => $"{v.PropertyName}={v.Value}"));
 
-    [Fact] // J9 and the flattening rule: complex inputs become arg.Type.Prop, complex results .Type.Prop, plus a virtual Trigger
+    [Fact] // the flattening rule: complex inputs become arg.Type.Prop, complex results .Type.Prop, plus a virtual Trigger
     public async Task Wsdl_parse_returns_services_methods_and_flattened_params()
     {
         var ws = (await Parse("/")).WebServices.Single();
@@ -89,7 +89,7 @@ public class RuntimeTests : IClassFixture<RuntimeFixture>
         Assert.NotEqual(0, result.ResultCode);
     }
 
-    [Fact] // J10 and the conversion rule: string inputs are converted to the parameter types
+    [Fact] // the conversion rule: string inputs are converted to the parameter types
     public async Task Test_call_converts_inputs_and_returns_outputs()
     {
         var ws = await Add("/", Auth.None);
@@ -99,7 +99,7 @@ public class RuntimeTests : IClassFixture<RuntimeFixture>
         Assert.Equal(-1, (await Call(ws, "Add", null, null, "a=two", "b=3")).ResultCode);
     }
 
-    [Fact] // J10 with Basic (right and wrong password) and OAuth client credentials (token from the stand-in)
+    [Fact] // with Basic (right and wrong password) and OAuth client credentials (token from the stand-in)
     public async Task Test_call_authenticates_with_basic_and_oauth()
     {
         var basic = await Add("/basic/", Auth.Basic);
@@ -120,7 +120,7 @@ public class RuntimeTests : IClassFixture<RuntimeFixture>
         public Task NackWriteTransaction(uint transactionId, int resultCode) => Task.FromResult(Ack.TrySetResult((resultCode, null)));
     }
 
-    [Fact] // J13 with stored Basic credentials: written inputs become a call through a runtime endpoint, the outputs come with the ack
+    [Fact] // with stored Basic credentials: written inputs become a call through a runtime endpoint, the outputs come with the ack
     public async Task Data_sink_calls_the_method_and_acknowledges_with_its_outputs()
     {
         var ws = (await Parse("/basic/")).WebServices.Single();

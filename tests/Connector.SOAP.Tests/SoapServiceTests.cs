@@ -96,7 +96,7 @@ public class SoapServiceTests : IClassFixture<SoapServiceFixture>
 
     DataTerminalRpc Terminal() => new DataTerminalRpc("tests", _fx.Channels, CommonSOAP64.ConnectorServiceId, IPAddress.Loopback, null, new NullLogger());
 
-    [Fact] // J11 and the clone naming rule
+    [Fact] // the clone naming rule
     public async Task Methods_are_listed_added_renamed_cloned_and_removed_over_ipc()
     {
         var ws = await AddCalculator("J11");
@@ -126,7 +126,7 @@ public class SoapServiceTests : IClassFixture<SoapServiceFixture>
         Assert.DoesNotContain(await Timed(_methods.GetMethods()), m => m.WebServiceId == ws.Id);
     }
 
-    [Fact] // J12
+    [Fact]
     public async Task Data_terminal_lists_methods_as_topics_with_tags_and_validates_them()
     {
         var ws = await AddCalculator("J12");
@@ -141,7 +141,7 @@ public class SoapServiceTests : IClassFixture<SoapServiceFixture>
         Assert.Equal(1, validation.ErrorCount);
     }
 
-    [Fact] // J14 and the rule that no project is restored while a receive is active
+    [Fact] // no project is restored while a receive is active
     public async Task Project_download_and_upload_restore_web_services_and_methods()
     {
         var ws = await AddCalculator("J14");

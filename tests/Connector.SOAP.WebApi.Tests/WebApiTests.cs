@@ -91,7 +91,7 @@ public class WebApiTests : IClassFixture<WebApiFixture>
 
     static string[] Names(JsonNode list) => list!.AsArray().Select(n => (string)n!["name"]!).ToArray();
 
-    [Fact] // J9 and J8: parse, add with methods, list, get (secrets masked), update, clone, delete; AcceptAnyCertificate is refused
+    [Fact] // parse, add with methods, list, get (secrets masked), update, clone, delete; AcceptAnyCertificate is refused
     public async Task Web_services_are_parsed_stored_and_managed()
     {
         var (parsed, id) = await AddCalculator("J8");
@@ -111,7 +111,7 @@ public class WebApiTests : IClassFixture<WebApiFixture>
         Assert.Equal(0, (await AddCalculator("Insecure", true)).Id);
     }
 
-    [Fact] // J10: the runtime calls the stand-in with the given inputs and the computed outputs come back
+    [Fact]
     public async Task A_method_is_called_with_inputs_and_returns_outputs()
     {
         var id = (await AddCalculator("J10")).Id;
@@ -122,7 +122,7 @@ public class WebApiTests : IClassFixture<WebApiFixture>
         Assert.Equal(".Rectangle.Width=6 .Rectangle.Height=4", string.Join(" ", result["outputValues"]!.AsArray().Select(v => $"{v!["propertyName"]}={v["value"]}")));
     }
 
-    [Fact] // J11: list, add (named TopicN), get, rename, clone, delete
+    [Fact] // list, add (named TopicN), get, rename, clone, delete
     public async Task Methods_are_listed_added_renamed_cloned_and_deleted()
     {
         var id = (await AddCalculator("J11")).Id;
@@ -139,7 +139,7 @@ public class WebApiTests : IClassFixture<WebApiFixture>
         Assert.Null(await Ok(HttpMethod.Get, $"methods/{copy["id"]}"));
     }
 
-    [Fact] // J15: anonymous Admin while user access control is off; Basic when on, Admin/Architect only
+    [Fact] // anonymous Admin while user access control is off; Basic when on, Admin/Architect only
     public async Task Sign_in_rules_apply_to_every_request()
     {
         Assert.Equal(HttpStatusCode.OK, (await Send(HttpMethod.Get, "methods")).Status);

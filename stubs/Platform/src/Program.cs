@@ -15,7 +15,7 @@
 //   download <file> [--format=2]             download the project (binary, or the JSON of format "2")
 //   upload <file> [--format=2] [--replace]   upload a project file written by download (or a format "2" JSON file)
 //   status, telemetry                        see Status.cs
-//   uac, user                                see UserStore.cs
+//   uac, user, oauth                         see UserStore.cs
 // DataFolder comes from --datafolder or from appsettings.json beside this program.
 using System;
 using System.Collections.Generic;
@@ -105,6 +105,7 @@ namespace Alrenex.Talvivex.Stubs.Platform
 					return await Status.Run(words[0], endpoints, channels, connector, serviceId, options);
 				case "uac":
 				case "user":
+				case "oauth":
 					return await UserStore.Run(words, options);
 				default:
 					Console.Error.WriteLine($"Unknown command {words[0]}");

@@ -4,17 +4,24 @@
 //   /bearer/Calculator.asmx  Bearer token issued by /token
 //   <service>?wsdl           the WSDL (open), its soap:address pointing at the service URL as requested
 //   POST /token              client credentials flow (grant_type=client_credentials, client_id/client_secret in the
-//                            form or as Basic; --client-id, --client-secret) -> {"access_token","token_type","expires_in"}
+//                            form or as Basic; --client-id, --client-secret) -> {"access_token","token_type","expires_in"};
+//                            grant_type=password with username (an e-mail, put in the "email" claim) and password
+//                            (--password) signs a user in. Tokens are RS256 JWTs: iss the base URL, aud the client id.
+//   GET /jwks                the public key of the tokens (made at start) as a JSON Web Key Set
 // Usage: SoapServer [--port 8089] [--user user] [--password password] [--client-id client] [--client-secret secret] [--expires 3600]
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IdentityModel.Tokens.Jwt;
 using System.IO;
 using System.Net;
+using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
+using System.Text.Json;
 using System.Web;
+using Microsoft.IdentityModel.Tokens;
 
 namespace Alrenex.Talvivex.Stubs.SoapServer
 {
@@ -22,6 +29,7 @@ namespace Alrenex.Talvivex.Stubs.SoapServer
 	{
 		static readonly ConcurrentDictionary<string, DateTime> Tokens = new();
 		static Dictionary<string, string> _options;
+		static readonly RsaSecurityKey SigningKey = new(RSA.Create(2048)) { KeyId = Convert.ToHexString(RandomNumberGenerator.GetBytes(8)) };
 
 		static string Option(string name, string fallback) => _options.TryGetValue(name, out var value) ? value : fallback;
 
@@ -35,7 +43,7 @@ namespace Alrenex.Talvivex.Stubs.SoapServer
 			listener.Prefixes.Add($"http://127.0.0.1:{port}/");
 			listener.Prefixes.Add($"http://localhost:{port}/");
 			listener.Start();
-			Console.WriteLine($"SOAP stand-in: http://127.0.0.1:{port}/Calculator.asmx?wsdl (also /basic/..., /bearer/...), token endpoint http://127.0.0.1:{port}/token");
+			Console.WriteLine($"SOAP stand-in: http://127.0.0.1:{port}/Calculator.asmx?wsdl (also /basic/..., /bearer/...), token endpoint http://127.0.0.1:{port}/token, key set http://127.0.0.1:{port}/jwks");
 			while (true)
 			{
 				var context = listener.GetContext();
@@ -55,6 +63,11 @@ namespace Alrenex.Talvivex.Stubs.SoapServer
 				if (path == "/token" && request.HttpMethod == "POST")
 				{
 					Token(request, response, HttpUtility.ParseQueryString(body));
+				}
+				else if (path == "/jwks")
+				{
+					var jwk = JsonWebKeyConverter.ConvertFromRSASecurityKey(SigningKey);
+					Write(response, 200, "application/json", JsonSerializer.Serialize(new { keys = new[] { new { kty = jwk.Kty, use = "sig", alg = SecurityAlgorithms.RsaSha256, kid = jwk.Kid, n = jwk.N, e = jwk.E } } }));
 				}
 				else if (path == "/calculator.asmx" || path == "/basic/calculator.asmx" || path == "/bearer/calculator.asmx")
 				{
@@ -91,14 +104,19 @@ namespace Alrenex.Talvivex.Stubs.SoapServer
 				var pair = Encoding.UTF8.GetString(Convert.FromBase64String(basic.Substring(6))).Split(':', 2);
 				(id, secret) = (Uri.UnescapeDataString(pair[0]), pair.Length > 1 ? Uri.UnescapeDataString(pair[1]) : null);
 			}
-			if (form["grant_type"] != "client_credentials")
+			string grant = form["grant_type"];
+			if (grant != "client_credentials" && grant != "password")
 				Write(response, 400, "application/json", "{\"error\":\"unsupported_grant_type\"}");
 			else if (id != Option("client-id", "client") || secret != Option("client-secret", "secret"))
 				Write(response, 401, "application/json", "{\"error\":\"invalid_client\"}");
+			else if (grant == "password" && (string.IsNullOrEmpty(form["username"]) || form["password"] != Option("password", "password")))
+				Write(response, 400, "application/json", "{\"error\":\"invalid_grant\"}");
 			else
 			{
 				int expires = int.Parse(Option("expires", "3600"));
-				string token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+				var claims = grant == "password" ? new[] { new Claim("email", form["username"]) } : null;
+				string token = new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(request.Url.GetLeftPart(UriPartial.Authority), id, claims,
+					DateTime.UtcNow, DateTime.UtcNow.AddSeconds(expires), new SigningCredentials(SigningKey, SecurityAlgorithms.RsaSha256)));
 				Tokens[token] = DateTime.UtcNow.AddSeconds(expires);
 				Write(response, 200, "application/json", $"{{\"access_token\":\"{token}\",\"token_type\":\"Bearer\",\"expires_in\":{expires}}}");
 			}
