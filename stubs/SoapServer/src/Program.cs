@@ -18,8 +18,8 @@ using System.Net;
 using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading.Tasks;
 using System.Text.Json;
+using System.Threading.Tasks;
 using System.Web;
 using Microsoft.IdentityModel.Tokens;
 
@@ -114,10 +114,11 @@ namespace Alrenex.Talvivex.Stubs.SoapServer
 			else
 			{
 				int expires = int.Parse(Option("expires", "3600"));
+				var now = DateTime.UtcNow;
 				var claims = grant == "password" ? new[] { new Claim("email", form["username"]) } : null;
 				string token = new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(request.Url.GetLeftPart(UriPartial.Authority), id, claims,
-					DateTime.UtcNow, DateTime.UtcNow.AddSeconds(expires), new SigningCredentials(SigningKey, SecurityAlgorithms.RsaSha256)));
-				Tokens[token] = DateTime.UtcNow.AddSeconds(expires);
+					now, now.AddSeconds(expires), new SigningCredentials(SigningKey, SecurityAlgorithms.RsaSha256)));
+				Tokens[token] = now.AddSeconds(expires);
 				Write(response, 200, "application/json", $"{{\"access_token\":\"{token}\",\"token_type\":\"Bearer\",\"expires_in\":{expires}}}");
 			}
 		}
