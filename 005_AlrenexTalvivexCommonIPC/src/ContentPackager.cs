@@ -1,5 +1,8 @@
+using System;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
+using System.Security.Cryptography;
 
 namespace Alrenex.Talvivex.Common.IPC
 {
@@ -40,6 +43,31 @@ namespace Alrenex.Talvivex.Common.IPC
                 return mso.ToArray();
             }
         }
+
+#if NET
+        /// <summary>
+        /// AES-256-CBC under a key derived from the password (PBKDF2 with SHA-256 and a random
+        /// salt); the salt and the IV lead the output. Decrypt with the wrong password throws.
+        /// </summary>
+        public static byte[] Encrypt(byte[] bytes, string password)
+        {
+            byte[] salt = RandomNumberGenerator.GetBytes(16);
+            using (Aes aes = Aes.Create())
+            {
+                aes.Key = Rfc2898DeriveBytes.Pbkdf2(password, salt, 600000, HashAlgorithmName.SHA256, 32);
+                return salt.Concat(aes.IV).Concat(aes.EncryptCbc(bytes, aes.IV)).ToArray();
+            }
+        }
+
+        public static byte[] Decrypt(byte[] bytes, string password)
+        {
+            using (Aes aes = Aes.Create())
+            {
+                aes.Key = Rfc2898DeriveBytes.Pbkdf2(password, bytes.AsSpan(0, 16), 600000, HashAlgorithmName.SHA256, 32);
+                return aes.DecryptCbc(bytes.AsSpan(32), bytes.AsSpan(16, 16));
+            }
+        }
+#endif
 
         /// <summary>
         /// Copies until Read returns 0, so src must reach an end; neither stream is flushed or

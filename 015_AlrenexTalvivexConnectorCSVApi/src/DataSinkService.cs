@@ -35,9 +35,9 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
         }
 
         /// <summary>
-        /// Loads the stored template topic for each requested topic, keyed by the requested topic.
-        /// Only generic topics pass; a non-generic topic, or a generic one whose generator ID is
-        /// not stored, throws TalvivexException. The first failure ends the whole call, and an empty
+        /// Loads the stored topic for each requested topic, keyed by the requested topic: the
+        /// template of a generic topic, the topic itself of a non-generic one. A topic that is
+        /// not stored throws TalvivexException. The first failure ends the whole call, and an empty
         /// input list returns an empty dictionary.
         /// </summary>
         public async Task<Dictionary<DataTopic, Persistence.Interfaces.DTO.Topic>> FetchTopics(IUnitOfWork unitOfWork, List<DataTopic> dataSinkTopics)
@@ -57,7 +57,7 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                 }
                 else
                 {
-                    throw new TalvivexException("Invalid specific topic " + dataTopic.Name);
+                    dtoTopic = await unitOfWork.TopicRepository.GetByIdAsync(dataTopic.Id);
                 }
 
                 if (dtoTopic == null)
@@ -91,12 +91,14 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                     DataTopic dataSinkTopic = item.Key;
                     Persistence.Interfaces.DTO.Topic dtoTopic = item.Value;
 
-                    // FetchTopics throws for every non-generic topic, so no non-generic entry
-                    // reaches this branch.
                     if (dataSinkTopic.Generics == DataTopic.GenericsType.None)
                     {
                         var opsTopic = Common.TopicConverter.FromDTO(dtoTopic);
                         opsTopic.Tags = new List<Tag>();
+                        // Its files go to a folder named after the stored topic, as a template's do.
+                        opsTopic.TopicFolder = System.IO.Path.Combine(_csvConfiguration.CsvDataFolder, string.Join("_", dtoTopic.Name.Split(System.IO.Path.GetInvalidFileNameChars())));
+                        opsTopic.CustomValueSeparator = dtoTopic.CustomValueSeparator;
+                        opsTopic.Init(_logger, _uncShare);
                         // Each converted topic starts with an empty tag list. The third pass fills
                         // it.
                         dtoTopicsById[opsTopic.Id] = opsTopic;

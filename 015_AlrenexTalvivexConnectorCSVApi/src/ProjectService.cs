@@ -120,9 +120,9 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
 
         /// <summary>
         /// A null formatVersion falls back to the full zipped backup, and every other option is
-        /// ignored. Any other version except ProjectFormatVersion yields null. Only the PasswordEncryption
-        /// option produces output. taskIdFilter, credentialsOption, networkHostOption and
-        /// encryptionPassword are not read.
+        /// ignored. Any other version except ProjectFormatVersion yields null. NoEncryption gives the
+        /// plain JSON, PasswordEncryption the JSON encrypted with encryptionPassword, and
+        /// MachineEncryption null. taskIdFilter, credentialsOption and networkHostOption are not read.
         /// </summary>
         public async Task<byte[]?> DownloadProjectFormat(
             string? formatVersion,
@@ -142,7 +142,7 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                 return null;
             }
 
-            if (encryptionOption != ProjectFormatTypes.EncryptionOptionType.PasswordEncryption)
+            if (encryptionOption == ProjectFormatTypes.EncryptionOptionType.MachineEncryption)
             {
                 return null;
             }
@@ -184,14 +184,19 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                         NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore
                     });
                 project.Content = Encoding.UTF8.GetBytes(projectAsJson);
+                if (encryptionOption == ProjectFormatTypes.EncryptionOptionType.PasswordEncryption)
+                {
+                    project.Content = ContentPackager.Encrypt(project.Content, encryptionPassword);
+                }
                 return Serializer.Serialize(project);
             }
         }
 
         /// <summary>
-        /// Null content clears the configuration through UploadProject. Otherwise the content is
-        /// read as UTF-8 JSON and version-checked before any data changes. replaceExisting then
-        /// picks between a clear-then-add and a plain add.
+        /// Null content clears the configuration through UploadProject. Otherwise the ModuleProject's
+        /// content, decrypted with decryptionPassword when one is given, is read as UTF-8 JSON and
+        /// version-checked before any data changes. replaceExisting then picks between a
+        /// clear-then-add and a plain add.
         /// </summary>
         public async Task<ProjectRequests.UploadProjectFormatResponse> UploadProjectFormat(    byte[]? content,
                                                                                         bool replaceExisting,
@@ -203,6 +208,12 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                 return new ProjectRequests.UploadProjectFormatResponse { Result = result };
             }
             ThrowIfSessionsAreActive();
+            // The content is the ModuleProject that DownloadProjectFormat returns.
+            content = Serializer.Deserialize<ModuleProject>(content).Content;
+            if (!string.IsNullOrEmpty(decryptionPassword))
+            {
+                content = ContentPackager.Decrypt(content, decryptionPassword);
+            }
 
             Alrenex.Talvivex.Connector.CSV.Api.ImportExport.Project importProject = Newtonsoft.Json.JsonConvert.DeserializeObject<Alrenex.Talvivex.Connector.CSV.Api.ImportExport.Project>(Encoding.UTF8.GetString(content));
 

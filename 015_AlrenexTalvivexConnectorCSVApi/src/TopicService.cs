@@ -229,9 +229,10 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                 var topicName = topic.Name;
                 // Strips a trailing " Copy" suffix so copies of copies do not stack: cloning "A
                 // Copy" gives "A Copy (1)" when "A Copy" exists, never "A Copy Copy". The check is
-                // greater than zero so a name that starts with " Copy" is kept whole.
+                // greater than zero so a name that starts with " Copy" is kept whole, and only a
+                // trailing " Copy" or " Copy (n)" is stripped.
                 var copyStrPos = topic.Name.LastIndexOf(" Copy");
-                if (copyStrPos > 0)
+                if (copyStrPos > 0 && System.Text.RegularExpressions.Regex.IsMatch(topic.Name.Substring(copyStrPos), @"^ Copy( \(\d+\))?$"))
                 {
                     topicName = topic.Name.Substring(0, copyStrPos);
                 }

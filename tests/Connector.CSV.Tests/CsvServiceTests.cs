@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text;
 using System.Threading.Channels;
 using Alrenex.Talvivex.Common.IPC;
 using Alrenex.Talvivex.Common.IPC.Client;
@@ -119,20 +120,44 @@ public class CsvServiceTests : IClassFixture<CsvServiceFixture>
     }
 
     [Fact]
+    public async Task Data_sink_writes_a_stored_topic_with_specific_tags_into_its_own_folder()
+    {
+        var stored = await AddTemplate("Specific");
+        var client = new SinkClient();
+        var sink = new DataSinkRpc("tests", CommonCSV64.ConnectorServiceId, IPAddress.Loopback, _fx.Channels, client, new NullLogger());
+        sink.Start();
+        var topic = new DataTopic { Id = stored.Id, Name = "Specific", Generics = DataTopic.GenericsType.None,
+            DataPoints = new List<DataPoint> { new DataPoint { Id = 11, Name = "A" }, new DataPoint { Id = 12, Name = "B" } } };
+        Assert.True((await Timed(sink.BeginReceive(8, "tests", new List<DataTerminalCredentials>(), new List<DataTopic> { topic }))).DataSinkEstablished);
+
+        sink.OnDataChange(8, 1, DateTime.UtcNow, new List<DataValue> { new DataValue(11, 1.5, 0, 0u), new DataValue(12, 2.5, 0, 0u) });
+        Assert.Equal(0, await Timed(client.Acks.Reader.ReadAsync().AsTask()));
+        sink.EndReceive(8, new List<int> { stored.Id });
+        await Task.Delay(500);
+        sink.Stop();
+
+        var file = Path.Combine(_fx.DataFolder, "modules", CommonCSV64.ModuleName, "data", "Specific", "Specific.csv");
+        Assert.Equal(new[] { "A,A Status,B,B Status", "1.5,0x00000000,2.5,0x00000000" }, File.ReadAllLines(file));
+    }
+
+    async Task<byte[]> DownloadFormat(ProjectFormatTypes.EncryptionOptionType encryption, string password = null) =>
+        (await Project<DownloadProjectFormatResponse>(3, Serializer.Serialize(new DownloadProjectFormatRequest { FormatVersion = "2", EncryptionOption = encryption, EncryptionPassword = password }))).Content;
+
+    [Fact]
     public async Task Project_download_and_upload_restore_the_topics()
     {
         var template = await AddTemplate("J7");
         var binary = (await Project<DownloadProjectResponse>(1, Serializer.Serialize(new DownloadProjectRequest()))).Content;
-        var json = Serializer.Deserialize<ModuleProject>((await Project<DownloadProjectFormatResponse>(3, Serializer.Serialize(new DownloadProjectFormatRequest
-        {
-            FormatVersion = "2", EncryptionOption = ProjectFormatTypes.EncryptionOptionType.PasswordEncryption
-        }))).Content).Content;
+        // The format's ModuleProject goes back as it came: plain JSON without encryption, else encrypted with the password.
+        Assert.Contains("\"J7\"", Encoding.UTF8.GetString(Serializer.Deserialize<ModuleProject>(await DownloadFormat(ProjectFormatTypes.EncryptionOptionType.NoEncryption)).Content));
+        var json = await DownloadFormat(ProjectFormatTypes.EncryptionOptionType.PasswordEncryption, "secret-1");
+        Assert.DoesNotContain("\"J7\"", Encoding.UTF8.GetString(Serializer.Deserialize<ModuleProject>(json).Content));
 
         Assert.True(await Timed(_topics.RemoveTopic(template.Id)));
         Assert.Equal(0, (await Project<UploadProjectResponse>(2, Serializer.Serialize(new UploadProjectRequest { Content = binary }))).Result.ResultCode);
         Assert.Contains(await Timed(_topics.GetTopics()), t => t.Id == template.Id && t.Name == "J7");
 
-        var replaced = await Project<UploadProjectFormatResponse>(4, Serializer.Serialize(new UploadProjectFormatRequest { Content = json, ReplaceExisting = true }));
+        var replaced = await Project<UploadProjectFormatResponse>(4, Serializer.Serialize(new UploadProjectFormatRequest { Content = json, ReplaceExisting = true, DecryptionPassword = "secret-1" }));
         Assert.Equal(0, replaced.Result.ResultCode);
         var restored = (await Timed(_topics.GetTopics())).Single(t => t.Name == "J7");
         Assert.Equal((Topic.ValueSeparatorOptionType.Comma, Topic.WriteValueOptionType.WriteNull), (restored.ValueSeparatorOption, restored.WriteBadValueOption));

@@ -40,13 +40,13 @@ namespace Alrenex.Talvivex.Connector.CSV.Api.Common
 
         /// <summary>
         /// Same copy naming as TopicService.CloneTopicAsync: "A" or "A Copy" becomes "A Copy", then
-        /// "A Copy (1)" and upward.
+        /// "A Copy (1)" and upward; only a trailing " Copy" or " Copy (n)" is stripped.
         /// </summary>
         internal static string FindCopyName(HashSet<string> allTopicNames, string topicName)
         {
             var topicRootName = topicName;
             var copyStrPos = topicName.LastIndexOf(" Copy");
-            if (copyStrPos > 0)
+            if (copyStrPos > 0 && System.Text.RegularExpressions.Regex.IsMatch(topicName.Substring(copyStrPos), @"^ Copy( \(\d+\))?$"))
             {
                 topicRootName = topicName.Substring(0, copyStrPos);
             }

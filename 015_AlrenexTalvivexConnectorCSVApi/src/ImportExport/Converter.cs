@@ -86,8 +86,8 @@ namespace Alrenex.Talvivex.Connector.CSV.Api.ImportExport
                     if (allTopicNames.Contains(t.Name))
                     {
                         t.Name = NameFinder.FindCopyName(allTopicNames, t.Name);
-                        allTopicNames.Add(t.Name);
                     }
+                    allTopicNames.Add(t.Name);
                 }
 
                 foreach (var jsonTopic in topics)

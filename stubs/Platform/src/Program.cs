@@ -12,8 +12,11 @@
 //                                            A specific topic (a SOAP method) is used itself: the row values go to
 //                                            the tags named, its output tags are added, and the values that come
 //                                            back with the acknowledgement are shown.
-//   download <file> [--format=2]             download the project (binary, or the JSON of format "2")
-//   upload <file> [--format=2] [--replace]   upload a project file written by download (or a format "2" JSON file)
+//   download <file> [--format=2 [--password=P]]
+//                                            download the project (binary, or the JSON of format "2", encrypted
+//                                            with the password when one is given)
+//   upload <file> [--format=2 [--password=P]] [--replace]
+//                                            upload a project file written by download (or a format "2" JSON file)
 //   status, telemetry                        see Status.cs
 //   uac, user, oauth                         see UserStore.cs
 // DataFolder comes from --datafolder or from appsettings.json beside this program.
@@ -178,6 +181,7 @@ namespace Alrenex.Talvivex.Stubs.Platform
 		static async Task<int> Project(ClientChannelFactory channels, Guid serviceId, string command, string file, ILookup<string, string> options)
 		{
 			var format = options["format"].FirstOrDefault();
+			var password = options["password"].FirstOrDefault();
 			var channel = channels.CreateChannel("Platform project", serviceId, IPAddress.Loopback, null, new NullLogger(), 60000);
 			channel.Start();
 			try
@@ -194,9 +198,10 @@ namespace Alrenex.Talvivex.Stubs.Platform
 					{
 						var response = await Call<DownloadProjectFormatResponse>(ProjectServiceOperations.DownloadProjectFormat, Serializer.Serialize(new DownloadProjectFormatRequest
 						{
-							FormatVersion = format, EncryptionOption = ProjectFormatTypes.EncryptionOptionType.PasswordEncryption, NetworkHostOption = ProjectFormatTypes.NetworkHostOptionType.Retain
+							FormatVersion = format, NetworkHostOption = ProjectFormatTypes.NetworkHostOptionType.Retain, EncryptionPassword = password,
+							EncryptionOption = password == null ? ProjectFormatTypes.EncryptionOptionType.NoEncryption : ProjectFormatTypes.EncryptionOptionType.PasswordEncryption
 						}));
-						// The format's content is a ModuleProject whose content is the project JSON.
+						// The format's content is a ModuleProject whose content is the project JSON (or its encryption).
 						content = response.Content == null ? null : Serializer.Deserialize<ModuleProject>(response.Content).Content;
 					}
 					if (content == null)
@@ -216,7 +221,11 @@ namespace Alrenex.Talvivex.Stubs.Platform
 					Console.WriteLine($"result: {result?.Result?.ResultCode} {result?.Result?.Message}");
 					return result?.Result?.ResultCode == 0 ? 0 : 1;
 				}
-				var formatResult = await Call<UploadProjectFormatResponse>(ProjectServiceOperations.UploadProjectFormat, Serializer.Serialize(new UploadProjectFormatRequest { Content = bytes, ReplaceExisting = options.Contains("replace") }));
+				// The connector takes the content wrapped in a ModuleProject, as download returns it.
+				var formatResult = await Call<UploadProjectFormatResponse>(ProjectServiceOperations.UploadProjectFormat, Serializer.Serialize(new UploadProjectFormatRequest
+				{
+					Content = Serializer.Serialize(new ModuleProject { Content = bytes }), ReplaceExisting = options.Contains("replace"), DecryptionPassword = password
+				}));
 				Console.WriteLine($"result: {formatResult?.Result?.ResultCode}");
 				foreach (var pair in formatResult?.TopicIdMap ?? new Dictionary<int, int>())
 					Console.WriteLine($"topic {pair.Key} -> {pair.Value} {formatResult.TopicNameMap?.GetValueOrDefault(pair.Key)}");
