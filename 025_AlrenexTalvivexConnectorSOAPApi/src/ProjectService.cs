@@ -134,11 +134,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
                 return null;
             }
 
-            // Only the PasswordEncryption option produces output. Every other option returns null. The
-            // password argument is not used in this method.
-            if (encryptionOption != ProjectFormatTypes.EncryptionOptionType.PasswordEncryption)
+            // NoEncryption gives the plain JSON and PasswordEncryption the JSON encrypted with
+            // encryptionPassword. MachineEncryption returns null.
+            if (encryptionOption == ProjectFormatTypes.EncryptionOptionType.MachineEncryption)
             {
-                // for now we only implement to encrypt the project content
                 return null;
             }
 
@@ -210,6 +209,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
                 // than written as null.
                 string serializedProject = JsonConvert.SerializeObject(exportProject, Formatting.None, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                 project.Content = System.Text.Encoding.UTF8.GetBytes(serializedProject);
+                if (encryptionOption == ProjectFormatTypes.EncryptionOptionType.PasswordEncryption)
+                {
+                    project.Content = ContentPackager.Encrypt(project.Content, encryptionPassword);
+                }
                 return Serializer.Serialize(project);
             }
         }
@@ -227,8 +230,13 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
 
             // this might throw an exception that the caller should handle
             ThrowIfSessionsAreActive();
-            // The content is read as raw UTF-8 JSON of Project. It is not unwrapped from a
-            // ModuleProject the way the binary format is.
+            // The content is the ModuleProject that DownloadProjectFormat returns, as for the binary
+            // format. Its own content is UTF-8 JSON of Project, encrypted when a password is given.
+            content = Serializer.Deserialize<ModuleProject>(content).Content;
+            if (!string.IsNullOrEmpty(decryptionPassword))
+            {
+                content = ContentPackager.Decrypt(content, decryptionPassword);
+            }
             var projectContent = Encoding.UTF8.GetString(content);
             Project project = JsonConvert.DeserializeObject<Project>(projectContent);
             Version thisVersion = Version.Parse(GetThisFileVersion());

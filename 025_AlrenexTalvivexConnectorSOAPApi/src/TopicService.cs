@@ -188,9 +188,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
             string originalName = topic.Name;
             // This strips an existing " Copy" suffix so copies of copies don't pile up suffixes.
             // For example, "Pump Copy (1)" gives base "Pump". A name that starts with " Copy"
-            // (index 0) is kept whole.
+            // (index 0) is kept whole, and only a trailing " Copy" or " Copy (n)" is stripped.
             int copyIndex = topic.Name.LastIndexOf(" Copy");
-            if (copyIndex > 0)
+            if (copyIndex > 0 && System.Text.RegularExpressions.Regex.IsMatch(topic.Name.Substring(copyIndex), @"^ Copy( \(\d+\))?$"))
                 originalName = topic.Name.Substring(0, copyIndex);
 
             string newName = originalName + " Copy";

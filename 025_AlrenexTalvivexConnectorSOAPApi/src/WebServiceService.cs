@@ -218,6 +218,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
 			using (var unitOfWork = _unitOfWorkFactory.Create())
 			{
 				var webService = await unitOfWork.WebServiceRepository.GetByIdDetachedAsync(WebServiceId).ConfigureAwait(false);
+				if (webService == null)
+				{
+					return null;
+				}
 				var existingList = await unitOfWork.WebServiceRepository.GetAllAsync().ConfigureAwait(false);
 				var existingNames = new HashSet<string>();
 				foreach (dto.WebService e in existingList)
@@ -226,7 +230,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
 				}
 				var name = webService.Name;
 				int copyIndex = webService.Name.LastIndexOf(" Copy");
-				if (copyIndex > 0)
+				// Only a trailing " Copy" or " Copy (n)" is stripped.
+				if (copyIndex > 0 && System.Text.RegularExpressions.Regex.IsMatch(webService.Name.Substring(copyIndex), @"^ Copy( \(\d+\))?$"))
 				{
 					name = webService.Name.Substring(0, copyIndex);
 				}
@@ -258,11 +263,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
 			{
 				return await _platformService.ParseWsdlAsync(wsdlUrl, wsdlParts, followRedirects, acceptAnyCertificate).ConfigureAwait(false);
 			}
-			catch
+			catch (Exception e)
 			{
+				return new ParseWsdlResult { ResultCode = -1, ResultMessage = e.Message };
 			}
-
-			return null;
 		}
 
 		public async System.Threading.Tasks.Task<Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.MethodCallResult> CallMethodAsync(int webServiceId, int methodId, string username, string password, bool storeCredentials, List<MethodParamValue> inputValues)
@@ -314,7 +318,11 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
 							oauthClientId = ws.OauthClientId;
 							try
 							{
-								oauthClientSecret = Data.Retrieve(Convert.FromBase64String(ws.OauthClientSecret));
+								// A client secret is optional; without one none is sent.
+								if (ws.OauthClientSecret != null)
+								{
+									oauthClientSecret = Data.Retrieve(Convert.FromBase64String(ws.OauthClientSecret));
+								}
 							}
 							catch
 							{

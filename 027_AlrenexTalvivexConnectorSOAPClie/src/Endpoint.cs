@@ -482,7 +482,11 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                     {
                         if (pinfo.Name.Substring(0, pinfo.Name.Length - SpecifiedSuffix.Length) == lastPropertyName)
                         {
-                            lastMethodParam.IsOptional = true;
+                            // A flattened (enum or complex) property has no parameter of its own.
+                            if (lastMethodParam != null)
+                            {
+                                lastMethodParam.IsOptional = true;
+                            }
                             lastMethodParam = null;
                             lastPropertyName = null;
 
@@ -501,6 +505,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                 }
                 else
                 {
+                    lastMethodParam = null;
                     FlattenComplexType(argName, fullPathName, pinfo.PropertyType, paramList, direction, level + 1);
                 }
             }
@@ -837,8 +842,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
 
                         if (client != null)
                         {
-                            var nextSr = new StreamReader(client.OpenRead(uri));
-                            nextWsdlContents = nextSr.ReadToEnd();
+                            using (var nextSr = new StreamReader(client.OpenRead(uri)))
+                            {
+                                nextWsdlContents = nextSr.ReadToEnd();
+                            }
                             wsdlParts.Add(new WsdlPart(uri.AbsoluteUri, nextWsdlContents));
                         }
                         else
@@ -917,7 +924,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                 {
                     flattenedResult.Add(childPathName, childValue);
                 }
-                else
+                else if (childValue != null)
                 {
                     FlattenComplexValue(childValue, childPathName, flattenedResult, level + 1);
                 }
@@ -1100,15 +1107,13 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                     {
                         if (propInfo.Name.Substring(0, propInfo.Name.Length - SpecifiedSuffix.Length) == lastAppliedChild.Name)
                         {
-                            // A "*Specified" flag that directly follows a property is always set
-                            // to true, even if no input was given for that property.
+                            // A "*Specified" flag that directly follows a property is set to true
+                            // only when a value was applied to that property.
                             propInfo.SetValue(complexValue, true);
                             continue;
                         }
                     }
                 }
-
-                lastAppliedChild = propInfo;
 
                 ComplexTypeHierarchy childType;
                 if (parentType.Children.TryGetValue(propInfo.Name, out childType))
@@ -1119,6 +1124,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                         object childInstance = Activator.CreateInstance(propInfo.PropertyType, null);
 
                         propInfo.SetValue(complexValue, childInstance);
+                        lastAppliedChild = propInfo;
 
                         SetComplexChildValues(childType, childInstance, argName, inputValues);
                     }
@@ -1133,6 +1139,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                         {
                             object targetValue = GetTargetValue(propInfo.PropertyType, propInfo.Name, inputValue);
                             propInfo.SetValue(complexValue, targetValue);
+                            lastAppliedChild = propInfo;
                         }
                     }
                 }
@@ -1267,9 +1274,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                             // Input keys look like "arg0.OrderHeader.SalesOrg". At the top level,
                             // flattening builds names as argName + "." + type name + ".", so the
                             // second segment is the parameter's type name. That is why the lookup
-                            // here goes by ParameterType.Name and not by parameter name. If no
-                            // input key carries this type name, no argument is added for this
-                            // parameter.
+                            // here goes by ParameterType.Name and not by parameter name.
                             if (complexTypes.TryGetValue(parameter.ParameterType.Name, out complexTypeHierarchy))
                             {
                                 object p = Activator.CreateInstance(parameter.ParameterType, null);
@@ -1279,6 +1284,12 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                                 args.Add(p);
 
                                 prevValue = p;
+                            }
+                            else
+                            {
+                                // Without input keys the argument is passed as null (its default).
+                                args.Add(null);
+                                prevValue = null;
                             }
                         }
                     }
@@ -1312,8 +1323,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                         outIndices.Add(args.Count);
                         outNames.Add(parameter.Name);
                         // The holder is an instance of the element type behind the by-ref type,
-                        // for example Int32 for Int32&.
-                        object targetHolder = Activator.CreateInstance(parameter.ParameterType.GetElementType());
+                        // for example Int32 for Int32&, or null for a reference type such as a
+                        // string or an array.
+                        Type outType = parameter.ParameterType.GetElementType();
+                        object targetHolder = outType.IsValueType ? Activator.CreateInstance(outType) : null;
 
                         args.Add(targetHolder);
                     }
@@ -1377,9 +1390,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                     // Out values are read by name and slot. A complex out value is flattened under
                     // its runtime type name, for example "OrderResult.Status".
                     var outArg = argArray[outIndices[i]];
-                    var outArgType = outArg.GetType();
+                    var outArgType = outArg?.GetType();
 
-                    if (TypeIsQuasiPrimitive(outArgType))
+                    // A null out value is kept under its own name.
+                    if (outArg == null || TypeIsQuasiPrimitive(outArgType))
                     {
                         resultValues.Add(outNames[i], outArg);
                     }

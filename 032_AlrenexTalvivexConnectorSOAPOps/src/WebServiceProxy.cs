@@ -237,8 +237,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
     }
 
     /// <summary>
-    /// Compares the URL, client id and decrypted secret with the stored values. It returns false if
-    /// decoding fails, and true when OAuth is not in use.
+    /// Compares the URL, client id and decrypted secret with the stored values; a null secret is
+    /// compared as it is, as the constructor keeps it. It returns false if decoding fails, and true
+    /// when OAuth is not in use.
     /// </summary>
     public Boolean ValidateOAuthSettings(
       String oauthAuthorizationUrl,
@@ -247,7 +248,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
     ) {
       if (this._authentication == IpcContracts.WebService.AuthenticationType.OAuth) {
         try {
-          oauthClientSecret = SecureStore.Data.Retrieve(Convert.FromBase64String(oauthClientSecret));
+          if (oauthClientSecret != null) {
+            oauthClientSecret = SecureStore.Data.Retrieve(Convert.FromBase64String(oauthClientSecret));
+          }
           if (this._oauthAuthorizationUrl == oauthAuthorizationUrl
             && this._oauthClientId == oauthClientId
             && this._oauthClientSecret == oauthClientSecret) {

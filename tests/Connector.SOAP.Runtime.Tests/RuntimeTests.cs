@@ -75,7 +75,7 @@ public class RuntimeTests : IClassFixture<RuntimeFixture>
     {
         var ws = (await Parse("/")).WebServices.Single();
         Assert.Equal(_fx.Url + "/Calculator.asmx", ws.ServiceUrl);
-        Assert.Equal(new[] { "Add", "Concat", "GetAreaOfRectangle", "ScaleRectangle" }, ws.Methods.Select(m => m.Name).Order());
+        Assert.Equal(new[] { "Add", "Concat", "GetAreaOfRectangle", "ScaleRectangle", "ScaleShape", "Split" }, ws.Methods.Select(m => m.Name).Order());
         var scale = ws.Methods.Single(m => m.Name == "ScaleRectangle").Params;
         Assert.Equal(new[] { "rect.Rectangle.Width:In", "rect.Rectangle.Height:In", "factor:In", ".Rectangle.Width:Result", ".Rectangle.Height:Result", ":In" },
             scale.Select(p => $"{p.PropertyName}:{p.Direction}"));
@@ -97,6 +97,17 @@ public class RuntimeTests : IClassFixture<RuntimeFixture>
         Assert.Equal("=7", Outputs(await Call(ws, "GetAreaOfRectangle", null, null, "rect.Rectangle.Width=3.5", "rect.Rectangle.Height=2")));
         Assert.Equal(".Rectangle.Width=6 .Rectangle.Height=4", Outputs(await Call(ws, "ScaleRectangle", null, null, "rect.Rectangle.Width=3", "rect.Rectangle.Height=2", "factor=2")));
         Assert.Equal(-1, (await Call(ws, "Add", null, null, "a=two", "b=3")).ResultCode);
+    }
+
+    [Fact] // absent inputs and outputs: out strings, a null out, an unset complex input, a null nested result, an unset optional field
+    public async Task Test_call_passes_absent_inputs_and_outputs_as_null()
+    {
+        var ws = await Add("/", Auth.None);
+        Assert.Equal("tail=b,c =a", Outputs(await Call(ws, "Split", null, null, "text=a,b,c", "separator=,")));
+        Assert.Equal("tail= =abc", Outputs(await Call(ws, "Split", null, null, "text=abc", "separator=,")));
+        Assert.Equal(".Shape.UnitSpecified=False .Shape.Scale=0 .Shape.ScaleSpecified=False", Outputs(await Call(ws, "ScaleShape", null, null)));
+        // Without a Scale the rectangle keeps its size; a Scale sent as 0 would zero it.
+        Assert.StartsWith(".Shape.Rect.Width=3 .Shape.Rect.Height=2 ", Outputs(await Call(ws, "ScaleShape", null, null, "shape.Shape.Rect.Width=3", "shape.Shape.Rect.Height=2")));
     }
 
     [Fact] // with Basic (right and wrong password) and OAuth client credentials (token from the stand-in)

@@ -23,7 +23,7 @@ public sealed class SoapServiceFixture : IDisposable
     readonly Alrenex.Talvivex.Connector.SOAP.Core.Service _service;
     readonly ServerTcpStream _runtime;
 
-    // Stands in for the SOAP runtime (035, net48 under mono): creates endpoints, ignores the rest.
+    // Stands in for the SOAP runtime (035, net48 under mono): creates endpoints, answers test calls with success, ignores the rest.
     class FakeRuntime : ITargetDispatchConcurrent
     {
         public Task OnChannelConnected(IChannel channel) => Task.CompletedTask;
@@ -32,6 +32,8 @@ public sealed class SoapServiceFixture : IDisposable
         {
             if (route.OperationId == CommonSOAP.OpIdRuntimeCreateEndpoint)
                 channel.Send(route, Serializer.Serialize(new CreateEndpointResponse { Result = new CreateSoapEndpointResult { EndpointId = Guid.NewGuid() } }));
+            if (route.OperationId == CommonSOAP.OpIdRuntimeCallWebServiceMethod)
+                channel.Send(route, Serializer.Serialize(new CallWebServiceMethodResponse { Result = new MethodCallResult() }));
             return Task.CompletedTask;
         }
     }
@@ -81,9 +83,10 @@ public class SoapServiceTests : IClassFixture<SoapServiceFixture>
     static async Task<T> Timed<T>(Task<T> task) => await task.WaitAsync(TimeSpan.FromSeconds(30));
 
     // A web service with one method "Add" (inputs a, b; unnamed result), as a WSDL parse stores it.
-    Task<WebService> AddCalculator(string name) => Timed(_webServices.AddWebService(new WebService
+    Task<WebService> AddCalculator(string name, WebService.AuthenticationType auth = WebService.AuthenticationType.None) => Timed(_webServices.AddWebService(new WebService
     {
         Name = name, ServiceUrl = "http://127.0.0.1:1/calc", BindingName = "CalcSoap",
+        Authentication = auth, OauthAuthorizationUrl = "http://127.0.0.1:1/token", OauthClientId = "client",
         WsdlParts = new() { new WsdlPart { Url = "http://127.0.0.1:1/calc?wsdl", Content = "<definitions/>" } },
         Methods = new() { new Method { Name = "Add", MethodName = "Add", Direction = Method.DirectionType.Function, Params = new() {
             new MethodParam { Name = "a", PropertyName = "a", TypeName = "System.Int32", Direction = MethodParam.DirectionType.In },
@@ -117,6 +120,23 @@ public class SoapServiceTests : IClassFixture<SoapServiceFixture>
         Assert.Null(await Timed(_methods.GetMethodById(copy.Id)));
     }
 
+    [Fact] // stored without a client secret: a test call, and two receives that share its proxy
+    public async Task An_OAuth_web_service_without_a_client_secret_is_called_and_received_on()
+    {
+        var ws = await AddCalculator("NoSecret", WebService.AuthenticationType.OAuth);
+        var methodId = (await Timed(_webServices.GetWebServiceMethodsAsync(ws.Id))).Single().Id;
+        Assert.Equal(0, (await Timed(_webServices.CallMethod(ws.Id, methodId, null, null, false, new()))).ResultCode);
+
+        var topic = (await Timed(Terminal().GetTagsAsync(new List<int> { methodId }))).DataTopics.Single();
+        var sink = new DataSinkRpc("tests", CommonSOAP64.ConnectorServiceId, IPAddress.Loopback, _fx.Channels, null, new NullLogger());
+        sink.Start();
+        Assert.True((await Timed(sink.BeginReceive(3, "tests", null, new List<DataTopic> { topic }))).DataSinkEstablished);
+        Assert.True((await Timed(sink.BeginReceive(4, "tests", null, new List<DataTopic> { topic }))).DataSinkEstablished);
+        sink.EndReceive(3, new List<int>());
+        sink.EndReceive(4, new List<int>());
+        sink.Stop();
+    }
+
     [Fact]
     public async Task Removing_a_web_service_deletes_its_methods_and_params()
     {
@@ -147,17 +167,23 @@ public class SoapServiceTests : IClassFixture<SoapServiceFixture>
         var ws = await AddCalculator("J14");
         var methodId = (await Timed(_webServices.GetWebServiceMethodsAsync(ws.Id))).Single().Id;
         var binary = Serializer.Deserialize<DownloadProjectResponse>(await Call(1, new DownloadProjectRequest())).Content;
-        // The JSON comes wrapped in a ModuleProject; the platform uploads the JSON itself.
-        var json = Serializer.Deserialize<ModuleProject>(Serializer.Deserialize<DownloadProjectFormatResponse>(await Call(3, new DownloadProjectFormatRequest
+        // The JSON, encrypted with the password, comes wrapped in a ModuleProject that goes back as it came.
+        var json = Serializer.Deserialize<DownloadProjectFormatResponse>(await Call(3, new DownloadProjectFormatRequest
         {
-            FormatVersion = "2", TopicIdFilter = new() { methodId }, EncryptionOption = ProjectFormatTypes.EncryptionOptionType.PasswordEncryption, NetworkHostOption = ProjectFormatTypes.NetworkHostOptionType.Retain
-        })).Content).Content;
+            FormatVersion = "2", TopicIdFilter = new() { methodId }, EncryptionOption = ProjectFormatTypes.EncryptionOptionType.PasswordEncryption, EncryptionPassword = "secret-1", NetworkHostOption = ProjectFormatTypes.NetworkHostOptionType.Retain
+        })).Content;
+        Assert.DoesNotContain("\"Add\"", System.Text.Encoding.UTF8.GetString(Serializer.Deserialize<ModuleProject>(json).Content));
+        // Converted to the local host, the service URL keeps its port.
+        Assert.Contains("\"http://127.0.0.1:1/calc\"", System.Text.Encoding.UTF8.GetString(Serializer.Deserialize<ModuleProject>(Serializer.Deserialize<DownloadProjectFormatResponse>(await Call(3, new DownloadProjectFormatRequest
+        {
+            FormatVersion = "2", EncryptionOption = ProjectFormatTypes.EncryptionOptionType.NoEncryption, NetworkHostOption = ProjectFormatTypes.NetworkHostOptionType.ConvertToLocalHost
+        })).Content).Content));
 
         await Timed(_webServices.RemoveWebService(ws.Id));
         Assert.Equal(0, Serializer.Deserialize<UploadProjectResponse>(await Call(2, new UploadProjectRequest { Content = binary })).Result.ResultCode);
         Assert.Contains(await Timed(_methods.GetMethods()), m => m.WebServiceId == ws.Id && m.Name == "Add");
 
-        var replaced = Serializer.Deserialize<UploadProjectFormatResponse>(await Call(4, new UploadProjectFormatRequest { Content = json, ReplaceExisting = true }));
+        var replaced = Serializer.Deserialize<UploadProjectFormatResponse>(await Call(4, new UploadProjectFormatRequest { Content = json, ReplaceExisting = true, DecryptionPassword = "secret-1" }));
         Assert.Equal(0, replaced.Result.ResultCode);
         var restored = (await Timed(_webServices.GetWebServices())).Single();
         var restoredMethod = (await Timed(_webServices.GetWebServiceMethodsAsync(restored.Id))).Single();

@@ -72,9 +72,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
                 MethodParam tagB;
 
                 // Equal counts together with unique names in b mean a one-to-one pairing when
-                // every name in a is found. Duplicate names in a could pair two entries with the
-                // same element of b.
-                if (!bTagsByName.TryGetValue(tagA.Name, out tagB))
+                // every name in a is found. Each element of b is taken once, so duplicate names in
+                // a are not equivalent.
+                if (!bTagsByName.Remove(tagA.Name, out tagB))
                     return false;
 
                 if (!AreEquivalent(tagA, tagB))

@@ -151,13 +151,13 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.ImportExport
             {
                 if (IPAddress.TryParse(uri.Host, out _))
                 {
-                    // String.Replace changes every occurrence of the authority text, including any
+                    // String.Replace changes every occurrence of the host text, including any
                     // in the path or query.
-                    return url.Replace(uri.Authority, "127.0.0.1");
+                    return url.Replace(uri.Host, "127.0.0.1");
                 }
                 else
                 {
-                    return url.Replace(uri.Authority, "localhost");
+                    return url.Replace(uri.Host, "localhost");
                 }
             }
             return url;

@@ -129,8 +129,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Platform
 
         /// <summary>
         /// Lists the services, methods and parameters of a WSDL through a temporary endpoint that
-        /// has no authentication. Returns null on any exception, but returns ResultCode -1 with an
-        /// empty list when LoadFromUrl yields null.
+        /// has no authentication. Returns ResultCode -1 with an empty list on any exception, with its
+        /// message, and when LoadFromUrl yields null.
         /// </summary>
         public async Task<ParseWsdlResult> ParseWsdlAsync(string wsdlUrl, List<WsdlPart> wsdlParts, bool followRedirects, bool acceptAnyCertificate)
         {
@@ -254,9 +254,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Platform
                 }).ConfigureAwait(false);
                 result = webServiceResult;
             }
-            catch
+            catch (Exception e)
             {
-                result = null;
+                result = new ParseWsdlResult { ResultCode = -1, ResultMessage = e.Message, WebServices = new List<WebService>() };
             }
             return result;
         }
@@ -353,10 +353,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Platform
                             {
                                 MethodParamValue val = new MethodParamValue();
                                 val.PropertyName = outputValue.Key;
-                                // Outputs are returned as strings through ToString, and a null
-                                // output value throws here, which the catch below turns into an
-                                // error result.
-                                val.Value = outputValue.Value.ToString();
+                                // Outputs are returned as strings through ToString; a null output
+                                // value stays null.
+                                val.Value = outputValue.Value?.ToString();
                                 callResult.OutputValues.Add(val);
                             }
                         }
@@ -401,9 +400,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Platform
                 // A null result from LoadFromParts throws here and is reported only through the
                 // catch.
                 var r = endpoint.LoadFromParts();
-                // On a load failure the endpoint is never registered and is not disposed here.
+                // On a load failure the endpoint is disposed and never registered.
                 if (r.ResultCode != 0)
                 {
+                    endpoint.Dispose();
                     throw new Exception(r.ResultMessage);
                 }
 
@@ -605,8 +605,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Platform
         /// <inheritdoc />
         public void Dispose()
         {
-            // Registered endpoints are not disposed here, only the timer.
-            DisposeKeepAliveTimerIfExists();
+            // Drops the timer and every endpoint under the lock, as a lost channel does.
+            OnChannelDisconnected(null);
         }
     }
 }

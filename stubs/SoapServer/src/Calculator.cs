@@ -14,7 +14,8 @@ namespace Alrenex.Talvivex.Stubs.SoapServer
 		public const string Ns = "http://talvivex.stub/calculator/";
 		static readonly XNamespace Tns = Ns, Soap = "http://schemas.xmlsoap.org/soap/envelope/";
 
-		// Operation name -> (parameters as name:xsdType, result xsdType, answer).
+		// Operation name -> (parameters as name:xsdType, result xsdType and further response elements as name:xsdType,
+		// answer: the result's value, or the response's elements).
 		static readonly Dictionary<string, (string[] Params, string Result, Func<XElement, object> Answer)> Operations = new()
 		{
 			["Add"] = (new[] { "a:s:int", "b:s:int" }, "s:int", x => Int(x, "a") + Int(x, "b")),
@@ -22,7 +23,26 @@ namespace Alrenex.Talvivex.Stubs.SoapServer
 			["GetAreaOfRectangle"] = (new[] { "rect:tns:Rectangle" }, "s:double", x => Dbl(x.Element(Tns + "rect"), "Width") * Dbl(x.Element(Tns + "rect"), "Height")),
 			["ScaleRectangle"] = (new[] { "rect:tns:Rectangle", "factor:s:double" }, "tns:Rectangle",
 				x => new[] { Dbl(x.Element(Tns + "rect"), "Width") * Dbl(x, "factor"), Dbl(x.Element(Tns + "rect"), "Height") * Dbl(x, "factor") }),
+			// The text before the first separator, and the rest as "tail" (absent when there is no separator).
+			["Split"] = (new[] { "text:s:string", "separator:s:string" }, "s:string tail:s:string", x => Split((string)x.Element(Tns + "text"), (string)x.Element(Tns + "separator"))),
+			// The shape with its rectangle scaled by its Scale (1 when absent); a shape without a rectangle stays without one.
+			["ScaleShape"] = (new[] { "shape:tns:Shape" }, "tns:Shape", x => new[] { ScaleShape(x.Element(Tns + "shape")) }),
 		};
+
+		static XElement[] Split(string text, string separator)
+		{
+			int at = text.IndexOf(separator, StringComparison.Ordinal);
+			return at < 0 ? new[] { new XElement(Tns + "SplitResult", text) }
+				: new[] { new XElement(Tns + "SplitResult", text[..at]), new XElement(Tns + "tail", text[(at + separator.Length)..]) };
+		}
+
+		static XElement ScaleShape(XElement shape)
+		{
+			var rect = shape?.Element(Tns + "Rect");
+			double scale = shape?.Element(Tns + "Scale") is XElement s ? XmlConvert.ToInt32(s.Value) : 1;
+			return new XElement(Tns + "ScaleShapeResult", rect == null ? null
+				: new XElement(Tns + "Rect", new XElement(Tns + "Width", Dbl(rect, "Width") * scale), new XElement(Tns + "Height", Dbl(rect, "Height") * scale)));
+		}
 
 		static int Int(XElement x, string name) => XmlConvert.ToInt32(Value(x, name));
 		static double Dbl(XElement x, string name) => XmlConvert.ToDouble(Value(x, name));
@@ -41,9 +61,9 @@ namespace Alrenex.Talvivex.Stubs.SoapServer
 				var result = new XElement(Tns + request.Name.LocalName + "Result");
 				if (answer is double[] rect)
 					result.Add(new XElement(Tns + "Width", rect[0]), new XElement(Tns + "Height", rect[1]));
-				else
+				else if (answer is not XElement[])
 					result.Value = answer is double d ? XmlConvert.ToString(d) : answer.ToString();
-				return (200, Envelope(new XElement(Tns + request.Name.LocalName + "Response", result)));
+				return (200, Envelope(new XElement(Tns + request.Name.LocalName + "Response", answer as XElement[] ?? new[] { result })));
 			}
 			catch (Exception ex)
 			{
@@ -63,10 +83,12 @@ namespace Alrenex.Talvivex.Stubs.SoapServer
   <wsdl:types>
     <s:schema elementFormDefault=""qualified"" targetNamespace=""{Ns}"">
       <s:complexType name=""Rectangle""><s:sequence>{Element("Width:s:double")}{Element("Height:s:double")}</s:sequence></s:complexType>
+      <s:complexType name=""Shape""><s:sequence>{Element("Rect:tns:Rectangle")}{Element("Unit:tns:Unit")}<s:element minOccurs=""0"" maxOccurs=""1"" name=""Scale"" type=""s:int"" /></s:sequence></s:complexType>
+      <s:simpleType name=""Unit""><s:restriction base=""s:string""><s:enumeration value=""cm"" /><s:enumeration value=""m"" /></s:restriction></s:simpleType>
 ");
 			foreach (var (name, op) in Operations)
 				s.Append($@"      <s:element name=""{name}""><s:complexType><s:sequence>{string.Concat(op.Params.Select(Element))}</s:sequence></s:complexType></s:element>
-      <s:element name=""{name}Response""><s:complexType><s:sequence>{Element(name + "Result:" + op.Result)}</s:sequence></s:complexType></s:element>
+      <s:element name=""{name}Response""><s:complexType><s:sequence>{string.Concat(op.Result.Split(' ').Select((r, i) => Element(i == 0 ? name + "Result:" + r : r)))}</s:sequence></s:complexType></s:element>
 ");
 			s.Append("    </s:schema>\n  </wsdl:types>\n");
 			foreach (var name in Operations.Keys)
@@ -94,7 +116,7 @@ namespace Alrenex.Talvivex.Stubs.SoapServer
 			return s.ToString();
 		}
 
-		// "name:prefix:type"; strings and complex types may be absent, numbers are required.
+		// "name:prefix:type"; strings, enums and complex types may be absent, numbers are required.
 		static string Element(string param)
 		{
 			var parts = param.Split(':', 2);
