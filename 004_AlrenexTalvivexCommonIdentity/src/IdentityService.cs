@@ -346,6 +346,12 @@ public class IdentityService : IIdentityService
             var trimmedName = user.Name.Trim();
             if (trimmedName == "")
                 throw new Exception("Invalid user name");
+            if (trimmedName.Contains(":"))
+                throw new Exception("The user name must not contain a colon.");
+            var existing = await unitOfWork.UserRepository.GetByNameAsync(trimmedName)
+                .ConfigureAwait(false);
+            if (existing != null && existing.Id != dto.Id)
+                throw new Exception("Duplicate user name.");
             dto.Name = trimmedName;
         }
                 
@@ -603,6 +609,13 @@ public class IdentityService : IIdentityService
             string settingsValue;
             if (oauthSettings == null)
             {
+                // Without OAuth settings Basic is the only way in, so it is switched back on.
+                var basicAuthSetting = await unitOfWork.SettingRepository.GetByNameAsync(BasicAuthEnabledSettingName)
+                    .ConfigureAwait(false);
+                if (basicAuthSetting != null)
+                {
+                    basicAuthSetting.Value = true.ToString();
+                }
                 settingsValue = "";
             }
             else
@@ -721,7 +734,7 @@ public class IdentityService : IIdentityService
                 if (effectiveIssuer != null)
                 {
                     var publicKey =
-                        await _effectiveOauthIssuer!.GetPublicKey(jsonToken.Issuer, kid)
+                        await effectiveIssuer.GetPublicKey(jsonToken.Issuer, kid)
                             .ConfigureAwait(false);
                     if (publicKey != null)
                     {
@@ -731,8 +744,8 @@ public class IdentityService : IIdentityService
                             ValidateAudience = true, // Because there is one trusted recipient
                             ValidateIssuer = true, // Because there is a trusted issuer
 
-                            ValidIssuer = _effectiveOauthIssuer.Issuer!.IssuerUrl,
-                            ValidAudience = _effectiveOauthIssuer.Issuer.Audience,
+                            ValidIssuer = effectiveIssuer.Issuer!.IssuerUrl,
+                            ValidAudience = effectiveIssuer.Issuer.Audience,
                             IssuerSigningKey = publicKey,
                         };
                         return validationParameters;

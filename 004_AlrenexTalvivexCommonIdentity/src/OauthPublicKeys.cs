@@ -2,6 +2,7 @@ using Microsoft.IdentityModel.Tokens;
 using System;
 using System.Collections.Concurrent;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 
@@ -18,6 +19,7 @@ namespace Alrenex.Talvivex.Common.Identity
         private ConcurrentDictionary<string, JsonWebKey> _jwkByKid;
         private DateTime _lastFetchUtc = DateTime.MinValue;
         private System.Timers.Timer _refreshTimer;
+        private readonly SemaphoreSlim _firstFetchLock = new SemaphoreSlim(1, 1);
 
         public OauthPublicKeys(string issuerUrl, string jwksUrl)
         {
@@ -63,9 +65,21 @@ namespace Alrenex.Talvivex.Common.Identity
                 throw new Exception("The Oauth issuer URL does not match the configured issuer URL. Token URL: " + tokenIssuerUrl + ", configured URL: " + _issuerUrl);
             JsonWebKey jwk;
             // The first call fetches keys; later calls use the cache even when a kid is unknown,
-            // so a newly rotated key is found only after the daily refresh.
+            // so a newly rotated key is found only after the daily refresh. Callers that arrive
+            // during the first fetch wait for it instead of fetching again.
             if (_jwkByKid == null)
-                await RefreshPublicKeys().ConfigureAwait(false);
+            {
+                await _firstFetchLock.WaitAsync().ConfigureAwait(false);
+                try
+                {
+                    if (_jwkByKid == null)
+                        await RefreshPublicKeys().ConfigureAwait(false);
+                }
+                finally
+                {
+                    _firstFetchLock.Release();
+                }
+            }
             if (_jwkByKid == null || !_jwkByKid.TryGetValue(kid, out jwk))
                 throw new Exception("The Oauth isser did not return the public key required for validation. Required Key identifier: " + kid);
             return jwk;

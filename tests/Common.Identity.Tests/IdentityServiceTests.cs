@@ -34,6 +34,12 @@ public class IdentityServiceTests
                 Assert.Null(await service.AuthenticateAsync(Basic("alice", "wrong-password")));
                 Assert.Null(await service.AuthenticateAsync(null));
             }
+
+            // Mandatory OAuth turns Basic off; clearing the OAuth settings turns it back on.
+            await identity.UpdateOauthSettings(new OauthSettings { IsEnabled = true, Preference = OAuthPreferenceType.Mandatory, IssuerUrl = "https://id.example.com", JwksUrl = "https://id.example.com/jwks", ClientId = "client" });
+            Assert.Null(await identity.AuthenticateAsync(Basic("alice", "password123")));
+            await identity.UpdateOauthSettings(null);
+            Assert.NotNull(await identity.AuthenticateAsync(Basic("alice", "password123")));
         }
         finally
         {
@@ -76,15 +82,17 @@ public class IdentityServiceTests
             SqliteConnection.ClearAllPools();
 
             var webApi = IdentityService.Create(secret, uac, true);
-            var user = await webApi.AuthenticateAsync(await Token("ann@example.com"));
-            Assert.Equal(("ann@example.com", "Operator", User.ProviderType.OAuth), (user.Name, user.Role, user.Provider));
+            // Two requests at once, before the key set is fetched.
+            var token = await Token("ann@example.com");
+            foreach (var user in await Task.WhenAll(webApi.AuthenticateAsync(token), webApi.AuthenticateAsync(token)))
+                Assert.Equal(("ann@example.com", "Operator", User.ProviderType.OAuth), (user.Name, user.Role, user.Provider));
             var unknown = await Token("bob@example.com");
             await Assert.ThrowsAnyAsync<Exception>(() => webApi.AuthenticateAsync(unknown));
 
             settings.ClientId = "another-client";
             await platform.UpdateOauthSettings(settings);
             SqliteConnection.ClearAllPools();
-            var token = await Token("ann@example.com");
+            token = await Token("ann@example.com");
             await Assert.ThrowsAnyAsync<Exception>(() => IdentityService.Create(secret, uac, true).AuthenticateAsync(token));
         }
         finally
