@@ -28,8 +28,8 @@ namespace Alrenex.Talvivex.Common.Logging
                 return;
 
             // Serilog levels start at Verbose = 0, so subtracting one maps Debug to 0, Information
-            // to 1, and Verbose to -1. The message is rendered without the stored format provider.
-            _callback.OnLogMessage(_name, logEvent.Timestamp, (int)logEvent.Level - 1, logEvent.RenderMessage());
+            // to 1, and Verbose to -1. The message is rendered with the stored format provider.
+            _callback.OnLogMessage(_name, logEvent.Timestamp, (int)logEvent.Level - 1, logEvent.RenderMessage(_formatProvider));
         }
     }
 }

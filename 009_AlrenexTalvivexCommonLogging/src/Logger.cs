@@ -44,8 +44,8 @@ namespace Alrenex.Talvivex.Common.Logging
             if (_logger != null && IsEqual(name, logToConsole, filePath, otelEndpoint, otelProtocol, otelHeaders, otelServiceName, otelServiceInstanceId, callback))
                 return;
 
-            // The previous Serilog logger is only dropped, not disposed, before the new one is
-            // built.
+            // The previous Serilog logger is disposed, which flushes and closes its sinks, before
+            // the new one is built.
             Uninitialize();
 
             _lastName = name;
@@ -227,7 +227,9 @@ namespace Alrenex.Talvivex.Common.Logging
         /// </summary>
         public void Uninitialize()
         {
+            var logger = _logger;
             _logger = null;
+            logger?.Dispose();
         }
 
         /// <summary>

@@ -293,8 +293,8 @@ public class StatusProviderService : IStatusProvider, IStatusReceiver, ITargetDi
 
 	public void Stop()
 	{
-		// The flag stops the monitoring loop; Join then blocks until its current wait or sleep
-		// ends, which can take up to 15 s.
+		// The flag stops the monitoring loop, and the event wakes it from its current wait or
+		// sleep, so Join returns promptly.
 		_terminate = true;
 		_terminateEvent.Set();
 
@@ -326,7 +326,7 @@ public class StatusProviderService : IStatusProvider, IStatusReceiver, ITargetDi
 			if (_terminate)
 				return;
 		
-			Thread.Sleep(1000);
+			_terminateEvent.WaitOne(1000);
 		}
 
 		if (_terminate)
@@ -338,9 +338,9 @@ public class StatusProviderService : IStatusProvider, IStatusReceiver, ITargetDi
 		
 		while (!_terminate)
 		{
-			// Wakes on an options change or connect, or every 15 s, and pushes current options to
-			// every connected downstream provider.
-			_streamingOptionsChangeEvent.WaitOne(15000);
+			// Wakes on an options change, connect or stop, or every 15 s, and pushes current options
+			// to every connected downstream provider.
+			WaitHandle.WaitAny(new WaitHandle[] { _streamingOptionsChangeEvent, _terminateEvent }, 15000);
 			_streamingOptionsChangeEvent.Reset();
 
 			try

@@ -3,7 +3,6 @@ using Alrenex.Talvivex.Common.Interfaces;
 using System.IO;
 using System.Text.Json.Serialization;
 using System.Text;
-using System.Text.Encodings.Web;
 
 namespace Alrenex.Talvivex.Common.Telemetry
 {
@@ -74,7 +73,7 @@ namespace Alrenex.Talvivex.Common.Telemetry
         /// The secure store is not written to the settings file; it must be set again after
         /// deserialization.
         /// </summary>
-        [System.Runtime.Serialization.IgnoreDataMember]
+        [JsonIgnore]
         public ISecureStore SecureStore { get{ return _secureStore; } }
 
         public IOtelFactory CreateOtelFactory(string serviceName, string baseInstanceId, string activitySourceName)
@@ -133,10 +132,11 @@ namespace Alrenex.Talvivex.Common.Telemetry
             if (AuthenticationScheme == OtelAuthenticationSchemeType.ApiKey && !string.IsNullOrEmpty(ApiKey))
             {
                 string apiKey = ToDecryptedStringOrNull(ApiKey);
-                // Values are HTML-encoded for the name=value header string the exporter parses;
-                // the dictionary variant passes them raw.
-                var encodedHeaderName = HtmlEncoder.Default.Encode(ApiKeyHeaderName);
-                var encodedApiKey = HtmlEncoder.Default.Encode(apiKey);
+                // Values are percent-encoded for the name=value header string, which the exporter
+                // decodes; the dictionary variant passes them raw. A key that cannot be decrypted
+                // becomes empty.
+                var encodedHeaderName = Uri.EscapeDataString(ApiKeyHeaderName);
+                var encodedApiKey = Uri.EscapeDataString(apiKey ?? string.Empty);
                 return $"{encodedHeaderName}={encodedApiKey}";
             }
             return null;
