@@ -1683,9 +1683,10 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts
                             return EncodeNull();
                 }
             }
-            if (t.IsArray)
+            if (t.IsArray && t.GetArrayRank() == 1)
             {
-                // Arrays are dispatched by element type here without checking the rank.
+                // Only one-dimensional arrays are dispatched by element type; others end at the
+                // trailing EncodeNull.
                 Type valueType = t.GetElementType();
                 TypeCode tc = Type.GetTypeCode(valueType);
                 switch (tc)
@@ -2394,7 +2395,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts
             int ix = 0;
             while (ix < length)
             {
-                result[ix] = (byte[])DecodeByteArray(br);
+                result[ix] = (byte[])DecodeValueObject(br);
                 ix++;
             }
             return result;

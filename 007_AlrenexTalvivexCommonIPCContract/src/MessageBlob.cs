@@ -12,6 +12,6 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts
         /// Gets or sets the blob content.
         /// </summary>
         [ProtoMember(1)]
-        public byte Blob { get; set; }
+        public byte[] Blob { get; set; }
     }
 }

@@ -20,8 +20,6 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts
         /// <param name="topicId">The topic identifier.</param>
         public SubscriptionTag(int tagId, int topicId)
         {
-            // TagId and TopicId have no ProtoMember attributes, so protobuf-net does not serialize
-            // them even though the class is a contract.
             TagId = tagId;
             TopicId = topicId;
         }
@@ -29,11 +27,13 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts
         /// <summary>
         /// Gets or sets the subscription tag identifier.
         /// </summary>
+        [ProtoMember(1)]
         public int TagId { get; set; }
         
         /// <summary>
         /// Gets or sets the subscription topic identifier.
         /// </summary>
+        [ProtoMember(2)]
         public int TopicId { get; set; }
     }
 }

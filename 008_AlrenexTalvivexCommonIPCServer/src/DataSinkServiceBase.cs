@@ -246,7 +246,8 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                     {
                         _logger.LogError("Data sink for {0} already initialized.", clientName);
                         // When a concurrent registration wins, the sink prepared by this call is
-                        // dropped without being stored.
+                        // disposed without being stored.
+                        preparation.DataSink.Dispose();
                         return null;
                     }
                 }

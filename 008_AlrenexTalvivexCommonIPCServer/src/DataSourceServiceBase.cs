@@ -324,6 +324,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
             // all of the topics in the subscription (no duplicates)
             List<SubscriptionTopic> sendTopicStateTopics = new List<SubscriptionTopic>();
             List<SubscriptionTopic> activationCandidateTopics = new List<SubscriptionTopic>();
+            bool subscriptionAdded = false;
             try
             {
 
@@ -332,9 +333,9 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                     // Add the subscription to the map of subscription handles
                     var subscription = new Subscription(subscriptionName, subscriptionId, subscriberId);
                     // Dictionary.Add throws on a subscription ID that is already present. The
-                    // catch below then unsubscribes that ID, which also tears down the existing
-                    // subscription.
+                    // catch below then leaves the existing subscription with that ID alone.
                     _subscriptionIdToSubscription.Add(subscriptionId, subscription);
+                    subscriptionAdded = true;
 
                     // Add the subscription to the map of channel IDs
                     if (!_channelIdToSubscriptionIds.TryGetValue(channelId, out var channelSubscriptions))
@@ -445,7 +446,10 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                 // rolled back.
                 response.SubscriptionId = Guid.Empty;
 
-                UnsubscribeSubscription(subscriptionId);
+                if (subscriptionAdded)
+                {
+                    UnsubscribeSubscription(subscriptionId);
+                }
             }
 
             return Task.FromResult<DataSubscription>(response);
@@ -636,6 +640,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                                         failedSubscriptions = new List<Guid>();
                                     }
                                     failedSubscriptions.Add(subscriptionId);
+                                    continue;
                                 }
 
                                 // Only update subscription if it's still valid (i.e. not in invalidated state)
@@ -659,11 +664,16 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                 int countNotSent = 0;
                 foreach (var subscriptionValue in subscriberValues)
                 {
-                    // This set is read outside the lock. A subscription stays in it from Subscribe
+                    // This set is read under the lock. A subscription stays in it from Subscribe
                     // until ActivateSubscription, and values for it are dropped rather than
                     // queued, because SendInitialData sends the cached values when it becomes
                     // active.
-                    if (_pendingInitialDataSubscriptions.Contains(subscriptionValue.Key))
+                    bool pendingInitialData;
+                    lock (_subscriberLock)
+                    {
+                        pendingInitialData = _pendingInitialDataSubscriptions.Contains(subscriptionValue.Key);
+                    }
+                    if (pendingInitialData)
                     {
                         // Haven't completed the initial subscription tasks for this subscription
                         countNotSent++;
@@ -903,7 +913,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                 {
                     return;
                 }
-                foreach (var subscriptionId in subscriptions)
+                foreach (var subscriptionId in subscriptions.ToList())
                 {
                     bool topicChange = false;
                     DataTerminalStatusType maxTopicState = DataTerminalStatusType.Running;

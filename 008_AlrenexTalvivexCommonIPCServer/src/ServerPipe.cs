@@ -18,6 +18,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
         private Thread[] _serverThreads;
         private const int MaxNumClients = 5;
         private bool _terminate;
+        private CancellationTokenSource _stopping = new CancellationTokenSource();
         ITargetDispatch _targetDispatch;
         string _pipeName;
 
@@ -54,7 +55,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                     using (NamedPipeServerStream stream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, MaxNumClients))
                     {
                         Console.WriteLine("Waiting for connection....");
-                        stream.WaitForConnection();
+                        stream.WaitForConnectionAsync(_stopping.Token).GetAwaiter().GetResult();
                         Console.WriteLine("Connected");
 
                         // Only the route header is read here; the dispatcher reads the rest of the
@@ -63,6 +64,9 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                         _targetDispatch.DispatchToTarget(requestId, stream);
                         stream.Disconnect();
                     }
+                }
+                catch (OperationCanceledException) when (_terminate)
+                {
                 }
                 catch(Exception e)
                 {
@@ -74,12 +78,13 @@ namespace Alrenex.Talvivex.Common.IPC.Server
         }
 
         /// <summary>
-        /// Only sets the flag, so a thread blocked in WaitForConnection stops only after its next
-        /// client.
+        /// Sets the flag and cancels the waits, so a thread blocked waiting for a connection
+        /// stops without a client; a thread serving a client stops after it.
         /// </summary>
         public void Stop()
         {
             _terminate = true;
+            _stopping.Cancel();
         }
 
         public void Run()
@@ -137,6 +142,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
         public void StopAsync()
         {
             _terminate = true;
+            _stopping.Cancel();
 
             // wait for servers to finish, and then exit.  
             Console.WriteLine("Stop Async...\n");
