@@ -96,7 +96,7 @@ public class WebApiTests : IClassFixture<WebApiFixture>
     {
         var (parsed, id) = await AddCalculator("J8");
         Assert.Equal(0, (int)parsed["resultCode"]!);
-        Assert.Equal(new[] { "Add", "Concat", "GetAreaOfRectangle", "ScaleRectangle" }, Names(await Ok(HttpMethod.Get, $"webservices/{id}/methods")).Order());
+        Assert.Equal(new[] { "Add", "Concat", "GetAreaOfRectangle", "ScaleRectangle", "ScaleShape", "Split" }, Names(await Ok(HttpMethod.Get, $"webservices/{id}/methods")).Order());
         Assert.Contains("J8", Names(await Ok(HttpMethod.Get, "webservices")));
         var ws = await Ok(HttpMethod.Get, $"webservices/{id}");
         Assert.Equal(("user", "*"), ((string)ws["username"], (string)ws["password"]));
