@@ -176,15 +176,15 @@ public class IdentityService : IIdentityService
                         }
                     }
                     catch { }
+                }
 
-                    if (result == null)
+                if (result == null)
+                {
+                    var isEnabled = await GetUacEnabled(unitOfWork)
+                        .ConfigureAwait(false);
+                    if (!isEnabled)
                     {
-                        var isEnabled = await GetUacEnabled(unitOfWork)
-                            .ConfigureAwait(false);
-                        if (!isEnabled)
-                        {
-                            result = new User("", null, "Admin", User.ProviderType.None);
-                        }
+                        result = new User("", null, "Admin", User.ProviderType.None);
                     }
                 }
             }

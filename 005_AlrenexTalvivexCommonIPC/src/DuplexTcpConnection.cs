@@ -575,11 +575,10 @@ namespace Alrenex.Talvivex.Common.IPC
                 while (remaining > 0)
                 {
                     var read = reader.Read(buffer, 0, Math.Min(buffer.Length, remaining));
-                    // The stream ended early; the returned array is shorter than the declared
-                    // length.
+                    // The stream ended early: the frame is incomplete, and the connection is lost.
                     if (read == 0)
                     {
-                        break;
+                        throw new EndOfStreamException();
                     }
 
                     ms.Write(buffer, 0, read);

@@ -113,6 +113,8 @@ namespace Alrenex.Talvivex.Common.IPC.Client
             //
             if ( !_shouldReconnect )
             {
+                // A connect that completes after Stop is not used; its socket is closed.
+                ((TcpClient)ar.AsyncState).Close();
                 base.ClearClientReferences();
                 return;
             }
@@ -144,6 +146,8 @@ namespace Alrenex.Talvivex.Common.IPC.Client
             }
             catch ( Exception e )
             {
+                // The failed client is closed; a retry makes a fresh one.
+                ((TcpClient)ar.AsyncState).Close();
                 base.ClearClientReferences();
                 // Without requested reconnect, a failed connect ends the channel for good.
                 if ( !_shouldReconnectRequested ) _shouldReconnect = false;

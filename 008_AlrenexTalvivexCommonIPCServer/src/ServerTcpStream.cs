@@ -201,7 +201,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                     {
                         _logger.LogWarning("{0}, port change for service from {1} to {2}", _name, actualListenPort, newPort);
                         _serviceEndpoint.Dispose();
-                        _serviceEndpoint = _serviceEndpoints.CreateServiceEndpoint(_name, _serviceId, actualListenPort, _logger);
+                        _serviceEndpoint = _serviceEndpoints.CreateServiceEndpoint(_name, _serviceId, newPort, _logger);
                         actualListenPort = newPort;
                     }
                     if (DuplexTcpConnection.EnableDebugLog) _logger.LogDebug("{0} waiting for a connection on port {1}... ({2} connections)", _name, newPort, _clients.Count);
@@ -246,12 +246,18 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                 TcpListener listener = (TcpListener)result.AsyncState;
                 // The counter is uint, so it wraps to zero; zero is skipped and ids in use are
                 // passed over, for example 4294967295 then 1.
-                _clientCounter++; // handle wrap around..
-                uint channelId = _clientCounter;
-                while (_clients.ContainsKey(channelId))
+                uint channelId;
+                // Accept callbacks can overlap, so each takes its id under the lock.
+                lock (_clients)
                 {
-                    channelId++;
-                    if(channelId == 0) channelId++;
+                    _clientCounter++; // handle wrap around..
+                    channelId = _clientCounter;
+                    while (_clients.ContainsKey(channelId))
+                    {
+                        channelId++;
+                        if(channelId == 0) channelId++;
+                    }
+                    _clientCounter = channelId;
                 }
                 // Throws once the listener has stopped, and the catch below logs it.
                 TcpClient client = listener.EndAcceptTcpClient(result); // throws to terminate/abort

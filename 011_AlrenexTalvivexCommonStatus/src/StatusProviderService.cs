@@ -356,9 +356,9 @@ public class StatusProviderService : IStatusProvider, IStatusReceiver, ITargetDi
                             var stream = keyValue.Value;
                             if (stream.IsConnected)
                             {
-                                // Not awaited; the call is started and the loop moves on, so its
-                                // errors are not caught here.
-                                stream.Service.SetStreamingOptions(newOptions).ConfigureAwait(false);
+                                // Not awaited; the call is started and the loop moves on, and its
+                                // errors are logged as the catch below logs its own.
+                                stream.Service.SetStreamingOptions(newOptions).ContinueWith(t => _logger.LogError("Status streaming failed, status and log information may not be available: {0}", t.Exception.GetBaseException().Message), TaskContinuationOptions.OnlyOnFaulted);
                             }
                         }
                     }
