@@ -18,7 +18,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataProcessorRequests
         {
             // Request and response share route (4, 7); each processor operation uses target 4 with
             // its own operation number.
-            return Common.CreateRoute(4, 7);
+            return Common.CreateRoute(Common.TargetIdDataProcessor, Common.DataProcessorOpIdBeginProcessing);
         }
     }
 }

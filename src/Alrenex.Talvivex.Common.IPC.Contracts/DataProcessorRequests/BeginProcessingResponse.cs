@@ -15,7 +15,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataProcessorRequests
 
         public static RpcRoute CreateRoute()
         {
-            return Common.CreateRoute(4, 7);
+            return Common.CreateRoute(Common.TargetIdDataProcessor, Common.DataProcessorOpIdBeginProcessing);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataProcessorRequests
         {
             // Operation numbers for target 4 run from 1 to 11 with gaps, and each one must stay
             // unique.
-            return Common.CreateRoute(4, 1);
+            return Common.CreateRoute(Common.TargetIdDataProcessor, Common.DataProcessorOpIdCreate);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataProcessorRequests
 
         public static RpcRoute CreateRoute()
         {
-            return Common.CreateRoute(4, 1);
+            return Common.CreateRoute(Common.TargetIdDataProcessor, Common.DataProcessorOpIdCreate);
         }
     }
 }

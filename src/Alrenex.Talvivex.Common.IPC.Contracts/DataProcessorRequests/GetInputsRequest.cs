@@ -13,7 +13,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataProcessorRequests
 
         public static RpcRoute CreateRoute()
         {
-            return Common.CreateRoute(4, 11);
+            return Common.CreateRoute(Common.TargetIdDataProcessor, Common.DataProcessorOpIdGetInputs);
         }
     }
 }

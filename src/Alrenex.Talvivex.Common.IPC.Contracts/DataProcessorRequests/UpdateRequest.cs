@@ -16,7 +16,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataProcessorRequests
 
         public static RpcRoute CreateRoute()
         {
-            return Common.CreateRoute(4, 4);
+            return Common.CreateRoute(Common.TargetIdDataProcessor, Common.DataProcessorOpIdUpdate);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataPublisherRequests
         {
             // Uses the same pair (3, 2) as ReceiveDataRequest, so requests on both are told apart
             // only by the channel they arrive on.
-            return Common.CreateRoute(3, 2);            
+            return Common.CreateRoute(Common.TargetIdDataSink, Common.DataSinkOpIdReceiveData);            
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataPublisherRequests
         /// </summary>
         public static RpcRoute CreateRoute()
         {
-            return Common.CreateRoute(3, 2);
+            return Common.CreateRoute(Common.TargetIdDataSink, Common.DataSinkOpIdReceiveData);
         }
     }
 }

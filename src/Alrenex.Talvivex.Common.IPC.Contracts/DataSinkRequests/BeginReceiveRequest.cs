@@ -13,7 +13,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataSinkRequests
         /// <summary>
         /// ID to route the correct recipient.
         /// </summary>
-        public static RpcRoute CreateRoute() => Common.CreateRoute(3, 1);
+        public static RpcRoute CreateRoute() => Common.CreateRoute(Common.TargetIdDataSink, Common.DataSinkOpIdBeginReceive);
 
         /// <summary>
         /// Gets or sets the client identifier.

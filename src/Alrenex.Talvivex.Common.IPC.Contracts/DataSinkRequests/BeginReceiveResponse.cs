@@ -11,7 +11,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataSinkRequests
         /// <summary>
         /// ID to route the correct recipient.
         /// </summary>
-        public static RpcRoute CreateRoute() => Common.CreateRoute(3, 1);
+        public static RpcRoute CreateRoute() => Common.CreateRoute(Common.TargetIdDataSink, Common.DataSinkOpIdBeginReceive);
 
         /// <summary>
         /// Gets or set the data mappings for the data sinks.

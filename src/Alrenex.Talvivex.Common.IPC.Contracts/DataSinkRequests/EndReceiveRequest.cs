@@ -19,7 +19,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataSinkRequests
         /// </summary>
         public static RpcRoute CreateRoute()
         {
-            return Common.CreateRoute(3, 3);
+            return Common.CreateRoute(Common.TargetIdDataSink, Common.DataSinkOpIdEndReceive);
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataSinkRequests
         /// </summary>
         public static RpcRoute CreateRoute()
         {
-            return Common.CreateRoute(3, 4);
+            return Common.CreateRoute(Common.TargetIdDataSink, Common.DataSinkOpIdKeepAlive);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataSinkRequests
 
         public static RpcRoute CreateRoute()
         {
-            return Common.CreateRoute(3, 2);
+            return Common.CreateRoute(Common.TargetIdDataSink, Common.DataSinkOpIdReceiveData);
         }
     }
 }

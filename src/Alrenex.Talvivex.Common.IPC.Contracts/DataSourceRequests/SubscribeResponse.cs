@@ -9,7 +9,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataSourceRequests {
         /// <summary>
         /// ID to route the correct recipient.
         /// </summary>
-        public static RpcRoute CreateRoute() => Common.CreateRoute(2, 4);
+        public static RpcRoute CreateRoute() => Common.CreateRoute(Common.TargetIdDataSource, Common.DataSourceOpIdSubscribe);
 
         /// <summary>
         /// Gets or sets the subscription confirmation.

@@ -12,7 +12,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataSourceRequests
         /// <summary>
         /// ID to route the correct recipient.
         /// </summary>
-        public static RpcRoute CreateRoute() => Common.CreateRoute(2, 6);
+        public static RpcRoute CreateRoute() => Common.CreateRoute(Common.TargetIdDataSource, Common.DataSourceOpIdUnsubscribeSubscriber);
 
         /// <summary>
         /// Gets or sets the subscriber identifier.

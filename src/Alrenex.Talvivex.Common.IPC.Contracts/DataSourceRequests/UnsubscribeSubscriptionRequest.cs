@@ -12,7 +12,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataSourceRequests
         /// <summary>
         /// ID to route the correct recipient.
         /// </summary>
-        public static RpcRoute CreateRoute() => Common.CreateRoute(2, 5);
+        public static RpcRoute CreateRoute() => Common.CreateRoute(Common.TargetIdDataSource, Common.DataSourceOpIdUnsubscribeSubscription);
 
         /// <summary>
         /// Gets or sets the subscription identifier.

@@ -11,7 +11,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataSubscriberRequests {
         /// <summary>
         /// ID to route the correct recipient.
         /// </summary>
-        public static RpcRoute CreateRoute() => Common.CreateRoute(5, 1);
+        public static RpcRoute CreateRoute() => Common.CreateRoute(Common.TargetIdDataSubscriber, Common.DataSubscriberOpIdOnDataChange);
 
         /// <summary>
         /// Gets or sets the subscription identifier.

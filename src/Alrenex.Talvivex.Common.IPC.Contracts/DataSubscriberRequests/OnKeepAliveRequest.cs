@@ -9,6 +9,6 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataSubscriberRequests {
         /// <summary>
         /// ID to route the correct recipient.
         /// </summary>
-        public static RpcRoute CreateRoute() => Common.CreateRoute(5, 4);
+        public static RpcRoute CreateRoute() => Common.CreateRoute(Common.TargetIdDataSubscriber, Common.DataSubscriberOpIdOnKeepAlive);
     }
 }

@@ -13,7 +13,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataSubscriberRequests
         /// <summary>
         /// ID to route the correct recipient.
         /// </summary>
-        public static RpcRoute CreateRoute() => Common.CreateRoute(5, 3);
+        public static RpcRoute CreateRoute() => Common.CreateRoute(Common.TargetIdDataSubscriber, Common.DataSubscriberOpIdOnStatusChange);
 
         /// <summary>
         /// Gets or sets the subscription identifier.

@@ -14,7 +14,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataSubscriberRequests
         /// <summary>
         /// ID to route the correct recipient.
         /// </summary>
-        public static RpcRoute CreateRoute() => Common.CreateRoute(5, 5);
+        public static RpcRoute CreateRoute() => Common.CreateRoute(Common.TargetIdDataSubscriber, Common.DataSubscriberOpIdOnStatusChangeEx);
 
         /// <summary>
         /// Gets or sets the subscription identifier.

@@ -14,8 +14,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataTerminalRequests
         /// identifiers.
         /// </summary>
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 1, 
-            operationId: 4);
+            targetId: Common.TargetIdDataTerminal, 
+            operationId: Common.DataTerminalOpIdGetTags);
 
         /// <summary>
         /// Gets or sets a collection of topic identifiers.

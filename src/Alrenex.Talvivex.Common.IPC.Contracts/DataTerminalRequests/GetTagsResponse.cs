@@ -12,8 +12,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataTerminalRequests
         /// Uses the same route as GetTagsRequest, target 1, operation 4, to answer it.
         /// </summary>
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 1, 
-            operationId: 4);
+            targetId: Common.TargetIdDataTerminal, 
+            operationId: Common.DataTerminalOpIdGetTags);
 
         /// <summary>
         /// Gets or sets the topics including their data points.

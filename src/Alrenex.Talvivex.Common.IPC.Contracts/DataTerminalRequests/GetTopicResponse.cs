@@ -12,8 +12,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataTerminalRequests
         /// Route targetId
         /// </summary>
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 1,
-            operationId: 1);
+            targetId: Common.TargetIdDataTerminal,
+            operationId: Common.DataTerminalOpIdGetTopic);
 
         /// <summary>
         /// Gets or sets the topic.

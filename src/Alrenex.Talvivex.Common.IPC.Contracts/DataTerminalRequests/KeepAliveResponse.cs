@@ -12,8 +12,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.DataTerminalRequests
         /// Route targetId
         /// </summary>
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 1,
-            operationId: 8);
+            targetId: Common.TargetIdDataTerminal,
+            operationId: Common.DataTerminalOpIdKeepAlive);
 
         /// <summary>
         /// Represents valid alive request answers sent from a module.

@@ -13,8 +13,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.ProjectRequests {
         /// Request ID to route the request to correct method
         /// </summary>
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 9,
-            operationId: 3);
+            targetId: Common.TargetIdProject,
+            operationId: Common.ProjectOpIdDownloadProjectFormat);
 
         /// <summary>
         /// Gets or sets the project format version supported by the client.

@@ -10,8 +10,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.ProjectRequests {
         /// ID to route response to the correct clients
         /// </summary>
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 9,
-            operationId: 3);
+            targetId: Common.TargetIdProject,
+            operationId: Common.ProjectOpIdDownloadProjectFormat);
 
         /// <summary>
         /// Gets or sets the result of the Request.

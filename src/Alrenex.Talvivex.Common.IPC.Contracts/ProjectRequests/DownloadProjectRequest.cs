@@ -12,7 +12,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.ProjectRequests
         /// Request ID to route the request to correct method
         /// </summary>
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 9,
-            operationId: 1);
+            targetId: Common.TargetIdProject,
+            operationId: Common.ProjectOpIdDownloadProject);
     }
 }

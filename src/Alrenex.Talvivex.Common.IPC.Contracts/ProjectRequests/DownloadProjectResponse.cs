@@ -12,8 +12,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.ProjectRequests
         /// ID to route response to the correct clients
         /// </summary>
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 9,
-            operationId: 1);
+            targetId: Common.TargetIdProject,
+            operationId: Common.ProjectOpIdDownloadProject);
 
         /// <summary>
         /// Gets or sets the result of the Request.

@@ -11,8 +11,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.ProjectRequests {
         /// Request ID to route the request to correct method
         /// </summary>
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 9,
-            operationId: 4);
+            targetId: Common.TargetIdProject,
+            operationId: Common.ProjectOpIdUploadProjectFormat);
 
         /// <summary>
         /// Gets or sets the project format content in binary.

@@ -11,8 +11,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.ProjectRequests {
         /// ID to route response to the correct clients
         /// </summary>
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 9,
-            operationId: 4);
+            targetId: Common.TargetIdProject,
+            operationId: Common.ProjectOpIdUploadProjectFormat);
 
         /// <summary>
         /// Gets or sets the result of the Request.

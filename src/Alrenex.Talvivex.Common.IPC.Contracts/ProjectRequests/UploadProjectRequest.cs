@@ -12,8 +12,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.ProjectRequests
         /// Request ID to route the request to correct method
         /// </summary>
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 9,
-            operationId: 2);
+            targetId: Common.TargetIdProject,
+            operationId: Common.ProjectOpIdUploadProject);
 
         /// <summary>
         /// Gets or sets the project content in binary.

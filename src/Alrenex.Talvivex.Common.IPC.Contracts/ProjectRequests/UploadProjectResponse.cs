@@ -14,8 +14,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.ProjectRequests
         /// that request.
         /// </summary>
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 9,
-            operationId: 2);
+            targetId: Common.TargetIdProject,
+            operationId: Common.ProjectOpIdUploadProject);
 
         /// <summary>
         /// Gets or sets the result of the Request.

@@ -9,8 +9,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.StatusProviderRequests
     public class GetStatusRequest
     {
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 6, 
-            operationId: 1);
+            targetId: Common.TargetIdStatusProvider, 
+            operationId: Common.StatusProviderOpIdGetStatus);
 
         [ProtoMember(1)]
         public int statusNodeId { get; set; }

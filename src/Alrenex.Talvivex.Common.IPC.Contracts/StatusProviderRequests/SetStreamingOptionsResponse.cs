@@ -9,8 +9,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.StatusProviderRequests
     public class SetStreamingOptionsResponse
     {
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 6, 
-            operationId: 2);
+            targetId: Common.TargetIdStatusProvider, 
+            operationId: Common.StatusProviderOpIdSetStreamingOptions);
 
         [ProtoMember(1)]
         public StreamingOptions options { get; set; }

@@ -11,8 +11,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.StatusReceiverRequests
     public class StreamLogMessagesRequest
     {
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 7, 
-            operationId: 2);
+            targetId: Common.TargetIdStatusReceiver, 
+            operationId: Common.StatusReceiverOpIdStreamLogMessages);
 
         [ProtoMember(1)]
         public List<LogMessage> logMessages { get; set; }

@@ -10,8 +10,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.StatusReceiverRequests
     public class StreamStatusNodeRequest
     {
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 7, 
-            operationId: 3);
+            targetId: Common.TargetIdStatusReceiver, 
+            operationId: Common.StatusReceiverOpIdStreamStatusNode);
 
         [ProtoMember(1)]
         public StatusNode statusNode { get; set; }

@@ -10,8 +10,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts.StatusReceiverRequests
     public class StreamStatusNodesRequest
     {
         public static RpcRoute CreateRoute() => Common.CreateRoute(
-            targetId: 7, 
-            operationId: 1);
+            targetId: Common.TargetIdStatusReceiver, 
+            operationId: Common.StatusReceiverOpIdStreamStatusNodes);
 
         [ProtoMember(1)]
         public List<StatusNode> statusNodes { get; set; }
