@@ -271,8 +271,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts
                 // A Guid is returned as is. Anything else must be a string in a format Guid.Parse
                 // accepts, otherwise the cast or the parse throws. A null value throws at GetType.
                 case TypeId.Guid:
-                    Type guidstr = value.GetType();
-                    if (guidstr == typeof(Guid))
+                    Type valueType = value.GetType();
+                    if (valueType == typeof(Guid))
                         return value;
                     else
                         return Guid.Parse((string)value);
@@ -1553,8 +1553,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts
                 // A multi-dimensional array skips this block and ends at the trailing EncodeNull.
                 if (t.GetArrayRank() == 1)
                 {
-                    Type valueType = t.GetElementType();
-                    TypeCode tc = Type.GetTypeCode(valueType);
+                    Type elementType = t.GetElementType();
+                    TypeCode tc = Type.GetTypeCode(elementType);
                     switch (tc)
                     {
                         case TypeCode.Boolean:
@@ -1600,13 +1600,13 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts
                             EncodeDecimalArray(bw, (decimal[])value);
                             return;
                         default:
-                            if (valueType == typeof(Guid))
+                            if (elementType == typeof(Guid))
                                 EncodeGuidArray(bw, (Guid[])value);
                             else
-                                if (valueType == typeof(byte[]))
+                                if (elementType == typeof(byte[]))
                                 EncodeByteArrayArray(bw, (byte[][])value);
                             else
-                                 if (valueType == typeof(ComplexValue))
+                                 if (elementType == typeof(ComplexValue))
                                 EncodeComplexArray(bw, (ComplexValue[])value);
                             else
                                 EncodeNull(bw);
@@ -1687,8 +1687,8 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts
             {
                 // Only one-dimensional arrays are dispatched by element type; others end at the
                 // trailing EncodeNull.
-                Type valueType = t.GetElementType();
-                TypeCode tc = Type.GetTypeCode(valueType);
+                Type elementType = t.GetElementType();
+                TypeCode tc = Type.GetTypeCode(elementType);
                 switch (tc)
                 {
                     case TypeCode.Boolean:
@@ -1720,7 +1720,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts
                     case TypeCode.Decimal:
                         return EncodeDecimalArray((decimal[])value);
                     default:
-                        if (valueType == typeof(Guid))
+                        if (elementType == typeof(Guid))
                             return EncodeGuidArray((Guid[])value);
                         else
                             return EncodeNull();
@@ -1880,16 +1880,14 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(bytes);
 
-            double result = BitConverter.ToDouble(bytes, 0);
-            return result;
+            return BitConverter.ToDouble(bytes, 0);
         }
         public static object DecodeSingle(BinaryReader br)
         {
             byte[] bytes = br.ReadBytes(sizeof(float));
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(bytes);
-            float result = BitConverter.ToSingle(bytes, 0);
-            return result;
+            return BitConverter.ToSingle(bytes, 0);
         }
         /// <summary>
         /// This reads the same 4-byte big-endian layout through BinaryPrimitives. ReadBytes returns
@@ -2057,8 +2055,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(myBytes);
 
-            double result = BitConverter.ToDouble(myBytes, 0);
-            return result;
+            return BitConverter.ToDouble(myBytes, 0);
         }
         public static object DecodeSingle(ReadOnlySpan<byte> bytes)
         {
@@ -2069,8 +2066,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts
             byte[] myBytes = bytes.ToArray();
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(myBytes);
-            float result = BitConverter.ToSingle(myBytes, 0);
-            return result;
+            return BitConverter.ToSingle(myBytes, 0);
         }
         public static object DecodeInt32(ReadOnlySpan<byte> bytes)
         {
