@@ -556,7 +556,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts
         public bool IsArray()
         {
             TypeId id = GetTypeId();
-            return (int)id >= 17 && (int)id < 34;
+            return id >= TypeId.BooleanArray && id < TypeId.Complex;
         }
 
         /// <summary>
