@@ -18,11 +18,10 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts
         Task<DataTopicCollection> GetInputs(Guid processorId);
         Task<ProcessorOutputTopics> Update(Guid processorId, List<DataTopic> inputs);
         /// <summary>
-        /// The parameter named outputs is the list of input topics, passed as in
-        /// BeginProcessingRequest.
+        /// Takes the list of input topics, passed as in BeginProcessingRequest.
         /// </summary>
-        Task<ProcessorOutputTopics> BeginProcessing(Guid processorId, List<DataTopic> outputs);
-        Task<DataValueCollection> Process(Guid processorId, List<DataValue> outputs);
+        Task<ProcessorOutputTopics> BeginProcessing(Guid processorId, List<DataTopic> inputs);
+        Task<DataValueCollection> Process(Guid processorId, List<DataValue> inputValues);
         /// <summary>
         /// Returns a Task, unlike the void KeepProcessingAlive in IDataProcessor.
         /// </summary>

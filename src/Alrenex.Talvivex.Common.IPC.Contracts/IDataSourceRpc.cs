@@ -15,7 +15,7 @@ namespace Alrenex.Talvivex.Common.IPC.Contracts
         /// Unlike IDataSource.Subscribe, no subscription id is passed in; the returned
         /// DataSubscription holds it.
         /// </summary>
-        Task<DataSubscription> Subscribe(System.Collections.Generic.List<SubscriptionTopic> topics, string subscriberName, Guid subscriberId, System.Collections.Generic.List<DataTerminalCredentials> credential);
+        Task<DataSubscription> Subscribe(System.Collections.Generic.List<SubscriptionTopic> topics, string subscriberName, Guid subscriberId, System.Collections.Generic.List<DataTerminalCredentials> credentials);
         Task ActivateSubscription(Guid subscriptionId);
         /// <summary>
         /// The bool reports whether anything was unsubscribed.
