@@ -475,16 +475,16 @@ namespace Alrenex.Talvivex.Common.IPC
 
                     // leaveOpen is true so disposing the reader each loop does not close the
                     // network stream.
-                    using (var stream = new BinaryReader(_stream, Encoding.ASCII, true))
+                    using (var reader = new BinaryReader(_stream, Encoding.ASCII, true))
                     {
                         // Header is 16 bytes, little-endian: total length, sequence number,
                         // message ref, target ID, operation ID. totalLength counts the header,
                         // e.g. 116 means a 100-byte payload.
-                        var totalLength = stream.ReadInt32();
-                        var messageSeqNo = stream.ReadUInt32();
-                        var messageRef = stream.ReadInt32();
-                        var targetId = stream.ReadUInt16();
-                        var operationId = stream.ReadUInt16();
+                        var totalLength = reader.ReadInt32();
+                        var messageSeqNo = reader.ReadUInt32();
+                        var messageRef = reader.ReadInt32();
+                        var targetId = reader.ReadUInt16();
+                        var operationId = reader.ReadUInt16();
 
                         var payloadLength = totalLength - 16;
                         byte[] payload = null;
@@ -492,7 +492,7 @@ namespace Alrenex.Talvivex.Common.IPC
                         // A header-only frame such as the keep-alive leaves payload null.
                         if (payloadLength > 0)
                         {
-                            payload = ReadPayload(stream, payloadLength);
+                            payload = ReadPayload(reader, payloadLength);
                         }
 
                         // The handshake is frame 0 and data frames count from 1; any gap or
@@ -509,9 +509,9 @@ namespace Alrenex.Talvivex.Common.IPC
                             if (payloadLength > 0)
                             {
                                 using (var msi = new MemoryStream(payload))
-                                using (var bw = new BinaryReader(msi, System.Text.Encoding.UTF8))
+                                using (var nameReader = new BinaryReader(msi, System.Text.Encoding.UTF8))
                                 {
-                                    _remoteName = bw.ReadString();
+                                    _remoteName = nameReader.ReadString();
 
                                     if (_isServer)
                                     {
@@ -589,7 +589,7 @@ namespace Alrenex.Talvivex.Common.IPC
             }
         }
 
-        private void OnCheckTimeouts(object t)
+        private void OnCheckTimeouts(object state)
         {
             // Skips a tick while the previous check is still running.
             if (_checkingTimeouts)

@@ -62,16 +62,16 @@ namespace Alrenex.Talvivex.Common.IPC
             // because the serializer reads from a stream.
             string jsonText = File.ReadAllText(fileName);
             ModuleManifest manifest = new ModuleManifest();
-            MemoryStream stream1 = new MemoryStream(Encoding.UTF8.GetBytes(jsonText));
+            MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(jsonText));
             // The new instance only supplies the type. Malformed JSON throws rather than returning
             // null.
-            ModuleManifest serializedManifest = new DataContractJsonSerializer(manifest.GetType(),
+            ModuleManifest deserializedManifest = new DataContractJsonSerializer(manifest.GetType(),
                 new DataContractJsonSerializerSettings()
                 {
                     UseSimpleDictionaryFormat = true
-                }).ReadObject(stream1) as ModuleManifest;
-            stream1.Close();
-            return serializedManifest;
+                }).ReadObject(stream) as ModuleManifest;
+            stream.Close();
+            return deserializedManifest;
         }
     }
 }

@@ -145,8 +145,7 @@ namespace Alrenex.Talvivex.Common.IPC
         public IServiceEndpoint CreateServiceEndpoint(string name, Guid serviceId, int port, ILogger logger)
         {
             // The caller owns the endpoint and must dispose it to release the file and remove it.
-            var instance = new ServiceEndpoint(name, serviceId, port, logger);
-            return instance;
+            return new ServiceEndpoint(name, serviceId, port, logger);
         }
     }
 }
