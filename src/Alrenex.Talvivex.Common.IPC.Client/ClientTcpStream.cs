@@ -101,8 +101,7 @@ namespace Alrenex.Talvivex.Common.IPC.Client
         // Reads the server instance port from the service endpoints.
         private void ReadServerPort()
         {
-            int port = _serviceEndpoints.GetPort(_serverInstanceId);
-            _serverPort = port;
+            _serverPort = _serviceEndpoints.GetPort(_serverInstanceId);
         }
 
         // Callback from TcpClient.BeginConnect.

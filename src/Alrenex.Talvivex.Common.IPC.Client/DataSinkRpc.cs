@@ -65,7 +65,7 @@ namespace Alrenex.Talvivex.Common.IPC.Client
             req.DataSinkTopics = dataSinkTopics;
             // Compatibility level 4 is sent with every begin-receive request for the server to
             // read.
-            req.Compatibility = 4;
+            req.Compatibility = Contracts.Common.CoreProtocolCompatibility;
             // Pass along trace information if it has been set.
             Activity? currentActivity = Activity.Current;
             if ( currentActivity != null )

@@ -40,9 +40,9 @@ namespace Alrenex.Talvivex.Common.IPC.Client
             _logger = logger;
             _semLock = new SemaphoreSlim(1, 1);
             _dataSubscriberDispatch = dataSubscriberDispatch;
-            // Both 15000 values go to the channel factory unchanged; this class does not use them
+            // Both timeouts go to the channel factory unchanged; this class does not use them
             // itself.
-            _channel = channelFactory.CreateChannel(name, serviceInstanceId, ipAddress, this, logger, 15000, 15000);
+            _channel = channelFactory.CreateChannel(name, serviceInstanceId, ipAddress, this, logger, ClientTcpStream.DefaultReceiveTimeout, ClientTcpStream.DefaultConnectTimeoutMillisecs);
         }
 
         /// <summary>
@@ -85,8 +85,8 @@ namespace Alrenex.Talvivex.Common.IPC.Client
                                         { topicIds = topicIds});
 
             byte[] responsePayload = await _channel.SendAndReceiveAsync(
-                1, 
-                4, 
+                Contracts.Common.TargetIdDataTerminal, 
+                Contracts.Common.DataTerminalOpIdGetTags, 
                 payload);
 
             GetTagsResponse response = Serializer.Deserialize<GetTagsResponse>(responsePayload);
@@ -120,7 +120,7 @@ namespace Alrenex.Talvivex.Common.IPC.Client
             request.Credentials = credentials;
 
             // Compatibility is always sent as 4, whatever the caller passes.
-            request.Compatibility = 4;
+            request.Compatibility = Contracts.Common.CoreProtocolCompatibility;
 
             // Trace context is copied only when an ambient Activity exists. Without one, the
             // request goes out with no parent id or trace state.
@@ -136,8 +136,8 @@ namespace Alrenex.Talvivex.Common.IPC.Client
             // Target 2 is the subscription target shared by subscribe, both unsubscribe calls and
             // keep-alive. Only the operation id differs: 4, 5, 6 and 8.
             byte[] responsePayload = await _channel.SendAndReceiveAsync(
-                2, 
-                4, 
+                Contracts.Common.TargetIdDataSource, 
+                Contracts.Common.DataSourceOpIdSubscribe, 
                 payload);
 
             SubscribeResponse response = Serializer.Deserialize<SubscribeResponse>(responsePayload);
@@ -196,8 +196,8 @@ namespace Alrenex.Talvivex.Common.IPC.Client
             byte[] payload = Serializer.Serialize(request);
 
             byte[] responsePayload = await _channel.SendAndReceiveAsync(
-                2, 
-                5, 
+                Contracts.Common.TargetIdDataSource, 
+                Contracts.Common.DataSourceOpIdUnsubscribeSubscription, 
                 payload);
 
             UnsubscribeSubscriptionResponse response = Serializer.Deserialize<UnsubscribeSubscriptionResponse>(responsePayload);
@@ -225,8 +225,8 @@ namespace Alrenex.Talvivex.Common.IPC.Client
             byte[] payload = Serializer.Serialize(request);
 
             byte[] responsePayload = await _channel.SendAndReceiveAsync(
-                2, 
-                6, 
+                Contracts.Common.TargetIdDataSource, 
+                Contracts.Common.DataSourceOpIdUnsubscribeSubscriber, 
                 payload);
 
             UnsubscribeSubscriberResponse response = Serializer.Deserialize<UnsubscribeSubscriberResponse>(responsePayload);
@@ -243,8 +243,8 @@ namespace Alrenex.Talvivex.Common.IPC.Client
                 { ActiveSubscriptionIds=activeSubscriptionIds});
 
             RpcRoute route = new RpcRoute();
-            route.TargetId = 2;    
-            route.OperationId = 8;
+            route.TargetId = Contracts.Common.TargetIdDataSource;    
+            route.OperationId = Contracts.Common.DataSourceOpIdKeepAlive;
     
             _channel.Send(route, payload);
         }
@@ -286,7 +286,7 @@ namespace Alrenex.Talvivex.Common.IPC.Client
                 // Only target 5, the subscriber callbacks, is accepted on this channel. Anything
                 // else is logged and then rethrown to the channel while the lock is still held,
                 // until finally releases it.
-                if (route.TargetId == 5)
+                if (route.TargetId == Contracts.Common.TargetIdDataSubscriber)
                 {
                     await _dataSubscriberDispatch.DispatchToOperation(stream, route, payload);
                 }

@@ -37,29 +37,29 @@ namespace Alrenex.Talvivex.Common.IPC.Client
         {
             switch (route.OperationId)
             {
-                case 1:
-                    OnDataChangeRequest request1 = Serializer.Deserialize<OnDataChangeRequest>(payload);
+                case Contracts.Common.DataSubscriberOpIdOnDataChange:
+                    OnDataChangeRequest dataChangeRequest = Serializer.Deserialize<OnDataChangeRequest>(payload);
 
                     // The activity factory is optional. With none, activity is null, and disposing
                     // a null in using is a no-op.
-                    using (var activity = _activityFactory?.StartServerActivity("input", request1.TraceParentId, request1.TraceState))
+                    using (var activity = _activityFactory?.StartServerActivity("input", dataChangeRequest.TraceParentId, dataChangeRequest.TraceState))
                     {
                         // The callback runs inside the server activity, so work it traces links to
                         // the sender's trace parent.
-                        _dataSubscriberService.OnDataChange(request1.SubscriptionId, request1.Values);
+                        _dataSubscriberService.OnDataChange(dataChangeRequest.SubscriptionId, dataChangeRequest.Values);
                     }
                     break;
-                case 3:
-                    OnStatusChangeRequest request2 = Serializer.Deserialize<OnStatusChangeRequest>(payload);
+                case Contracts.Common.DataSubscriberOpIdOnStatusChange:
+                    OnStatusChangeRequest statusChangeRequest = Serializer.Deserialize<OnStatusChangeRequest>(payload);
 
-                    using (var activity = _activityFactory?.StartServerActivity("status-change-basic", request2.TraceParentId, request2.TraceState))
+                    using (var activity = _activityFactory?.StartServerActivity("status-change-basic", statusChangeRequest.TraceParentId, statusChangeRequest.TraceState))
                     {
-                        _dataSubscriberService.OnStatusChange(request2.SubscriptionId, request2.Status, request2.StatusMessage);
+                        _dataSubscriberService.OnStatusChange(statusChangeRequest.SubscriptionId, statusChangeRequest.Status, statusChangeRequest.StatusMessage);
                     }
                     break;
                 // Operation 5 is the extended status form, with per-topic statuses, and is traced
                 // separately from the basic form in operation 3.
-                case 5:
+                case Contracts.Common.DataSubscriberOpIdOnStatusChangeEx:
                     OnStatusChangeRequestEx requestEx = Serializer.Deserialize<OnStatusChangeRequestEx>(payload);
 
                     using (var activity = _activityFactory?.StartServerActivity("status-change", requestEx.TraceParentId, requestEx.TraceState))
@@ -67,10 +67,10 @@ namespace Alrenex.Talvivex.Common.IPC.Client
                         _dataSubscriberService.OnStatusChangeEx(requestEx.SubscriptionId, requestEx.CollectiveStatus, requestEx.TopicStatuses, requestEx.StatusMessage);
                     }
                     break;
-                case 4:
+                case Contracts.Common.DataSubscriberOpIdOnKeepAlive:
                     // The keep-alive payload is decoded but not used; the subscriber gets no
                     // arguments.
-                    OnKeepAliveRequest request3 = Serializer.Deserialize<OnKeepAliveRequest>(payload);
+                    OnKeepAliveRequest keepAliveRequest = Serializer.Deserialize<OnKeepAliveRequest>(payload);
                     _dataSubscriberService.OnKeepAlive();
                     break;
                 default:

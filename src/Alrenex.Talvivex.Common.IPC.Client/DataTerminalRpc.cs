@@ -22,7 +22,7 @@ namespace Alrenex.Talvivex.Common.IPC.Client
             _logger = logger;
             _dataTerminalDispatch = dataTerminalDispatch;
             // The dispatch object is stored but not given to the channel.
-            _channel = channelFactory.CreateChannel(name, serviceInstanceId, ipAddress, null, logger, 15000, 15000);
+            _channel = channelFactory.CreateChannel(name, serviceInstanceId, ipAddress, null, logger, ClientTcpStream.DefaultReceiveTimeout, ClientTcpStream.DefaultConnectTimeoutMillisecs);
             _channel.Start();
         }
 
@@ -38,8 +38,8 @@ namespace Alrenex.Talvivex.Common.IPC.Client
             // Target 1 serves topic queries: operation 2 lists topics, 3 counts them, 4 returns
             // tags and 7 validates access.
             byte[] responsePayload = await _channel.SendAndReceiveAsync(
-                1,  
-                2, 
+                Contracts.Common.TargetIdDataTerminal,  
+                Contracts.Common.DataTerminalOpIdGetTopics, 
                 payload);
 
             GetTopicsResponse response = Serializer.Deserialize<GetTopicsResponse>(responsePayload);
@@ -63,8 +63,8 @@ namespace Alrenex.Talvivex.Common.IPC.Client
                                                   { AccessFilter = accessFilter});
 
             byte[] responsePayload = await _channel.SendAndReceiveAsync(
-                1, 
-                3, 
+                Contracts.Common.TargetIdDataTerminal, 
+                Contracts.Common.DataTerminalOpIdGetTopicCount, 
                 payload);
 
             GetTopicCountResponse response = Serializer.Deserialize<GetTopicCountResponse>(responsePayload);
@@ -89,8 +89,8 @@ namespace Alrenex.Talvivex.Common.IPC.Client
             byte[] payload = Serializer.Serialize(new GetTagsRequest()
                                                   { topicIds = topicIds});
             byte[] responsePayload = await _channel.SendAndReceiveAsync(
-                1, 
-                4, 
+                Contracts.Common.TargetIdDataTerminal, 
+                Contracts.Common.DataTerminalOpIdGetTags, 
                 payload);
 
             GetTagsResponse response = Serializer.Deserialize<GetTagsResponse>(responsePayload);
@@ -127,8 +127,8 @@ namespace Alrenex.Talvivex.Common.IPC.Client
                                                       Topics =  topics});
 
             byte[] responsePayload = await _channel.SendAndReceiveAsync(
-                1, 
-                7, 
+                Contracts.Common.TargetIdDataTerminal, 
+                Contracts.Common.DataTerminalOpIdValidateTopics, 
                 payload);
 
             ValidateTopicsResponse response = Serializer.Deserialize<ValidateTopicsResponse>(responsePayload);

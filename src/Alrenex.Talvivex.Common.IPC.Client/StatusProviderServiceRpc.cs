@@ -12,7 +12,7 @@ namespace Alrenex.Talvivex.Common.IPC.Client
     public class StatusProviderServiceRpc : IStatusProviderRpc, ITargetDispatchConcurrent
     {
         /// <summary>
-        /// Stored but not read in the code shown.
+        /// Stored but not read.
         /// </summary>
         string _name;
         IChannel _channel;
