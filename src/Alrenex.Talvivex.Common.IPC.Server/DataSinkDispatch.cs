@@ -42,7 +42,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                     BeginReceiveRequest request = Serializer.Deserialize<BeginReceiveRequest>(payload);
                     // Only protocol compatibility level 4 is accepted. Any other value fails the
                     // request before any sink is prepared, and no reply is sent.
-                    if (request.Compatibility != 4)
+                    if (request.Compatibility != Contracts.Common.CoreProtocolCompatibility)
                         throw new Exception("Incompatible module, please check for updates.");
                     // Both activities reuse the caller's trace parent and state so that the server
                     // work joins the client's trace. The factory may be null, in which case only

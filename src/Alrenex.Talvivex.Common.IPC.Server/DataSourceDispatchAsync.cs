@@ -39,7 +39,7 @@ public class DataSourceDispatchAsync : IOperationDispatchConcurrent
             case (ushort)DataSourceOperationIds.Subscribe:
             {
                 SubscribeRequest request = Serializer.Deserialize<SubscribeRequest>(payload);
-                if (request.Compatibility != 4)
+                if (request.Compatibility != Contracts.Common.CoreProtocolCompatibility)
                 {
                     throw new Exception("Incompatible module, please check for updates.");
                 }
