@@ -141,7 +141,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
         }
 
         /// <summary>
-        /// New topics start Activating until the derived class reports a state through
+        /// New topics stay Starting until the derived class reports a state through
         /// SetTopicState.
         /// </summary>
         private class SubscribedTopic
@@ -361,8 +361,8 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                         var subscribedTopic = AddTopicSubscription(subscriptionId, topicId);
 
                         // Only the first reference activates a topic. Later subscribers join a
-                        // topic that is already running, so their topic state starts at Normal
-                        // instead of Activating.
+                        // topic that is already running, so their topic state starts at Running
+                        // instead of Starting.
                         if (_topicRefs.AddTopicRef(topicId) == 1)
                         {
                             // We are the first subscriber to this topic, need to activate it
@@ -375,8 +375,8 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                             // This improves the user experience by preventing a flood of 
                             // initial subscription change updates as the various tasks of
                             // the subscription download are carried out.
-                            // The state of the topics remains Activating at this stage since the 
-                            // combined states of all topics are still Activating
+                            // The state of the topics remains Starting at this stage since the 
+                            // combined states of all topics are still Starting
                             activationCandidateTopics.Add(topic);
                         }
                         else
@@ -498,9 +498,9 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                         _subscriptionIdToTagIds.Remove(subscriptionId);
                         foreach (var tag in subscriptionTags)
                         {
-                            if (_tagIdToSubscriptions.TryGetValue(tag.TagId, out var cachedValue))
+                            if (_tagIdToSubscriptions.TryGetValue(tag.TagId, out var tagCache))
                             {
-                                cachedValue.SubscriptionIds.Remove(subscriptionId);
+                                tagCache.SubscriptionIds.Remove(subscriptionId);
 
                                 // Cached values for tags on topics that remain active are kept, so
                                 // other subscribers and later subscribers still get initial data.
@@ -780,21 +780,21 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                 for (int i = 0; i < values.Length; i++)
                 {
                     var value = values[i];
-                    if (!_tagIdToSubscriptions.TryGetValue(value.ValueId, out var cachedValue))
+                    if (!_tagIdToSubscriptions.TryGetValue(value.ValueId, out var tagCache))
                     {
                         // tag is not subscribed by any subscriber
                         countTagIdNotSubscribed++;
                     }
-                    else if (_compareValues && cachedValue.HasValue && object.Equals(value.Value, cachedValue.CachedValue.Value) && value.StatusCode == cachedValue.CachedValue.StatusCode)
+                    else if (_compareValues && tagCache.HasValue && object.Equals(value.Value, tagCache.CachedValue.Value) && value.StatusCode == tagCache.CachedValue.StatusCode)
                     {
                         // Value hasn't changed
                         // Just update the timestamp
-                        cachedValue.CachedValue.Timestamp = value.Timestamp;
+                        tagCache.CachedValue.Timestamp = value.Timestamp;
                     }
                     else
                     {
                         // value has changed
-                        cachedValue.CachedValue = value;
+                        tagCache.CachedValue = value;
                         indicesWithValueChanges.Add(i);
                     }
                 }
@@ -955,13 +955,13 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                             // the disconnect status.
                             if (!staleSubscriptionsOnly || (staleSubscriptionsOnly && subscription.IsStale))
                             {
-                                var tStatus = new TopicStatus();
-                                tStatus.TopicId = topicId;
-                                tStatus.Status = status;
+                                var topicStatus = new TopicStatus();
+                                topicStatus.TopicId = topicId;
+                                topicStatus.Status = status;
 
                                 if (subscription.IsActive)
                                 {
-                                    // When a topic newly goes FaildDisconnected, its tags' cached
+                                    // When a topic newly goes Interrupted, its tags' cached
                                     // values are cleared. With compareValues on, the next value
                                     // after reconnection then always counts as changed and is
                                     // published, even if it equals the last value seen.
@@ -978,7 +978,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                                             }
                                         }
                                     }
-                                    SendStatusChange(subscriptionId, maxTopicState, new List<TopicStatus> { tStatus }, statusMessage);
+                                    SendStatusChange(subscriptionId, maxTopicState, new List<TopicStatus> { topicStatus }, statusMessage);
                                 }
                                 else
                                 {
@@ -987,7 +987,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                                     // sends all of them in a single status change.
                                     subscription.PendingState = maxTopicState;
                                     subscription.PendingStatusMessage = statusMessage;
-                                    subscription.PendingTopicStates[topicId] = tStatus;
+                                    subscription.PendingTopicStates[topicId] = topicStatus;
                                 }
                             }
                         }
@@ -1020,13 +1020,13 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                             {
                                 foreach (var tag in subscriptionTags)
                                 {
-                                    if (!_tagIdToSubscriptions.TryGetValue(tag.TagId, out var cachedValue))
+                                    if (!_tagIdToSubscriptions.TryGetValue(tag.TagId, out var tagCache))
                                     {
                                         _logger.LogWarning("Unexpected: cached value not found for tag id {0}", tag.TagId);
                                     }
-                                    else if (cachedValue.HasValue)
+                                    else if (tagCache.HasValue)
                                     {
-                                        var value = cachedValue.CachedValue;
+                                        var value = tagCache.CachedValue;
                                         if (value.Value == null)
                                         {
                                             writer.Write((Byte)0x01);
