@@ -312,10 +312,10 @@ namespace Alrenex.Talvivex.Common.IPC.Server
         /// </summary>
         public Task EndReceive(uint channelId, uint clientId)
         {
-            var eventSink = RemoveDataSink(channelId, clientId);
-            if (eventSink != null)
+            var dataSink = RemoveDataSink(channelId, clientId);
+            if (dataSink != null)
             {
-                eventSink.Dispose();
+                dataSink.Dispose();
             }
             else
             {

@@ -74,11 +74,11 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                     break;
                 case Contracts.Common.DataTerminalOpIdApplyTelemetrySettings:
                 {
-                    var r = Serializer.Deserialize<ApplyTelemetrySettingsRequest>(payload);
+                    var request = Serializer.Deserialize<ApplyTelemetrySettingsRequest>(payload);
                     response = Serializer.Serialize(new ApplyTelemetrySettingsResponse
                     {
-                        Success = _dataTerminal.ApplyTelemetrySettings(r.ServiceInstanceNamePrefix, r.IsTracingEnabled, r.IsMeteringEnabled, r.IsLoggingEnabled,
-                            r.EndpointUrl, r.Protocol, r.MetricsExportIntervalMilliseconds, r.AuthenticationScheme, r.Username, r.Password, r.ApiKeyHeaderName, r.ApiKey)
+                        Success = _dataTerminal.ApplyTelemetrySettings(request.ServiceInstanceNamePrefix, request.IsTracingEnabled, request.IsMeteringEnabled, request.IsLoggingEnabled,
+                            request.EndpointUrl, request.Protocol, request.MetricsExportIntervalMilliseconds, request.AuthenticationScheme, request.Username, request.Password, request.ApiKeyHeaderName, request.ApiKey)
                     });
                     break;
                 }

@@ -22,8 +22,7 @@ namespace Alrenex.Talvivex.Common.IPC.Server
 
         public async Task<int> DispatchToOperation(IChannel stream, RpcRoute route, byte[] payload)
         {
-            ushort operationId = route.OperationId;
-            switch (operationId)
+            switch (route.OperationId)
             {
                 case (ushort)ProjectServiceOperations.DownloadProject:
                     // The request carries nothing used here; it is still deserialized so a

@@ -60,8 +60,8 @@ namespace Alrenex.Talvivex.Common.IPC.Server
 
                         // Only the route header is read here; the dispatcher reads the rest of the
                         // request from the stream.
-                        RpcRoute requestId = ProtoBuf.Serializer.DeserializeWithLengthPrefix<RpcRoute>(stream, PrefixStyle.Base128);
-                        _targetDispatch.DispatchToTarget(requestId, stream);
+                        RpcRoute route = ProtoBuf.Serializer.DeserializeWithLengthPrefix<RpcRoute>(stream, PrefixStyle.Base128);
+                        _targetDispatch.DispatchToTarget(route, stream);
                         stream.Disconnect();
                     }
                 }

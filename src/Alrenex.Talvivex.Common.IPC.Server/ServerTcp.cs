@@ -83,8 +83,8 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                 {
                     using (var stream = client.GetStream())
                     {
-                        RpcRoute requestId = ProtoBuf.Serializer.DeserializeWithLengthPrefix<RpcRoute>(stream, PrefixStyle.Base128);
-                        _targetDispatch.DispatchToTarget(requestId, stream);
+                        RpcRoute route = ProtoBuf.Serializer.DeserializeWithLengthPrefix<RpcRoute>(stream, PrefixStyle.Base128);
+                        _targetDispatch.DispatchToTarget(route, stream);
 
                         stream.Close();
                         client.Close();
