@@ -401,27 +401,27 @@ namespace Alrenex.Talvivex.Common.IPC.Server
                         .ConfigureAwait(false);
                     // A result of 1 sends no acknowledgement from here. Any other code is passed
                     // back to the client as the result, without being awaited.
-                    if (result != 1)
+                    if (result != (int)IDataSinkAckNackResult.Deferred)
                         SendAckNack(channel, transactionId, result);
                 }
                 catch (TalvivexException)
                 {
                     // Every failure path sends -1 so the client's transaction is never left
                     // without an answer.
-                    SendAckNack(channel, transactionId, -1);
+                    SendAckNack(channel, transactionId, (int)IDataSinkAckNackResult.Error);
                 }
                 catch (Exception ex)
                 {
                     _logger.LogError("A data sink for {0} has reported an error. {1}", dataSink.ClientName, ex.Message);
                     _logger.LogDebug(ex.ToString());
-                    SendAckNack(channel, transactionId, -1);
+                    SendAckNack(channel, transactionId, (int)IDataSinkAckNackResult.Error);
                 }
             }
             else
             {
                 _logger.LogWarning("Unexpected data sink values, data sink ID {0} does not exist.",
                     clientId);
-                SendAckNack(channel, transactionId, -1);
+                SendAckNack(channel, transactionId, (int)IDataSinkAckNackResult.Error);
             }
         }
 
