@@ -165,7 +165,7 @@ namespace Alrenex.Talvivex.Common.ApiHost
             config["SecretFolder"] = "/dataristix-secret";
             config["Vendor"] = "Alrenex";
             config["Product"] = "Dataristix";
-            var hostServiceHost = (string)null;
+            string serviceHost = null;
 
 
             foreach (var arg in args)
@@ -183,7 +183,7 @@ namespace Alrenex.Talvivex.Common.ApiHost
                 }
                 else if (arg.StartsWith("--servicehost=", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    hostServiceHost = GetArgWithoutQuotationMarks(arg.Substring("--servicehost=".Length));
+                    serviceHost = GetArgWithoutQuotationMarks(arg.Substring("--servicehost=".Length));
                 }
                 else if (arg.StartsWith("--apiport=", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -212,7 +212,7 @@ namespace Alrenex.Talvivex.Common.ApiHost
             // in ReadConfig from config["ServiceHost"], which this call sets.
             if (!ServiceEndpoints.IsKubernetes)
             {
-                ResolveServiceHost(hostServiceHost, config);
+                ResolveServiceHost(serviceHost, config);
             }
             ReadConfig(config, args, moduleName,
                 serviceId, serviceName, apiServiceId, apiServiceName, isCore, ServiceEndpoints.IsKubernetes);
