@@ -232,8 +232,8 @@ namespace Alrenex.Talvivex.Common.ServiceHost
 
                 // Without an explicit data folder, the machine-wide application data folder is
                 // used, e.g. CommonApplicationData/Vendor/Product.
-                var sfd = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-                _dataFolder = Path.Combine(sfd, _vendorName, _productName);
+                var commonDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+                _dataFolder = Path.Combine(commonDataFolder, _vendorName, _productName);
                 config["DataFolder"] = _dataFolder;
             }
 
