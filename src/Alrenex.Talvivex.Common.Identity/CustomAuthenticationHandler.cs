@@ -21,11 +21,11 @@ namespace Alrenex.Talvivex.Common.Identity
 
         public CustomAuthenticationHandler(
             IOptionsMonitor<AuthenticationSchemeOptions> options,
-            ILoggerFactory msLogger,
+            ILoggerFactory loggerFactory,
             UrlEncoder encoder,
             IIdentityService identityService,
             Alrenex.Talvivex.Common.Interfaces.ILogger logger)
-            : base(options, msLogger, encoder)
+            : base(options, loggerFactory, encoder)
         {
             _identityService = identityService;
             _logger = logger;

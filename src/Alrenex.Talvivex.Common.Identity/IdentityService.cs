@@ -44,7 +44,7 @@ public class IdentityService : IIdentityService
         return new IdentityService(secureStore, new UnitOfWorkFactory(isReadOnly));
     }
 
-    private SemaphoreSlim _outhSettingsSemLock = new SemaphoreSlim(1, 1);
+    private SemaphoreSlim _oauthSettingsSemLock = new SemaphoreSlim(1, 1);
     
     private IdentityService(ISecureStore secureStore , IUnitOfWorkFactory unitOfWorkFactory)
     {
@@ -603,7 +603,7 @@ public class IdentityService : IIdentityService
     {
         try
         {
-            await _outhSettingsSemLock.WaitAsync()
+            await _oauthSettingsSemLock.WaitAsync()
                 .ConfigureAwait(false);
             using var unitOfWork = _unitOfWorkFactory!.Create();
             string settingsValue;
@@ -682,7 +682,7 @@ public class IdentityService : IIdentityService
         }
         finally
         {
-            _outhSettingsSemLock.Release();
+            _oauthSettingsSemLock.Release();
         }
     }
 
@@ -695,7 +695,7 @@ public class IdentityService : IIdentityService
             try
             {
                 
-                await _outhSettingsSemLock.WaitAsync()
+                await _oauthSettingsSemLock.WaitAsync()
                     .ConfigureAwait(false);
                 if (_effectiveOauthIssuer != null)
                 {
@@ -713,7 +713,7 @@ public class IdentityService : IIdentityService
             }
             finally
             {
-                _outhSettingsSemLock.Release();
+                _oauthSettingsSemLock.Release();
             }
         }
 

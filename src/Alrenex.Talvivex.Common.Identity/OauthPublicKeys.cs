@@ -34,7 +34,7 @@ namespace Alrenex.Talvivex.Common.Identity
             _refreshTimer.Interval = TimeSpan.FromHours(24).TotalMilliseconds;
             _refreshTimer.Start();
         }
-        private void StopTokenRefreshTimer()
+        private void StopRefreshTimer()
         {
             if (_refreshTimer != null)
             {
@@ -116,7 +116,7 @@ namespace Alrenex.Talvivex.Common.Identity
 
         public void Dispose()
         {
-            StopTokenRefreshTimer();
+            StopRefreshTimer();
         }
     }
 }
