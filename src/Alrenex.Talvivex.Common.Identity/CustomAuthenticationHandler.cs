@@ -51,8 +51,7 @@ namespace Alrenex.Talvivex.Common.Identity
             }
             catch (Exception ex)
             {
-                string message = $"Authorization failed. {ex.Message}";
-                _logger.LogError(message);
+                _logger.LogError($"Authorization failed. {ex.Message}");
                 return AuthenticateResult.Fail($"Authorization failed.");
             }
 

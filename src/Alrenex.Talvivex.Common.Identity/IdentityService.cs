@@ -324,8 +324,7 @@ public class IdentityService : IIdentityService
         {
             foreach (var dto in list)
             {
-                var nextUser = DtoToUser(dto);
-                result.Add(nextUser);
+                result.Add(DtoToUser(dto));
             }
         }
 
@@ -650,8 +649,7 @@ public class IdentityService : IIdentityService
                 }
                 
                 var settingsString = JsonSerializer.Serialize(oauthSettings);
-                var encrypted = Convert.ToBase64String(_secureStore!.StoreString(settingsString));
-                settingsValue =  encrypted;
+                settingsValue = Convert.ToBase64String(_secureStore!.StoreString(settingsString));
             }
         
             var setting = await unitOfWork.SettingRepository.GetByNameAsync(OauthSettingsSettingName)
@@ -738,7 +736,7 @@ public class IdentityService : IIdentityService
                             .ConfigureAwait(false);
                     if (publicKey != null)
                     {
-                        var validationParameters = new TokenValidationParameters
+                        return new TokenValidationParameters
                         {
                             ValidateLifetime = true, // Because there is expiration in the generated token
                             ValidateAudience = true, // Because there is one trusted recipient
@@ -748,7 +746,6 @@ public class IdentityService : IIdentityService
                             ValidAudience = effectiveIssuer.Issuer.Audience,
                             IssuerSigningKey = publicKey,
                         };
-                        return validationParameters;
                     }
                 }
             }
