@@ -70,8 +70,8 @@ public class StatusMonitorServiceRpc : ITargetDispatchConcurrent
         var requestData = IPC.Serializer.Serialize(request);
 
         var responseData = await _channel.SendAndReceiveAsync(
-            6,
-            2,
+            IPC.Contracts.Common.TargetIdStatusProvider,
+            IPC.Contracts.Common.StatusProviderOpIdSetStreamingOptions,
             requestData).ConfigureAwait(false);
         var response = IPC.Serializer.Deserialize<SetStreamingOptionsResponse>(responseData);
         

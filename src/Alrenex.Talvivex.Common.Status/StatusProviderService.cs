@@ -77,7 +77,7 @@ public class StatusProviderService : IStatusProvider, IStatusReceiver, ITargetDi
 		int statusRelayServerPort, 
 		IServiceEndpoints serviceEndpoints, 
 		ILogger logger, 
-        ILogMessageRelay _logMessageRelay)
+        ILogMessageRelay logMessageRelay)
 	{
 		_name = name;
 		_hasDownstreamStatus = hasDownstreamStatus;
@@ -86,7 +86,7 @@ public class StatusProviderService : IStatusProvider, IStatusReceiver, ITargetDi
 		_serviceEndpoints = serviceEndpoints;
 		_logger = logger;
 
-        _logMessageRelay.SetCallback(OnLogMessageReceived);
+        logMessageRelay.SetCallback(OnLogMessageReceived);
 
         _logMessages = new List<LogMessage>();
         _nextLogMessageId = 0;
@@ -496,9 +496,9 @@ public class StatusProviderService : IStatusProvider, IStatusReceiver, ITargetDi
 			// Target 7 operation 2 carries log messages from downstream; target 6 operation 2 sets
 			// streaming options, and its other operations (the status tree) go through the status
 			// provider dispatch.
-			if (route.TargetId == 7)
+			if (route.TargetId == IPC.Contracts.Common.TargetIdStatusReceiver)
 			{
-				if (route.OperationId == 2)
+				if (route.OperationId == IPC.Contracts.Common.StatusReceiverOpIdStreamLogMessages)
 				{
 					var request = IPC.Serializer.Deserialize<IPC.Contracts.StatusReceiverRequests.StreamLogMessagesRequest>(payload);
 
@@ -508,9 +508,9 @@ public class StatusProviderService : IStatusProvider, IStatusReceiver, ITargetDi
 				else
 					throw new Exception($"Invalid operation ID {route.OperationId}");
 			}
-			else if(route.TargetId == 6)
+			else if(route.TargetId == IPC.Contracts.Common.TargetIdStatusProvider)
 			{
-				if (route.OperationId == 2)
+				if (route.OperationId == IPC.Contracts.Common.StatusProviderOpIdSetStreamingOptions)
 				{
 					var request = IPC.Serializer.Deserialize<SetStreamingOptionsRequest>(payload);
 					await ProcessSetStreamingOptionsRequestAsync(stream, route, request.options, false);
