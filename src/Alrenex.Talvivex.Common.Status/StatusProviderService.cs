@@ -334,8 +334,6 @@ public class StatusProviderService : IStatusProvider, IStatusReceiver, ITargetDi
 		
 		_logger.LogInfo("Status monitoring started");
 		
-		StreamingOptions currentStreamingOptions = 0;
-		
 		while (!_terminate)
 		{
 			// Wakes on an options change, connect or stop, or every 15 s, and pushes current options
@@ -458,7 +456,6 @@ public class StatusProviderService : IStatusProvider, IStatusReceiver, ITargetDi
                 // IncomingStatusStream.Reset on disconnect.
                 if (_incomingStreams.TryGetValue(stream.ChannelId, out var incomingStream))
                 {
-                    var downstreamIpcServiceId = incomingStream.Provider.ServiceId;
                     var sayWarning = !incomingStream.WarnedAboutMissingStreamingOptions;
                     incomingStream.WarnedAboutMissingStreamingOptions = true;
 
