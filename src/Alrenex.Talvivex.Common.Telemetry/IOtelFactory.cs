@@ -20,7 +20,7 @@ namespace Alrenex.Talvivex.Common.Telemetry
         /// <summary>
         /// Returns null when metering is disabled or the provider cannot be built.
         /// </summary>
-        MeterProvider CreateMeterProvider(string meterName, out string sanatizedMeterName);
+        MeterProvider CreateMeterProvider(string meterName, out string sanitizedMeterName);
 
         /// <summary>
         /// All StartActivity and CreateActivity overloads return null while tracing is disabled.
@@ -36,7 +36,7 @@ namespace Alrenex.Talvivex.Common.Telemetry
         Activity CreateActivity(string name, ActivityKind activityKind, ActivityLink link);
         Activity CreateActivity(string name, ActivityKind activityKind, ActivityLink[] links);
 
-        string SanatizeName(string name);
+        string SanitizeName(string name);
 
         /// <summary>
         /// Rereads settings from the file; on read failure defaults apply, turning telemetry off.

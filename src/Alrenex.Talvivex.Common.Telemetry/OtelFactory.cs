@@ -111,33 +111,33 @@ namespace Alrenex.Talvivex.Common.Telemetry
             }
         }
 
-        public MeterProvider CreateMeterProvider(string meterName, out string sanatizedMeterName)
+        public MeterProvider CreateMeterProvider(string meterName, out string sanitizedMeterName)
         {
-            sanatizedMeterName = null;
+            sanitizedMeterName = null;
 
-            IOtelSettings s = Settings;
+            IOtelSettings currentSettings = Settings;
             // Returns null when metering is off; callers must handle a null provider and a null
             // sanitized name.
-            if (!s.IsMeteringEnabled)
+            if (!currentSettings.IsMeteringEnabled)
                 return null;
 
             try
             {
-                sanatizedMeterName = SanatizeName(meterName);
+                sanitizedMeterName = SanitizeName(meterName);
                 MeterProvider meterProvider = Sdk.CreateMeterProviderBuilder()
                     .AddOtlpExporter((options, metricReaderOptions) =>
                     {
-                        options.Endpoint = s.EndpointUrl;
-                        options.Protocol = ConvertExportProtocol(s.ExportProtocol);
+                        options.Endpoint = currentSettings.EndpointUrl;
+                        options.Protocol = ConvertExportProtocol(currentSettings.ExportProtocol);
                         options.Headers = AuthenticationHeaders;
-                        // This reads Settings at run time, not the captured s, so a reapply
+                        // This reads Settings at run time, not the captured currentSettings, so a reapply
                         // between the call and the build can mix interval and endpoint from two
                         // settings.
                         metricReaderOptions.PeriodicExportingMetricReaderOptions.ExportIntervalMilliseconds = Settings.MetricsExportIntervalMilliseconds;
                     })
-                    .AddMeter(sanatizedMeterName)
+                    .AddMeter(sanitizedMeterName)
                     .SetResourceBuilder(ResourceBuilder.CreateDefault()
-                        .AddService(ServiceName + s.ServiceInstanceNameSuffix, autoGenerateServiceInstanceId: false, serviceInstanceId: ServiceInstanceId)
+                        .AddService(ServiceName + currentSettings.ServiceInstanceNameSuffix, autoGenerateServiceInstanceId: false, serviceInstanceId: ServiceInstanceId)
                     )
                     .Build();
 
@@ -156,7 +156,7 @@ namespace Alrenex.Talvivex.Common.Telemetry
         {
             if (_activitySource != null)
             {
-                name = SanatizeName(name);
+                name = SanitizeName(name);
                 return _activitySource.StartActivity(name);
             }
             return null;
@@ -166,7 +166,7 @@ namespace Alrenex.Talvivex.Common.Telemetry
         {
             if (_activitySource != null)
             {
-                name = SanatizeName(name);
+                name = SanitizeName(name);
                 return _activitySource.StartActivity(name, activityKind);
             }
             return null;
@@ -176,7 +176,7 @@ namespace Alrenex.Talvivex.Common.Telemetry
         {
             if (_activitySource != null)
             {
-                name = SanatizeName(name);
+                name = SanitizeName(name);
                 ActivityLink[] links = link.HasValue ? new ActivityLink[] { link.Value } : null;
                 // Starting with a default context and only a link makes a new root activity that
                 // references, but is not a child of, the linked one.
@@ -204,7 +204,7 @@ namespace Alrenex.Talvivex.Common.Telemetry
         {
             if (_activitySource != null)
             {
-                name = SanatizeName(name);
+                name = SanitizeName(name);
                 return _activitySource.CreateActivity(name, activityKind);
             }
             return null;
@@ -214,7 +214,7 @@ namespace Alrenex.Talvivex.Common.Telemetry
         {
             if (_activitySource != null)
             {
-                name = SanatizeName(name);
+                name = SanitizeName(name);
                 return _activitySource.CreateActivity(name, activityKind, default(ActivityContext), null, new ActivityLink[] { link });
             }
             return null;
@@ -224,7 +224,7 @@ namespace Alrenex.Talvivex.Common.Telemetry
         {
             if (_activitySource != null)
             {
-                name = SanatizeName(name);
+                name = SanitizeName(name);
                 return _activitySource.CreateActivity(name, activityKind, default(ActivityContext), null, links);
             }
             return null;
@@ -236,7 +236,7 @@ namespace Alrenex.Talvivex.Common.Telemetry
         /// Names must start with a letter and hold only letters, digits and "_.-/". Example: "9
         /// temp#1" becomes "a9_temp_1"; null or empty becomes "a".
         /// </summary>
-        public string SanatizeName(string name)
+        public string SanitizeName(string name)
         {
             if (string.IsNullOrEmpty(name))
                 return "a";
@@ -301,17 +301,17 @@ namespace Alrenex.Talvivex.Common.Telemetry
         // Only used on little-endian processors
         private static byte[] SwapGuidBytes(byte[] bytes)
         {
-            byte[] bytes2 = new byte[16];
-            bytes.CopyTo(bytes2, 0);
-            bytes2[0] = bytes[3];
-            bytes2[1] = bytes[2];
-            bytes2[2] = bytes[1];
-            bytes2[3] = bytes[0];
-            bytes2[4] = bytes[5];
-            bytes2[5] = bytes[4];
-            bytes2[6] = bytes[7];
-            bytes2[7] = bytes[6];
-            return bytes2;
+            byte[] swappedBytes = new byte[16];
+            bytes.CopyTo(swappedBytes, 0);
+            swappedBytes[0] = bytes[3];
+            swappedBytes[1] = bytes[2];
+            swappedBytes[2] = bytes[1];
+            swappedBytes[3] = bytes[0];
+            swappedBytes[4] = bytes[5];
+            swappedBytes[5] = bytes[4];
+            swappedBytes[6] = bytes[7];
+            swappedBytes[7] = bytes[6];
+            return swappedBytes;
         }
 
         private void Uninitialize()
