@@ -91,9 +91,9 @@ namespace Alrenex.Talvivex.Common.Telemetry
 
         public LoggerCallback MainLoggerCallback { get { return _mainLoggerCallback; } }
 
-        public string ToDecryptedStringOrNull(string text)
+        public string ToDecryptedStringOrNull(string encryptedText)
         {
-            return Factory?.Settings?.ToDecryptedStringOrNull(text);
+            return Factory?.Settings?.ToDecryptedStringOrNull(encryptedText);
         }
 
         public string ToEncryptedStringOrNull(string plainText)
@@ -138,9 +138,9 @@ namespace Alrenex.Talvivex.Common.Telemetry
 
         public void GetLogger(string loggerName, out ILogger logger, out LoggerCallback loggerCallback)
         {
-            LoggerRef rf = _loggers[loggerName];
-            logger = rf._logger;
-            loggerCallback = rf._loggerCallback;
+            LoggerRef loggerRef = _loggers[loggerName];
+            logger = loggerRef._logger;
+            loggerCallback = loggerRef._loggerCallback;
         }
 
         public bool ApplySettings(OtelSettings settings)
@@ -166,7 +166,7 @@ namespace Alrenex.Talvivex.Common.Telemetry
             return false;
         }
 
-        public bool ApplySettings(string serviceInstanceNamePrefix, bool isTracingEnabled, bool isMeteringEnabled, bool isLoggingEnabled, Uri endpointUrl, string exportProtocol,
+        public bool ApplySettings(string serviceInstanceNameSuffix, bool isTracingEnabled, bool isMeteringEnabled, bool isLoggingEnabled, Uri endpointUrl, string exportProtocol,
             int metricsExportIntervalMilliseconds, string authenticationScheme, string username, string password, string apiKeyHeaderName, string apiKey)
         {
             try
@@ -181,7 +181,7 @@ namespace Alrenex.Talvivex.Common.Telemetry
                 OtelAuthenticationSchemeType authenticationSchemeType = (OtelAuthenticationSchemeType)Enum.Parse(typeof(OtelAuthenticationSchemeType), authenticationScheme);
                 OtelExportProtocolType otelExportProtocol = (OtelExportProtocolType)Enum.Parse(typeof(OtelExportProtocolType), exportProtocol);
 
-                OtelSettings settings = new OtelSettings(serviceInstanceNamePrefix, isTracingEnabled, isMeteringEnabled, isLoggingEnabled, endpointUrl, otelExportProtocol,
+                OtelSettings settings = new OtelSettings(serviceInstanceNameSuffix, isTracingEnabled, isMeteringEnabled, isLoggingEnabled, endpointUrl, otelExportProtocol,
                     metricsExportIntervalMilliseconds, authenticationSchemeType, usernameEnc, passwordEnc, apiKeyHeaderName, apiKeyEnc, _secureStore);
 
                 return ApplySettings(settings);
@@ -201,8 +201,8 @@ namespace Alrenex.Talvivex.Common.Telemetry
                 foreach (var kvp in _loggers)
                 {
                     string loggerName = kvp.Key;
-                    LoggerRef rf = kvp.Value;
-                    ILogger logger = rf._logger;
+                    LoggerRef loggerRef = kvp.Value;
+                    ILogger logger = loggerRef._logger;
                     if (settings.IsLoggingEnabled)
                     {
                         LoggerOtelExportProtocolType exportProtocol = LoggerOtelExportProtocolType.Grpc;
@@ -211,15 +211,15 @@ namespace Alrenex.Talvivex.Common.Telemetry
 
                         // Existing logger instances are reinitialized in place so holders of the
                         // references keep working.
-                        logger.Reinitialize(loggerName, rf._logToConsole, rf._logFolderName, settings.EndpointUrl.ToString(), exportProtocol, settings.GetAuthenticationHeadersAsDictionary(),
-                            Factory.ServiceName, Factory.ServiceInstanceId, rf._loggerCallback);
+                        logger.Reinitialize(loggerName, loggerRef._logToConsole, loggerRef._logFolderName, settings.EndpointUrl.ToString(), exportProtocol, settings.GetAuthenticationHeadersAsDictionary(),
+                            Factory.ServiceName, Factory.ServiceInstanceId, loggerRef._loggerCallback);
                     }
                     else
                     {
                         // With logging off, export parameters are passed as null so the logger
                         // writes only locally.
-                        logger.Reinitialize(loggerName, rf._logToConsole, rf._logFolderName, null, null, null,
-                            null, null, rf._loggerCallback);
+                        logger.Reinitialize(loggerName, loggerRef._logToConsole, loggerRef._logFolderName, null, null, null,
+                            null, null, loggerRef._loggerCallback);
                     }
                 }
             }

@@ -16,7 +16,7 @@ namespace Alrenex.Talvivex.Common.Telemetry
         /// </summary>
         bool ApplySettings(OtelSettings settings);
 
-        bool ApplySettings(string serviceInstanceNamePrefix, bool isTracingEnabled, bool isMeteringEnabled, bool isLoggingEnabled, Uri endpointUrl, string exportProtocol,
+        bool ApplySettings(string serviceInstanceNameSuffix, bool isTracingEnabled, bool isMeteringEnabled, bool isLoggingEnabled, Uri endpointUrl, string exportProtocol,
             int metricsExportIntervalMilliseconds, string authenticationScheme, string username, string password, string apiKeyHeaderName, string apiKey);
 
         string ToDecryptedStringOrNull(string encryptedText);
