@@ -79,8 +79,7 @@ namespace Alrenex.Talvivex.Common.UserStore.EF.Sqlite
                     destinationConnection.Open();
                     sourceConnection.BackupDatabase(destinationConnection);
                 }
-                var result = File.ReadAllBytes(tempFile);
-                return result;
+                return File.ReadAllBytes(tempFile);
             }
             finally
             {
