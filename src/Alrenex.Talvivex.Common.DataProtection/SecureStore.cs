@@ -13,8 +13,8 @@ namespace Alrenex.Talvivex.Common.DataProtection;
 public class SecureStore : ISecureStore
 {
     private bool _isWindows;
-    private IDataProtectionProvider _dataProtectionProvider = default!;
-    private IDataProtector _dataProtector = default!;
+    private IDataProtectionProvider _dataProtectionProvider;
+    private IDataProtector _dataProtector;
 
     public SecureStore(string secretFolder, string moduleParentFolder, string moduleFolder, string purpose)
     {
