@@ -30,14 +30,14 @@ public class StatusNodeConverter
     /// </summary>
     public static List<StatusNode> FromContract(List<IPC.Contracts.StatusNode> nodes)
     {
-        var ipcNodes = new List<StatusNode>();
+        var statusNodes = new List<StatusNode>();
 
         foreach (var node in nodes)
         {
-            ipcNodes.Add(FromContract(node));
+            statusNodes.Add(FromContract(node));
         }
         
-        return ipcNodes;
+        return statusNodes;
     }
     
     /// <summary>
@@ -45,10 +45,10 @@ public class StatusNodeConverter
     /// </summary>
     public static StatusNode FromContract(IPC.Contracts.StatusNode node)
     {
-        var ipcNode = new StatusNode();
-        ipcNode.Id = node.Id;
+        var statusNode = new StatusNode();
+        statusNode.Id = node.Id;
         
-        return ipcNode;
+        return statusNode;
     }
 
     public static IPC.Contracts.StatusNode ToContract(StatusNode node)
