@@ -52,12 +52,11 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Contracts
         /// </summary>
         public static RpcRoute CreateRoute(ushort targetId, ushort operationId)
         {
-            var route = new RpcRoute
+            return new RpcRoute
             {
                 TargetId = targetId,
                 OperationId = operationId
             };
-            return route;
         }
 
         /// <summary>
@@ -73,8 +72,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Contracts
                 throw new Exception("Data folder not defined");
             }
 
-            var result = Path.Combine(dataFolder, "modules", moduleName, "logs", $"{loggerName}.txt");
-            return result;
+            return Path.Combine(dataFolder, "modules", moduleName, "logs", $"{loggerName}.txt");
         }
     }
 }

@@ -11,8 +11,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Contracts.SettingsRequests
         /// </summary>
         public static RpcRoute CreateRoute()
         {
-            var result = CommonCSV.CreateRoute(CommonCSV.TargetIdSettings, CommonCSV.OpIdGetSettings);
-            return result;
+            return CommonCSV.CreateRoute(CommonCSV.TargetIdSettings, CommonCSV.OpIdGetSettings);
         }
     }
 
@@ -24,8 +23,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Contracts.SettingsRequests
 
         public static RpcRoute CreateRoute()
         {
-            var result = CommonCSV.CreateRoute(CommonCSV.TargetIdSettings, CommonCSV.OpIdGetSettings);
-            return result;
+            return CommonCSV.CreateRoute(CommonCSV.TargetIdSettings, CommonCSV.OpIdGetSettings);
         }
     }
 }

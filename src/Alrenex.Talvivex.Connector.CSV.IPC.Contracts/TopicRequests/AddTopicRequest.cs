@@ -15,8 +15,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Contracts.TopicRequests
         /// </summary>
         public static RpcRoute CreateRoute()
         {
-            var result = CommonCSV.CreateRoute(CommonCSV.TargetIdTopics, CommonCSV.OperationIdAddTopic);
-            return result;
+            return CommonCSV.CreateRoute(CommonCSV.TargetIdTopics, CommonCSV.OperationIdAddTopic);
         }
     }
 
@@ -29,8 +28,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Contracts.TopicRequests
 
         public static RpcRoute CreateRoute()
         {
-            var result = CommonCSV.CreateRoute(CommonCSV.TargetIdTopics, CommonCSV.OperationIdAddTopic);
-            return result;
+            return CommonCSV.CreateRoute(CommonCSV.TargetIdTopics, CommonCSV.OperationIdAddTopic);
         }
     }
 }

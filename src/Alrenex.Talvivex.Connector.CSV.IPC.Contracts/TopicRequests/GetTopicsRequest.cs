@@ -12,8 +12,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Contracts.TopicRequests
         /// </summary>
         public static RpcRoute CreateRoute()
         {
-            var result = CommonCSV.CreateRoute(CommonCSV.TargetIdTopics, CommonCSV.OperationIdGetTopics);
-            return result;
+            return CommonCSV.CreateRoute(CommonCSV.TargetIdTopics, CommonCSV.OperationIdGetTopics);
         }
     }
 
@@ -28,8 +27,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Contracts.TopicRequests
 
         public static RpcRoute CreateRoute()
         {
-            var result = CommonCSV.CreateRoute(CommonCSV.TargetIdTopics, CommonCSV.OperationIdGetTopics);
-            return result;
+            return CommonCSV.CreateRoute(CommonCSV.TargetIdTopics, CommonCSV.OperationIdGetTopics);
         }
     }
 }

@@ -14,8 +14,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Contracts.TopicRequests
         /// </summary>
         public static RpcRoute CreateRoute()
         {
-            var result = CommonCSV.CreateRoute(CommonCSV.TargetIdTopics, CommonCSV.OperationIdRemoveTopic);
-            return result;
+            return CommonCSV.CreateRoute(CommonCSV.TargetIdTopics, CommonCSV.OperationIdRemoveTopic);
         }
     }
 
@@ -30,8 +29,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Contracts.TopicRequests
 
         public static RpcRoute CreateRoute()
         {
-            var result = CommonCSV.CreateRoute(CommonCSV.TargetIdTopics, CommonCSV.OperationIdRemoveTopic);
-            return result;
+            return CommonCSV.CreateRoute(CommonCSV.TargetIdTopics, CommonCSV.OperationIdRemoveTopic);
         }
     }
 }

@@ -12,8 +12,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Contracts.TopicRequests
         public static RpcRoute CreateRoute()
         {
             // Request and response both use target 12 with operation 4.
-            var result = CommonCSV.CreateRoute(CommonCSV.TargetIdTopics, CommonCSV.OperationIdUpdateTopic);
-            return result;
+            return CommonCSV.CreateRoute(CommonCSV.TargetIdTopics, CommonCSV.OperationIdUpdateTopic);
         }
     }
 
@@ -28,8 +27,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Contracts.TopicRequests
 
         public static RpcRoute CreateRoute()
         {
-            var result = CommonCSV.CreateRoute(CommonCSV.TargetIdTopics, CommonCSV.OperationIdUpdateTopic);
-            return result;
+            return CommonCSV.CreateRoute(CommonCSV.TargetIdTopics, CommonCSV.OperationIdUpdateTopic);
         }
     }
 
