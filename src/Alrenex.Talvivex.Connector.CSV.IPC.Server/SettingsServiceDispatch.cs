@@ -1,6 +1,7 @@
 using Alrenex.Talvivex.Common.IPC;
 using Alrenex.Talvivex.Common.IPC.Contracts;
 using Alrenex.Talvivex.Connector.CSV.Api.Interfaces;
+using Alrenex.Talvivex.Connector.CSV.IPC.Contracts;
 using Alrenex.Talvivex.Connector.CSV.IPC.Contracts.SettingsRequests;
 using System;
 using System.Threading.Tasks;
@@ -23,7 +24,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Server
         {
             switch (route.OperationId)
             {
-                case 1:
+                case CommonCSV.OpIdGetSettings:
                     // The request carries no fields that are read, but deserializing still rejects
                     // a malformed payload before the service runs.
                     var requestGetSettings = Serializer.Deserialize<GetSettingsRequest>(payload);

@@ -1,6 +1,7 @@
 using Alrenex.Talvivex.Common.IPC;
 using Alrenex.Talvivex.Common.IPC.Contracts;
 using Alrenex.Talvivex.Connector.CSV.Api.Interfaces;
+using Alrenex.Talvivex.Connector.CSV.IPC.Contracts;
 using Alrenex.Talvivex.Connector.CSV.IPC.Contracts.StorageRequests;
 using System;
 using System.Threading.Tasks;
@@ -24,7 +25,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Server
         {
             switch (route.OperationId)
             {
-                case 1:
+                case CommonCSV.OpIdGetFolderNames:
                     // The payload is deserialized even though no field is used, which keeps all
                     // operations failing the same way on bad input.
                     var requestGetFolderNames = Serializer.Deserialize<GetFolderNamesRequest>(payload);
@@ -35,7 +36,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Server
                     var bytesGetFolderNames = Serializer.Serialize(responseGetFolderNames);
                     stream.Send(route, bytesGetFolderNames);
                     break;
-                case 2:
+                case CommonCSV.OpIdGetFileNames:
                     var requestGetFileNames = Serializer.Deserialize<GetFileNamesRequest>(payload);
                     var responseGetFileNames = new GetFileNamesResponse()
                     {
@@ -44,7 +45,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Server
                     var bytesGetFileNames = Serializer.Serialize(responseGetFileNames);
                     stream.Send(route, bytesGetFileNames);
                     break;
-                case 3:
+                case CommonCSV.OpIdGetFileContent:
                     // Folder and file names are passed to the service as received; any checking of
                     // them happens there.
                     var requestGetFileContent = Serializer.Deserialize<GetFileContentRequest>(payload);

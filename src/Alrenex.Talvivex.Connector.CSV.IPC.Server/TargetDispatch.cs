@@ -1,5 +1,7 @@
 using Alrenex.Talvivex.Common.IPC.Contracts;
 using Alrenex.Talvivex.Common.Interfaces;
+using Alrenex.Talvivex.Connector.CSV.IPC.Contracts;
+using CommonIds = Alrenex.Talvivex.Common.IPC.Contracts.Common;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -102,22 +104,22 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Server
                 // route without a compile error.
                 switch (route.TargetId)
                 {
-                    case 13:
+                    case CommonCSV.TargetIdSettings:
                         await _settingsServiceDispatch.DispatchToOperation(stream, route, payload);
                         break;
-                    case 12:
+                    case CommonCSV.TargetIdTopics:
                         await _topicServiceDispatch.DispatchToOperation(stream, route, payload);
                         break;
-                    case 14:
+                    case CommonCSV.TargetIdStorage:
                         await _storageServiceDispatch.DispatchToOperation(stream, route, payload);
                         break;
-                    case 3:
+                    case CommonIds.TargetIdDataSink:
                         await _dataSinkDispatch.DispatchToOperation(stream, route, payload);
                         break;
-                    case 1:
+                    case CommonIds.TargetIdDataTerminal:
                         await _dataTerminalDispatch.DispatchToOperation(stream, route, payload);
                         break;
-                    case 9:
+                    case CommonIds.TargetIdProject:
                         await _projectServiceDispatch.DispatchToOperation(stream, route, payload);
                         break;
                     default:

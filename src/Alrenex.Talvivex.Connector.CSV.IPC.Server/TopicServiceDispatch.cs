@@ -1,6 +1,7 @@
 using Alrenex.Talvivex.Common.IPC;
 using Alrenex.Talvivex.Common.IPC.Contracts;
 using Alrenex.Talvivex.Connector.CSV.Api.Interfaces;
+using Alrenex.Talvivex.Connector.CSV.IPC.Contracts;
 using Alrenex.Talvivex.Connector.CSV.IPC.Contracts.TopicRequests;
 using System;
 using System.Threading.Tasks;
@@ -27,7 +28,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Server
         {
             switch (route.OperationId)
             {
-                case 1:
+                case CommonCSV.OperationIdGetTopics:
                     var requestGetTopics = Serializer.Deserialize<GetTopicsRequest>(payload);
                     var responseGetTopics = new GetTopicsResponse()
                     {
@@ -36,7 +37,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Server
                     var bytesGetTopics = Serializer.Serialize(responseGetTopics);
                     stream.Send(route, bytesGetTopics);
                     break;
-                case 2:
+                case CommonCSV.OperationIdGetTopicById:
                     var requestById = Serializer.Deserialize<GetTopicByIdRequest>(payload);
                     var responseGetById = new GetTopicByIdResponse()
                     {
@@ -45,7 +46,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Server
                     var bytesGetById = Serializer.Serialize(responseGetById);
                     stream.Send(route, bytesGetById);
                     break;
-                case 3:
+                case CommonCSV.OperationIdAddTopic:
                     var requestAdd = Serializer.Deserialize<AddTopicRequest>(payload);
                     var responseAdd = new AddTopicResponse()
                     {
@@ -54,7 +55,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Server
                     var bytesAdd = Serializer.Serialize(responseAdd);
                     stream.Send(route, bytesAdd);
                     break;
-                case 4:
+                case CommonCSV.OperationIdUpdateTopic:
                     var requestUpdate = Serializer.Deserialize<UpdateTopicRequest>(payload);
                     var responseUpdate = new UpdateTopicResponse()
                     {
@@ -64,7 +65,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Server
                     stream.Send(route, bytesUpdate);
                     break;
                 // Id 10 is clone; it takes a topic id and returns the new copy.
-                case 10:
+                case CommonCSV.OperationIdCloneTopic:
                     var requestClone = Serializer.Deserialize<CloneTopicRequest>(payload);
                     var responseClone = new CloneTopicResponse()
                     {
@@ -73,7 +74,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Server
                     var bytesClone = Serializer.Serialize(responseClone);
                     stream.Send(route, bytesClone);
                     break;
-                case 5:
+                case CommonCSV.OperationIdRemoveTopic:
                     var requestRemove = Serializer.Deserialize<RemoveTopicRequest>(payload);
                     var responseRemove = new RemoveTopicResponse()
                     {
@@ -82,7 +83,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Server
                     var bytesRemove = Serializer.Serialize(responseRemove);
                     stream.Send(route, bytesRemove);
                     break;
-                case 12:
+                case CommonCSV.OperationIdImportTopics:
                     // Import and export continue without the captured context, so code after the
                     // await cannot rely on being back on the original thread.
                     var requestImport = Serializer.Deserialize<ImportTopicJsonRequest>(payload);
@@ -94,7 +95,7 @@ namespace Alrenex.Talvivex.Connector.CSV.IPC.Server
                     var bytesImport = Serializer.Serialize(responseImport);
                     stream.Send(route, bytesImport);
                     break;
-                case 11:
+                case CommonCSV.OperationIdExportTopics:
                     var requestExport = Serializer.Deserialize<ExportTopicJsonRequest>(payload);
                     var responseExport = new ExportTopicJsonResponse()
                     {
