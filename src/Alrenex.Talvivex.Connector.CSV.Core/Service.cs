@@ -148,11 +148,11 @@ public class Service : IActivityFactory
 		_dataSinkService!.Dispose();
 		(_uncShare as IDisposable)?.Dispose();
 
-		var cnt = 0;
+		var tries = 0;
 		while(!_serviceEndpoints.TryRemove(_serviceIds.ConnectorWebServiceId))
 		{
 			Thread.Sleep(1000);
-			if(++cnt >= 10)
+			if(++tries >= 10)
 				break;
 		}
 

@@ -65,7 +65,7 @@ internal class WindowsUncShare : IWindowsUncShare, IDisposable
                 _hasShareAllocated = true;
                 // A result of 1219 marks the share as reused rather than opened here, which also
                 // stops Dispose from disconnecting it.
-                _reusingExisting = result == 1219;
+                _reusingExisting = result == WindowsUncSharePlatform.ErrorSessionCredentialConflict;
 
                 // Credentials are cleared only after a connection attempt returns.
                 _username = "";

@@ -13,7 +13,7 @@ namespace Alrenex.Talvivex.Connector.CSV.Core;
 internal static class WindowsUncSharePlatform
 {
 	private const int ResourceTypeDisk = 1;
-	private const int ErrorSessionCredentialConflict = 1219;
+	internal const int ErrorSessionCredentialConflict = 1219;
 
 	[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 	private class NetResource
