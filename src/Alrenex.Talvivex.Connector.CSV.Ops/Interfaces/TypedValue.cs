@@ -49,9 +49,9 @@ namespace Alrenex.Talvivex.Connector.CSV.Ops.Interfaces {
         public void InitTypeFromValue(object value) {
             _valueType = value.GetType();
             if(_valueType.IsArray) {
-                var length = value as Array;
-                if(length != null) {
-                    MaxArrayLength = length.Length;
+                var array = value as Array;
+                if(array != null) {
+                    MaxArrayLength = array.Length;
                 }
             }
         }
