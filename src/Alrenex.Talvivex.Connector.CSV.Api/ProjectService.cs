@@ -68,15 +68,14 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
         {
             // Exclude revision number when comparing
             // major + minor + build should only have changes if project format has changed 
-            Version thisVersionCmp = new Version(projectVersion.Major, projectVersion.Minor, projectVersion.Build);
-            // The two local names are crossed relative to their values. thisVersionCmp holds the
-            // project version and projectVersionCmp holds this file's version, so the check throws
-            // when the project is newer.
-            Version projectVersionCmp = new Version(thisVersion.Major, thisVersion.Minor, thisVersion.Build);
+            Version projectVersionCmp = new Version(projectVersion.Major, projectVersion.Minor, projectVersion.Build);
+            // projectVersionCmp holds the project version and thisVersionCmp holds this file's
+            // version, so the check throws when the project is newer.
+            Version thisVersionCmp = new Version(thisVersion.Major, thisVersion.Minor, thisVersion.Build);
 
-            if (thisVersionCmp > projectVersionCmp)
+            if (projectVersionCmp > thisVersionCmp)
             {
-                throw new Exception($"The connector project version is newer than the current version. Use {_serviceIds.ConnectorServiceName} Version {thisVersionCmp} or later to import this project.");
+                throw new Exception($"The connector project version is newer than the current version. Use {_serviceIds.ConnectorServiceName} Version {projectVersionCmp} or later to import this project.");
             }
         }
 
@@ -166,13 +165,13 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                 }
                 else
                 {
-                    List<Persistence.Interfaces.DTO.Topic> temp = new List<Persistence.Interfaces.DTO.Topic>();
+                    List<Persistence.Interfaces.DTO.Topic> filteredTopics = new List<Persistence.Interfaces.DTO.Topic>();
                     foreach (var topicId in topicIdFilter)
                     {
                         Persistence.Interfaces.DTO.Topic? topic = await unitOfWork.TopicRepository.GetByIdAsync(topicId).ConfigureAwait(false);
-                        temp.Add(topic);
+                        filteredTopics.Add(topic);
                     }
-                    topics = temp;
+                    topics = filteredTopics;
                 }
 
                 exportProject.Topics = TopicConverter.DtoToImportExport(topics, true);
