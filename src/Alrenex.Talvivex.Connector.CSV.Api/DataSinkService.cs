@@ -85,7 +85,7 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
             {
                 Dictionary<DataTopic, Persistence.Interfaces.DTO.Topic> dtoTopics = await FetchTopics(unitOfWork, dataSinkTopics);
 
-                Dictionary<int, Topic> dtoTopicsById = new Dictionary<int, Topic>();
+                Dictionary<int, Topic> opsTopicsById = new Dictionary<int, Topic>();
                 foreach (var item in dtoTopics)
                 {
                     DataTopic dataSinkTopic = item.Key;
@@ -101,7 +101,7 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                         opsTopic.Init(_logger, _uncShare);
                         // Each converted topic starts with an empty tag list. The third pass fills
                         // it.
-                        dtoTopicsById[opsTopic.Id] = opsTopic;
+                        opsTopicsById[opsTopic.Id] = opsTopic;
                     }
                 }
 
@@ -125,14 +125,14 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                         {
                             throw new TalvivexException(string.Format("Topic {0} has no tags", dataSinkTopic.Name));
                         }
-                        foreach (var ts in dataSinkTopic.DataPoints)
+                        foreach (var dataPoint in dataSinkTopic.DataPoints)
                         {
                             // A specific data point ID that repeats, within one topic or across
                             // topics, makes Add throw and aborts the whole preparation.
-                            specificDataPointById.Add(ts.Id, new DataSink.DataSinkTagRef(dataSinkTopic, ts));
-                            if (ts.Id > maxTagId)
+                            specificDataPointById.Add(dataPoint.Id, new DataSink.DataSinkTagRef(dataSinkTopic, dataPoint));
+                            if (dataPoint.Id > maxTagId)
                             {
-                                maxTagId = ts.Id;
+                                maxTagId = dataPoint.Id;
                             }
                         }
                     }
@@ -140,7 +140,7 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
 
                 // resolve generic tags and generating topics
                 List<GenericDataPointMapping> genericDataPointsMapping = new List<GenericDataPointMapping>();
-                Dictionary<int, SinkTag> resolvedGenericTagsRefById = new Dictionary<int, SinkTag>();
+                Dictionary<int, SinkTag> resolvedTagsRefById = new Dictionary<int, SinkTag>();
                 List<Topic> sinkTopics = new List<Topic>();
                 foreach (var dataSinkTopic in dataSinkTopics)
                 {
@@ -250,9 +250,9 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                         // name by splitting on them and rejoining with "_". For example, "a/b:c"
                         // becomes "a_b_c" on Windows. The result is placed under the configured
                         // data folder.
-                        string filePath = System.IO.Path.Combine(_csvConfiguration.CsvDataFolder, string.Join("_", generatingTopic.Name.Split(System.IO.Path.GetInvalidFileNameChars())));
+                        string topicFolder = System.IO.Path.Combine(_csvConfiguration.CsvDataFolder, string.Join("_", generatingTopic.Name.Split(System.IO.Path.GetInvalidFileNameChars())));
                         var sinkTopic = Common.TopicConverter.FromDataTopic(
-                            dataSinkTopic, filePath, generatingTopic.AddHeader, textEncoding, beginNewFileOption,
+                            dataSinkTopic, topicFolder, generatingTopic.AddHeader, textEncoding, beginNewFileOption,
                             valueSeparatorOption, generatingTopic.WriteSampleDateTimeUtc,
                             generatingTopic.WriteSampleDateTimeLocal, generatingTopic.WriteValueTimestamp,
                             generatingTopic.WriteValueStatus, writeValueOption, writeBadValueOption,
@@ -272,7 +272,7 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                         // non-generic
                         Topic opsDatasinkTopic;
                         // A non-generic topic is only valid if it was converted in the first pass.
-                        if (!dtoTopicsById.TryGetValue(dataSinkTopic.Id, out opsDatasinkTopic))
+                        if (!opsTopicsById.TryGetValue(dataSinkTopic.Id, out opsDatasinkTopic))
                         {
                             throw new TalvivexException(string.Format("Invalid topic ID {0}", dataSinkTopic.Id));
                         }
@@ -287,7 +287,7 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                     }
 
                     sinkTopics.Add(opsSinkTopic);
-                    foreach (var ts in dataSinkTopic.DataPoints)
+                    foreach (var dataPoint in dataSinkTopic.DataPoints)
                     {
                         Tag opsSinkTag = new Tag();
 
@@ -300,11 +300,11 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                                 throw new TalvivexException(string.Format("You cannot use specific tags within generic topic '{0}'", dataSinkTopic.Name));
                             }
                             DataSink.DataSinkTagRef resolvedSpecificTagsRefOutput;
-                            if (!specificDataPointById.TryGetValue(ts.Id, out resolvedSpecificTagsRefOutput))
+                            if (!specificDataPointById.TryGetValue(dataPoint.Id, out resolvedSpecificTagsRefOutput))
                             {
-                                throw new TalvivexException(string.Format("Specified tag ID {0} not found", ts.Id));
+                                throw new TalvivexException(string.Format("Specified tag ID {0} not found", dataPoint.Id));
                             }
-                            opsSinkTag.Id = ts.Id;
+                            opsSinkTag.Id = dataPoint.Id;
                         }
                         else
                         {
@@ -319,16 +319,16 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                             opsSinkTag.Id = ++maxTagId;
                             // needed mapping for new generated tags
                             // to identify it back in data sink engine
-                            genericDataPointsMapping.Add(new GenericDataPointMapping(ts.Id, opsSinkTag.Id));
+                            genericDataPointsMapping.Add(new GenericDataPointMapping(dataPoint.Id, opsSinkTag.Id));
                         }
 
-                        opsSinkTag.Name = ts.Name;
+                        opsSinkTag.Name = dataPoint.Name;
                         opsSinkTag.TopicId = opsSinkTopic.Id;
-                        SinkTag resolvedGeneratedTagsRef = new SinkTag(opsSinkTopic, opsSinkTag);
+                        SinkTag resolvedTagRef = new SinkTag(opsSinkTopic, opsSinkTag);
 
                         // A duplicate tag ID across topics makes Dictionary.Add throw, so every
                         // tag ID must be unique across the whole request.
-                        resolvedGenericTagsRefById.Add(opsSinkTag.Id, resolvedGeneratedTagsRef);
+                        resolvedTagsRefById.Add(opsSinkTag.Id, resolvedTagRef);
                         opsSinkTopic.Tags.Add(opsSinkTag);
                     }
                 }
@@ -338,7 +338,7 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                 DataSink dataSink = new DataSink(clientName, _moduleName, _logger, _telemetry);
                 // The data sink is prepared only after every topic and tag has been resolved, so
                 // any TalvivexException above leaves nothing half-prepared.
-                await dataSink.PrepareDataSink(sinkTopics, resolvedGenericTagsRefById, credentials);
+                await dataSink.PrepareDataSink(sinkTopics, resolvedTagsRefById, credentials);
 
                 return new PreparedDataSink()
                 {

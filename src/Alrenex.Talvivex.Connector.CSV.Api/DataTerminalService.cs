@@ -143,8 +143,8 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
             }
 
             List<DataTopic> topics = new List<DataTopic>();
-            IEnumerable<IPC.Contracts.Topic>? tempTopics = await _topicService.GetTopicsAsync();
-            foreach (var dataTopicInternal in tempTopics)
+            IEnumerable<IPC.Contracts.Topic>? allTopics = await _topicService.GetTopicsAsync();
+            foreach (var dataTopicInternal in allTopics)
             {
                 if (filterIds is not null && !filterIds.Contains(dataTopicInternal.Id))
                 {
@@ -198,13 +198,13 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
 
             foreach (var topicId in topicIds)
             {
-                var tempTopic = await _topicService.GetTopicByIdAsync(topicId);
-                if (tempTopic is null)
+                var contractTopic = await _topicService.GetTopicByIdAsync(topicId);
+                if (contractTopic is null)
                 {
                     _logger.LogError("Invalid topic request. Try \"Refresh\" to view latest topics");
                     return null;
                 }
-                var topic = TopicConverter.ToDataTopic(tempTopic);
+                var topic = TopicConverter.ToDataTopic(contractTopic);
                 topics.Add(topic);
             }
             

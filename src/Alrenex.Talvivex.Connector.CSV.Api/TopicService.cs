@@ -104,9 +104,9 @@ namespace Alrenex.Talvivex.Connector.CSV.Api
                     // Ensure that the topic name is not empty and is unique
                     var allDtos = await unitOfWork.TopicRepository.GetAllAsync();
                     var allTopicNames = new HashSet<string>();
-                    foreach (var dt in allDtos)
+                    foreach (var storedDto in allDtos)
                     {
-                        allTopicNames.Add(dt.Name);
+                        allTopicNames.Add(storedDto.Name);
                     }
 
                     // Picks the lowest free "TopicN", starting at 1: with Topic1 and Topic3 taken,
