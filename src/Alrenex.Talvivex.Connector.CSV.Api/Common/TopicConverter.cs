@@ -5,12 +5,12 @@ using Alrenex.Talvivex.Common.IPC.Contracts;
 namespace Alrenex.Talvivex.Connector.CSV.Api.Common;
 public class TopicConverter
 {
-    public static List<Topic> DtoToContract(List<Persistence.Interfaces.DTO.Topic>? dto)
+    public static List<Topic> DtoToContract(List<Persistence.Interfaces.DTO.Topic>? dtos)
     {
         // A null list yields null rather than an empty list, so callers must check for null.
-        if(dto == null) return null!;
+        if(dtos == null) return null!;
         var contractTopics = new List<Topic>();
-        foreach(var t in dto) contractTopics.Add(DtoToContract(t));
+        foreach(var t in dtos) contractTopics.Add(DtoToContract(t));
         return contractTopics;
     }
 
@@ -139,30 +139,29 @@ public class TopicConverter
     /// Builds an empty data topic with string generics and no data points; only identity, name and
     /// version are carried over.
     /// </summary>
-    public static DataTopic ToDataTopic(Topic t)
+    public static DataTopic ToDataTopic(Topic topic)
     {
-        var dataTopic = new DataTopic
+        return new DataTopic
         {
-            Id = t.Id,
-            Name = t.Name,
-            Version = t.Version,
+            Id = topic.Id,
+            Name = topic.Name,
+            Version = topic.Version,
             Generics = DataTopic.GenericsType.Generic,
             DataPoints = new List<DataPoint>()
         };
-        return dataTopic;
     }
 
     /// <summary>
     /// All file-writing settings come from the parameters rather than from the data topic, which
     /// supplies only Id, Name and Version; Tags starts empty.
     /// </summary>
-    public static Ops.Topic FromDataTopic(DataTopic t, string topicFolder, bool addHeader, Ops.Topic.TextEncodingType textEncoding, Ops.Topic.BeginNewFileOptionType beginNewFileOption, Ops.Topic.ValueSeparatorOptionType valueSeparatorOption, bool writeSampleDateTimeUtc, bool writeSampleDateTimeLocal, bool writeValueTimestamp, bool writeValueStatus, Ops.Topic.WriteValueOptionType writeUncertainValueOption, Ops.Topic.WriteValueOptionType writeBadValueOption, bool overwriteFileContent, int legacyStorageFormat)
+    public static Ops.Topic FromDataTopic(DataTopic dataTopic, string topicFolder, bool addHeader, Ops.Topic.TextEncodingType textEncoding, Ops.Topic.BeginNewFileOptionType beginNewFileOption, Ops.Topic.ValueSeparatorOptionType valueSeparatorOption, bool writeSampleDateTimeUtc, bool writeSampleDateTimeLocal, bool writeValueTimestamp, bool writeValueStatus, Ops.Topic.WriteValueOptionType writeUncertainValueOption, Ops.Topic.WriteValueOptionType writeBadValueOption, bool overwriteFileContent, int legacyStorageFormat)
     {
-        var topic = new Ops.Topic
+        return new Ops.Topic
         {
-            Id = t.Id,
-            Name = t.Name,
-            Version = t.Version,
+            Id = dataTopic.Id,
+            Name = dataTopic.Name,
+            Version = dataTopic.Version,
             TopicFolder = topicFolder,
             AddHeader = addHeader,
             TextEncoding = textEncoding,
@@ -178,7 +177,6 @@ public class TopicConverter
             WriteBadValueOption = writeBadValueOption,
             Tags = new List<Ops.Tag>()
         };
-        return topic;
     }
 
 
@@ -186,22 +184,22 @@ public class TopicConverter
     /// Maps the message form to the working form; returns null for null input, and TopicFolder and
     /// Tags stay at their defaults.
     /// </summary>
-    public static Ops.Topic ContractToApiModel(Topic t)
+    public static Ops.Topic ContractToApiModel(Topic contractTopic)
     {
-        if(t == null) return null!;
+        if(contractTopic == null) return null!;
         var topic = new Ops.Topic();
-        topic.Id = t.Id;
-        topic.Name = t.Name;
-        topic.Version = t.Version;
-        topic.AddHeader = t.AddHeader;
-        switch(t.TextEncoding)
+        topic.Id = contractTopic.Id;
+        topic.Name = contractTopic.Name;
+        topic.Version = contractTopic.Version;
+        topic.AddHeader = contractTopic.AddHeader;
+        switch(contractTopic.TextEncoding)
         {
             case Topic.TextEncodingType.Utf16: topic.TextEncoding = Ops.Topic.TextEncodingType.Utf16; break;
             case Topic.TextEncodingType.Ascii: topic.TextEncoding = Ops.Topic.TextEncodingType.Ascii; break;
             case Topic.TextEncodingType.Utf8: topic.TextEncoding = Ops.Topic.TextEncodingType.Utf8; break;
             default: throw new Exception("Invalid DTO topic text encoding value.");
         }
-        switch(t.ValueSeparatorOption)
+        switch(contractTopic.ValueSeparatorOption)
         {
             case Topic.ValueSeparatorOptionType.Comma: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.Comma; break;
             case Topic.ValueSeparatorOptionType.Semicolon: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.Semicolon; break;
@@ -211,21 +209,21 @@ public class TopicConverter
             case Topic.ValueSeparatorOptionType.CustomWithIndicator: topic.ValueSeparatorOption = Ops.Topic.ValueSeparatorOptionType.CustomWithIndicator; break;
             default: throw new Exception("Invalid topic value separator option value.");
         }
-        switch(t.BeginNewFileOption)
+        switch(contractTopic.BeginNewFileOption)
         {
             case Topic.BeginNewFileOptionType.Never: topic.BeginNewFileOption = Ops.Topic.BeginNewFileOptionType.Never; break;
             case Topic.BeginNewFileOptionType.EveryHour: topic.BeginNewFileOption = Ops.Topic.BeginNewFileOptionType.EveryHour; break;
             case Topic.BeginNewFileOptionType.EveryDay: topic.BeginNewFileOption = Ops.Topic.BeginNewFileOptionType.EveryDay; break;
             default: throw new Exception("Invalid topic begin-new-file option value.");
         }
-        switch(t.WriteUncertainValueOption)
+        switch(contractTopic.WriteUncertainValueOption)
         {
             case Topic.WriteValueOptionType.Ignore : topic.WriteUncertainValueOption = Ops.Topic.WriteValueOptionType.Ignore; break;
             case Topic.WriteValueOptionType.WriteNull: topic.WriteUncertainValueOption = Ops.Topic.WriteValueOptionType.WriteNull; break;
             case Topic.WriteValueOptionType.WriteValue: topic.WriteUncertainValueOption = Ops.Topic.WriteValueOptionType.WriteValue; break;
             default: throw new Exception("Invalid topic uncertain value write option value.");
         }
-        switch(t.WriteBadValueOption)
+        switch(contractTopic.WriteBadValueOption)
         {
             case Topic.WriteValueOptionType.Ignore : topic.WriteBadValueOption = Ops.Topic.WriteValueOptionType.Ignore; break;
             case Topic.WriteValueOptionType.WriteNull: topic.WriteBadValueOption = Ops.Topic.WriteValueOptionType.WriteNull; break;
@@ -233,12 +231,12 @@ public class TopicConverter
             // other conversions.
             default: throw new Exception("Invalid topic bad value write option value.");
         }
-        topic.WriteSampleDateTimeUtc = t.WriteSampleDateTimeUtc;
-        topic.WriteSampleDateTimeLocal = t.WriteSampleDateTimeLocal;
-        topic.WriteValueTimestamp = t.WriteValueTimestamp;
-        topic.WriteValueStatus = t.WriteValueStatus;
-        topic.OverwriteFileContent = t.OverwriteFileContent;
-        topic.LegacyStorageFormat = t.LegacyStorageFormat;
+        topic.WriteSampleDateTimeUtc = contractTopic.WriteSampleDateTimeUtc;
+        topic.WriteSampleDateTimeLocal = contractTopic.WriteSampleDateTimeLocal;
+        topic.WriteValueTimestamp = contractTopic.WriteValueTimestamp;
+        topic.WriteValueStatus = contractTopic.WriteValueStatus;
+        topic.OverwriteFileContent = contractTopic.OverwriteFileContent;
+        topic.LegacyStorageFormat = contractTopic.LegacyStorageFormat;
         return topic;
     }
 

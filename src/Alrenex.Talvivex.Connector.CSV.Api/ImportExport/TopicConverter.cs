@@ -39,18 +39,18 @@ namespace Alrenex.Talvivex.Connector.CSV.Api.ImportExport
             return impExpTopic;
         }
 
-        internal static Topic[]? DtoToImportExport(IEnumerable<DTO.Topic> dto, bool includeAll)
+        internal static Topic[]? DtoToImportExport(IEnumerable<DTO.Topic> dtos, bool includeAll)
         {
-            if (dto is null || dto.Count() == 0)
+            if (dtos is null || dtos.Count() == 0)
                 return null;
 
-            var dtos = new List<Topic>();
-            foreach (var topic in dto)
+            var impExpTopics = new List<Topic>();
+            foreach (var dto in dtos)
             {
-                dtos.Add(DtoToImportExport(topic, includeAll));
+                impExpTopics.Add(DtoToImportExport(dto, includeAll));
             }
 
-            return dtos.ToArray();
+            return impExpTopics.ToArray();
         }
 
         /// <summary>
