@@ -23,7 +23,7 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi
                 CommonCSV64.ConnectorServiceName,
                 CommonCSV64.ConnectorWebServiceId,
                 CommonCSV64.ConnectorWebServiceName,
-                7321,
+                CommonCSV64.DefaultPodApiPort,
                 false);
 
             // Startup reads HostSettings through a static property, so it must be assigned before

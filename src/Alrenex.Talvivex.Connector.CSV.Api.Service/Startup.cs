@@ -64,7 +64,7 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi
                                                  null,
                                                  HostSettings.ServiceEndpoints,
                                                  HostSettings.Logger,
-                                                 15000, 15000, true);
+                                                 ClientTcpStream.DefaultReceiveTimeout, ClientTcpStream.DefaultConnectTimeoutMillisecs, true);
 
             // The service IP address is optional. When it is set, Parse throws on a malformed
             // value, and that failure stops startup.
