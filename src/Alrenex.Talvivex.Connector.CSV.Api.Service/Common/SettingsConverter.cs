@@ -11,19 +11,19 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
         /// <summary>
         /// Converts a IPC Contract object to a Web API Model object.
         /// </summary>
-        /// <param name="t">Object to convert</param>
+        /// <param name="contractSettings">Object to convert</param>
         /// <returns>Converted object or null if conversion failed</returns>
-        public static Models.Settings ContractToModel(IPC.Contracts.Settings t)
+        public static Models.Settings ContractToModel(IPC.Contracts.Settings contractSettings)
         {
             // A null contract gives a null model, which the controller serialises as JSON null.
-            if (t == null)
+            if (contractSettings == null)
             {
                 return null;
             }
 
             return new Models.Settings()
             {
-                DataRootFolder = t.DataRootFolder
+                DataRootFolder = contractSettings.DataRootFolder
             };
         }
     }

@@ -11,13 +11,13 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
         /// <summary>
         /// Converts a Web API Model object to a IPC Contract object.
         /// </summary>
-        /// <param name="m">Object to convert</param>
+        /// <param name="modelTopic">Object to convert</param>
         /// <returns>Converted object or null if conversion failed</returns>
-        public static IPC.Contracts.Topic ModelToContract(Models.Topic m)
+        public static IPC.Contracts.Topic ModelToContract(Models.Topic modelTopic)
         {
             // Null in gives null out. Any unknown option string, including null, makes the
             // conversion throw System.Exception.
-            if (m == null)
+            if (modelTopic == null)
             {
                 return null;
             }
@@ -26,13 +26,13 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
             // the new topic receives.
             var contractTopic = new IPC.Contracts.Topic
             {
-                Id = m.Id
+                Id = modelTopic.Id
             };
-            contractTopic.Name = m.Name;
-            contractTopic.AddHeader = m.AddHeader;
+            contractTopic.Name = modelTopic.Name;
+            contractTopic.AddHeader = modelTopic.AddHeader;
 
             // The match is exact and case-sensitive, so "UTF8" is rejected.
-            switch (m.TextEncoding)
+            switch (modelTopic.TextEncoding)
             {
                 case "ascii":
                     contractTopic.TextEncoding = IPC.Contracts.Topic.TextEncodingType.Ascii;
@@ -47,7 +47,7 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
                     throw new System.Exception("Invalid topic text encoding value.");
             }
 
-            switch (m.ValueSeparatorOption)
+            switch (modelTopic.ValueSeparatorOption)
             {
                 case "comma":
                     contractTopic.ValueSeparatorOption = IPC.Contracts.Topic.ValueSeparatorOptionType.Comma;
@@ -68,7 +68,7 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
                     throw new System.Exception("Invalid topic value separator option value.");
             }
 
-            switch (m.BeginNewFileOption)
+            switch (modelTopic.BeginNewFileOption)
             {
                 case "everyHour":
                     contractTopic.BeginNewFileOption = IPC.Contracts.Topic.BeginNewFileOptionType.EveryHour;
@@ -83,7 +83,7 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
                     throw new System.Exception("Invalid topic begin new file option value.");
             }
 
-            switch (m.WriteUncertainValueOption)
+            switch (modelTopic.WriteUncertainValueOption)
             {
                 case "writeValue":
                     contractTopic.WriteUncertainValueOption = IPC.Contracts.Topic.WriteValueOptionType.WriteValue;
@@ -100,7 +100,7 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
 
             // Bad values accept only writeNull or ignore, although uncertain values also allow
             // writeValue.
-            switch (m.WriteBadValueOption)
+            switch (modelTopic.WriteBadValueOption)
             {
                 case "writeNull":
                     contractTopic.WriteBadValueOption = IPC.Contracts.Topic.WriteValueOptionType.WriteNull;
@@ -113,13 +113,13 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
             }
 
             // The remaining flags and numbers are copied one to one.
-            contractTopic.WriteSampleDateTimeUtc = m.WriteSampleDateTimeUtc;
-            contractTopic.WriteSampleDateTimeLocal = m.WriteSampleDateTimeLocal;
-            contractTopic.WriteValueTimestamp = m.WriteValueTimestamp;
-            contractTopic.WriteValueStatus = m.WriteValueStatus;
+            contractTopic.WriteSampleDateTimeUtc = modelTopic.WriteSampleDateTimeUtc;
+            contractTopic.WriteSampleDateTimeLocal = modelTopic.WriteSampleDateTimeLocal;
+            contractTopic.WriteValueTimestamp = modelTopic.WriteValueTimestamp;
+            contractTopic.WriteValueStatus = modelTopic.WriteValueStatus;
 
-            contractTopic.OverwriteFileContent = m.OverwriteFileContent;
-            contractTopic.LegacyStorageFormat = m.LegacyStorageFormat;
+            contractTopic.OverwriteFileContent = modelTopic.OverwriteFileContent;
+            contractTopic.LegacyStorageFormat = modelTopic.LegacyStorageFormat;
 
 
             return contractTopic;
@@ -130,7 +130,7 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
         /// </summary>
         /// <param name="topics">Object to convert</param>
         /// <returns>Converted object or null if conversion failed</returns>
-        public static List<IPC.Contracts.Topic> ContractToModel(List<Models.Topic> topics)
+        public static List<IPC.Contracts.Topic> ModelToContract(List<Models.Topic> topics)
         {
             if (topics == null)
             {
@@ -148,25 +148,25 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
         /// <summary>
         /// Converts a IPC Contract object to a Web API Model object.
         /// </summary>
-        /// <param name="t">Object to convert</param>
+        /// <param name="contractTopic">Object to convert</param>
         /// <returns>Converted object or null if conversion failed</returns>
-        public static Models.Topic ContractToModel(IPC.Contracts.Topic t)
+        public static Models.Topic ContractToModel(IPC.Contracts.Topic contractTopic)
         {
             // Null in gives null out. An enum value without a case here throws instead of
             // producing an empty string.
-            if (t == null)
+            if (contractTopic == null)
             {
                 return null;
             }
 
             var modelTopic = new Models.Topic
             {
-                Id = t.Id,
-                Name = t.Name,
-                AddHeader = t.AddHeader
+                Id = contractTopic.Id,
+                Name = contractTopic.Name,
+                AddHeader = contractTopic.AddHeader
             };
 
-            switch (t.TextEncoding)
+            switch (contractTopic.TextEncoding)
             {
                 case IPC.Contracts.Topic.TextEncodingType.Ascii:
                     modelTopic.TextEncoding = "ascii";
@@ -181,7 +181,7 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
                     throw new System.Exception("Invalid topic text encoding value.");
             }
 
-            switch (t.ValueSeparatorOption)
+            switch (contractTopic.ValueSeparatorOption)
             {
                 case IPC.Contracts.Topic.ValueSeparatorOptionType.Comma:
                     modelTopic.ValueSeparatorOption = "comma";
@@ -202,7 +202,7 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
                     throw new System.Exception("Invalid topic value separator option value.");
             }
 
-            switch (t.BeginNewFileOption)
+            switch (contractTopic.BeginNewFileOption)
             {
                 case IPC.Contracts.Topic.BeginNewFileOptionType.EveryHour:
                     modelTopic.BeginNewFileOption = "everyHour";
@@ -217,7 +217,7 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
                     throw new System.Exception("Invalid topic begin new file option value.");
             }
 
-            switch (t.WriteUncertainValueOption)
+            switch (contractTopic.WriteUncertainValueOption)
             {
                 case IPC.Contracts.Topic.WriteValueOptionType.WriteValue:
                     modelTopic.WriteUncertainValueOption = "writeValue";
@@ -234,7 +234,7 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
 
             // This mirrors the stricter rule for bad values: only ignore and writeNull are mapped,
             // and any other value throws.
-            switch (t.WriteBadValueOption)
+            switch (contractTopic.WriteBadValueOption)
             {
                 case IPC.Contracts.Topic.WriteValueOptionType.Ignore:
                     modelTopic.WriteBadValueOption = "ignore";
@@ -246,13 +246,13 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Common
                     throw new System.Exception("Invalid topic bad value option value.");
             }
 
-            modelTopic.WriteSampleDateTimeUtc = t.WriteSampleDateTimeUtc;
-            modelTopic.WriteSampleDateTimeLocal = t.WriteSampleDateTimeLocal;
-            modelTopic.WriteValueTimestamp = t.WriteValueTimestamp;
-            modelTopic.WriteValueStatus = t.WriteValueStatus;
+            modelTopic.WriteSampleDateTimeUtc = contractTopic.WriteSampleDateTimeUtc;
+            modelTopic.WriteSampleDateTimeLocal = contractTopic.WriteSampleDateTimeLocal;
+            modelTopic.WriteValueTimestamp = contractTopic.WriteValueTimestamp;
+            modelTopic.WriteValueStatus = contractTopic.WriteValueStatus;
 
-            modelTopic.OverwriteFileContent = t.OverwriteFileContent;
-            modelTopic.LegacyStorageFormat = t.LegacyStorageFormat;
+            modelTopic.OverwriteFileContent = contractTopic.OverwriteFileContent;
+            modelTopic.LegacyStorageFormat = contractTopic.LegacyStorageFormat;
 
             return modelTopic;
         }

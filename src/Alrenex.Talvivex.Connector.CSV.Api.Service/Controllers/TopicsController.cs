@@ -48,8 +48,8 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Controllers
         [HttpPost]
         public async Task<JsonResult> Add([FromBody] Topic topic)
         {
-            var newtopic = await _rpc.AddTopic(TopicConverter.ModelToContract(topic));
-            var model = TopicConverter.ContractToModel(newtopic);
+            var addedTopic = await _rpc.AddTopic(TopicConverter.ModelToContract(topic));
+            var model = TopicConverter.ContractToModel(addedTopic);
             return new JsonResult(model);
         }
 
@@ -78,8 +78,8 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Controllers
             topic.Id = id;
             // The body must carry every option string, because ModelToContract throws on a missing
             // or unknown value, even on a PATCH.
-            var newtopic = await _rpc.UpdateTopic(TopicConverter.ModelToContract(topic));
-            return new JsonResult(TopicConverter.ContractToModel(newtopic));
+            var updatedTopic = await _rpc.UpdateTopic(TopicConverter.ModelToContract(topic));
+            return new JsonResult(TopicConverter.ContractToModel(updatedTopic));
         }
 
         /// <summary>
@@ -89,8 +89,8 @@ namespace Alrenex.Talvivex.Connector.CSV.WebApi.Controllers
         [HttpPost("{id}")]
         public async Task<JsonResult> DuplicateTopic(int id)
         {
-            var newtopic = await _rpc.CloneTopic(id);
-            return new JsonResult(TopicConverter.ContractToModel(newtopic));
+            var clonedTopic = await _rpc.CloneTopic(id);
+            return new JsonResult(TopicConverter.ContractToModel(clonedTopic));
         }
 
         /// <summary>
