@@ -18,7 +18,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.IPC.Client
         Task<Method> AddMethod(Method method);
         Task<Method> UpdateMethod(Method method);
         Task<Method> CloneMethod(int methodId);
-        Task<bool> RemoveMethod(int methodId);
+        Task<bool> RemoveMethod(int id);
     }
 
     /// <summary>
@@ -42,7 +42,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.IPC.Client
             var request = Serializer.Serialize(new GetMethodsRequest());
             // ConfigureAwait(false) keeps the continuation off the caller's context, so a blocking
             // caller on a UI thread does not deadlock.
-            var result = Serializer.Deserialize<GetMethodsResponse>(await _channel.SendAndReceiveAsync(13, 1, request).ConfigureAwait(false));
+            var result = Serializer.Deserialize<GetMethodsResponse>(await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdMethods, CommonSOAP.OperationIdGetMethods, request).ConfigureAwait(false));
             // Null result means no usable reply; callers cannot tell it apart from an empty store
             // returning a null list.
             return result != null ? result.Methods : null;
@@ -51,36 +51,36 @@ namespace Alrenex.Talvivex.Connector.SOAP.IPC.Client
         public async Task<Method> GetMethodById(int id)
         {
             var request = Serializer.Serialize(new GetMethodByIdRequest {Id = id});
-            var result = Serializer.Deserialize<GetMethodByIdResponse>(await _channel.SendAndReceiveAsync(13, 2, request).ConfigureAwait(false));
+            var result = Serializer.Deserialize<GetMethodByIdResponse>(await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdMethods, CommonSOAP.OperationIdGetMethodById, request).ConfigureAwait(false));
             return result != null ? result.Method : null;
         }
 
-        public async Task<Method> AddMethod(Method topic)
+        public async Task<Method> AddMethod(Method method)
         {
-            var request = Serializer.Serialize(new AddMethodRequest {Method = topic});
-            var result = Serializer.Deserialize<AddMethodResponse>(await _channel.SendAndReceiveAsync(13, 3, request).ConfigureAwait(false));
+            var request = Serializer.Serialize(new AddMethodRequest {Method = method});
+            var result = Serializer.Deserialize<AddMethodResponse>(await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdMethods, CommonSOAP.OperationIdAddMethod, request).ConfigureAwait(false));
             return result != null ? result.Method : null;
         }
 
-        public async Task<Method> UpdateMethod(Method topic)
+        public async Task<Method> UpdateMethod(Method method)
         {
-            var request = Serializer.Serialize(new UpdateMethodRequest {Method = topic});
-            var result = Serializer.Deserialize<UpdateMethodResponse>(await _channel.SendAndReceiveAsync(13, 4, request).ConfigureAwait(false));
+            var request = Serializer.Serialize(new UpdateMethodRequest {Method = method});
+            var result = Serializer.Deserialize<UpdateMethodResponse>(await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdMethods, CommonSOAP.OperationIdUpdateMethod, request).ConfigureAwait(false));
             return result != null ? result.UpdatedMethod : null;
         }
 
-        public async Task<Method> CloneMethod(int topicId)
+        public async Task<Method> CloneMethod(int methodId)
         {
-            var request = Serializer.Serialize(new CloneMethodRequest {MethodId = topicId});
+            var request = Serializer.Serialize(new CloneMethodRequest {MethodId = methodId});
             // Code 10 here, not 6; changing it would route the clone to a different handler.
-            var result = Serializer.Deserialize<CloneMethodResponse>(await _channel.SendAndReceiveAsync(13, 10, request).ConfigureAwait(false));
+            var result = Serializer.Deserialize<CloneMethodResponse>(await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdMethods, CommonSOAP.OperationIdCloneMethod, request).ConfigureAwait(false));
             return result != null ? result.ClonedMethod : null;
         }
 
         public async Task<bool> RemoveMethod(int id)
         {
             var request = Serializer.Serialize(new RemoveMethodRequest {Id = id});
-            var result = Serializer.Deserialize<RemoveMethodResponse>(await _channel.SendAndReceiveAsync(13, 5, request).ConfigureAwait(false));
+            var result = Serializer.Deserialize<RemoveMethodResponse>(await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdMethods, CommonSOAP.OperationIdRemoveMethod, request).ConfigureAwait(false));
             // Any missing reply counts as a failed removal.
             return result != null && result.Success;
         }

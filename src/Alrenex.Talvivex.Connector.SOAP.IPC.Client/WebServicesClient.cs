@@ -29,7 +29,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.IPC.Client
         /// With storeCredentials set, the service is asked to keep the given username and password
         /// for later calls.
         /// </summary>
-        Task<MethodCallResult> CallMethod(int webServiceId, int methodId, string username, string password, bool storeCredentials, List<MethodParamValue> inputParams);
+        Task<MethodCallResult> CallMethod(int webServiceId, int methodId, string username, string password, bool storeCredentials, List<MethodParamValue> inputValues);
     }
 
     /// <summary>
@@ -48,43 +48,43 @@ namespace Alrenex.Talvivex.Connector.SOAP.IPC.Client
         public async Task<List<WebService>> GetWebServices()
         {
             var request = Serializer.Serialize(new GetWebServicesRequest());
-            var result = Serializer.Deserialize<GetWebServicesResponse>(await _channel.SendAndReceiveAsync(12, 1, request).ConfigureAwait(false));
+            var result = Serializer.Deserialize<GetWebServicesResponse>(await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdWebServices, CommonSOAP.OperationIdGetWebServices, request).ConfigureAwait(false));
             return result != null ? result.WebServices : null;
         }
 
         public async Task<WebService> GetWebServiceById(int id)
         {
             var request = Serializer.Serialize(new GetWebServiceByIdRequest {Id = id});
-            var result = Serializer.Deserialize<GetWebServiceByIdResponse>(await _channel.SendAndReceiveAsync(12, 2, request).ConfigureAwait(false));
+            var result = Serializer.Deserialize<GetWebServiceByIdResponse>(await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdWebServices, CommonSOAP.OperationIdGetWebServiceById, request).ConfigureAwait(false));
             return result != null ? result.WebService : null;
         }
 
-        public async Task<WebService> AddWebService(WebService WebService)
+        public async Task<WebService> AddWebService(WebService webService)
         {
-            var request = Serializer.Serialize(new AddWebServiceRequest {WebService = WebService});
-            var result = Serializer.Deserialize<AddWebServiceResponse>(await _channel.SendAndReceiveAsync(12, 3, request).ConfigureAwait(false));
+            var request = Serializer.Serialize(new AddWebServiceRequest {WebService = webService});
+            var result = Serializer.Deserialize<AddWebServiceResponse>(await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdWebServices, CommonSOAP.OperationIdAddWebService, request).ConfigureAwait(false));
             return result != null ? result.WebService : null;
         }
 
-        public async Task<WebService> UpdateWebService(WebService WebService)
+        public async Task<WebService> UpdateWebService(WebService webService)
         {
-            var request = Serializer.Serialize(new UpdateWebServiceRequest {WebService = WebService});
-            var result = Serializer.Deserialize<UpdateWebServiceResponse>(await _channel.SendAndReceiveAsync(12, 4, request).ConfigureAwait(false));
+            var request = Serializer.Serialize(new UpdateWebServiceRequest {WebService = webService});
+            var result = Serializer.Deserialize<UpdateWebServiceResponse>(await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdWebServices, CommonSOAP.OperationIdUpdateWebService, request).ConfigureAwait(false));
             return result != null ? result.UpdatedWebService : null;
         }
 
-        public async Task<WebService> CloneWebService(int WebServiceId)
+        public async Task<WebService> CloneWebService(int webServiceId)
         {
-            var request = Serializer.Serialize(new CloneWebServiceRequest {WebServiceId = WebServiceId});
+            var request = Serializer.Serialize(new CloneWebServiceRequest {WebServiceId = webServiceId});
             // Clone uses code 9, not 6; the code must match the service's handler.
-            var result = Serializer.Deserialize<CloneWebServiceResponse>(await _channel.SendAndReceiveAsync(12, 9, request).ConfigureAwait(false));
+            var result = Serializer.Deserialize<CloneWebServiceResponse>(await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdWebServices, CommonSOAP.OperationIdCloneWebService, request).ConfigureAwait(false));
             return result != null ? result.ClonedWebService : null;
         }
 
         public async Task<bool> RemoveWebService(int id)
         {
             var request = Serializer.Serialize(new RemoveWebServiceRequest {Id = id});
-            var result = Serializer.Deserialize<RemoveWebServiceResponse>(await _channel.SendAndReceiveAsync(12, 5, request).ConfigureAwait(false));
+            var result = Serializer.Deserialize<RemoveWebServiceResponse>(await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdWebServices, CommonSOAP.OperationIdRemoveWebService, request).ConfigureAwait(false));
             return result != null && result.Success;
         }
 
@@ -93,7 +93,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.IPC.Client
             var request = Serializer.Serialize(new GetWebServiceMethodsRequest {Id = id});
             // Code 11 lists the methods of one web service, unlike the methods proxy, which lists
             // all methods on channel 13.
-            var result = Serializer.Deserialize<GetWebServiceMethodsResponse>(await _channel.SendAndReceiveAsync(12, 11, request).ConfigureAwait(false));
+            var result = Serializer.Deserialize<GetWebServiceMethodsResponse>(await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdWebServices, CommonSOAP.OperationIdGetWebServiceMethods, request).ConfigureAwait(false));
             return result != null ? result.Methods : null;
         }
 
@@ -102,7 +102,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.IPC.Client
             var request = Serializer.Serialize(new ParseWsdlRequest {WsdlUrl = wsdlUrl, WsdlParts = wsdlParts, FollowRedirects = followRedirects, AcceptAnyCertificate = acceptAnyCertificate});
             // Code 10 on this channel is WSDL parsing; the same number on channel 13 is method
             // cloning, so channel and code must both be right.
-            var result = Serializer.Deserialize<ParseWsdlResponse>(await _channel.SendAndReceiveAsync(12, 10, request).ConfigureAwait(false));
+            var result = Serializer.Deserialize<ParseWsdlResponse>(await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdWebServices, CommonSOAP.OperationIdParseWsdl, request).ConfigureAwait(false));
             return result != null ? result.Result : null;
         }
 
@@ -110,7 +110,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.IPC.Client
         {
             // The password travels in the serialized request even when storeCredentials is false.
             var request = Serializer.Serialize(new CallMethodRequest {WebServiceId = webServiceId, MethodId = methodId, Username = username, Password = password, StoreCredentials = storeCredentials, InputValues = inputValues});
-            var result = Serializer.Deserialize<CallMethodResponse>(await _channel.SendAndReceiveAsync(12, 12, request).ConfigureAwait(false));
+            var result = Serializer.Deserialize<CallMethodResponse>(await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdWebServices, CommonSOAP.OperationIdCallWebServiceMethod, request).ConfigureAwait(false));
             // Null covers both a missing reply and a reply without a result; any failure detail is
             // only in MethodCallResult when one comes back.
             return result != null ? result.Result : null;
