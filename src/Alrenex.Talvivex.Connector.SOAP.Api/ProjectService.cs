@@ -73,11 +73,11 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
         {
             // Only major, minor and build are compared. The revision part of either version never
             // causes a rejection.
-            Version thisVersionMajorMinorBuild = new Version(projectVersion.Major, projectVersion.Minor, projectVersion.Build);
-            Version projectVersionMajorMinorBuild = new Version(thisVersion.Major, thisVersion.Minor, thisVersion.Build);
-            if (thisVersionMajorMinorBuild > projectVersionMajorMinorBuild)
+            Version projectVersionMajorMinorBuild = new Version(projectVersion.Major, projectVersion.Minor, projectVersion.Build);
+            Version thisVersionMajorMinorBuild = new Version(thisVersion.Major, thisVersion.Minor, thisVersion.Build);
+            if (projectVersionMajorMinorBuild > thisVersionMajorMinorBuild)
             {
-                throw new Exception($"The connector project version is newer than the current version. Use {_serviceIds.ConnectorServiceName} Version {thisVersionMajorMinorBuild} or later to import this project.");
+                throw new Exception($"The connector project version is newer than the current version. Use {_serviceIds.ConnectorServiceName} Version {projectVersionMajorMinorBuild} or later to import this project.");
             }
         }
 
@@ -171,12 +171,12 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
                 // put all the topics in a dictionary, grouped by web service as the ImportExport format does not have topics as a separate category
                 foreach (Method topic in topics)
                 {
-                    if (!webServices.TryGetValue(topic.WebServiceId, out List<Method> topics2))
+                    if (!webServices.TryGetValue(topic.WebServiceId, out List<Method> webServiceTopics))
                     {
-                        topics2 = new List<Method>();
-                        webServices.Add(topic.WebServiceId, topics2);
+                        webServiceTopics = new List<Method>();
+                        webServices.Add(topic.WebServiceId, webServiceTopics);
                     }
-                    topics2.Add(topic);
+                    webServiceTopics.Add(topic);
                 }
 
                 // add all web services and topics to the project format
@@ -199,8 +199,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
                     // already fill them in.
                     if (exportWebService.Topics == null)
                     {
-                        Topic[] projectTopics = MethodConverter.DtoToImportExport(projectWebServiceTopics, true);
-                        exportWebService.Topics = projectTopics;
+                        exportWebService.Topics = MethodConverter.DtoToImportExport(projectWebServiceTopics, true);
                     }
                     webServiceCount++;
                 }
@@ -224,8 +223,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
             {
                 // restore default project - for now treat it as replacing the current project
                 ApiResult apiResult = await UploadProject(null).ConfigureAwait(false);
-                UploadProjectFormatResponse emptyUploadResponse = new UploadProjectFormatResponse() { Result = apiResult };
-                return emptyUploadResponse;
+                return new UploadProjectFormatResponse() { Result = apiResult };
             }
 
             // this might throw an exception that the caller should handle
@@ -399,15 +397,15 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
                     while (true)
                     {
                         // check if a topic with the same name already exists in this unit of work
-                        var topics2 = await unitOfWork.MethodRepository.GetByNameAsync(dtoTopic.Name).ConfigureAwait(false);
-                        if (topics2 == null || topics2.Count() == 0)
+                        var sameNameTopics = await unitOfWork.MethodRepository.GetByNameAsync(dtoTopic.Name).ConfigureAwait(false);
+                        if (sameNameTopics == null || sameNameTopics.Count() == 0)
                         {
                             // no matching topic exists, we can create a new topic with this name
                             break;
                         }
 
                         // find an equal topic of the same web service with tags equal to the one being imported
-                        Method equalTopic = this.FindEqualTopicForWebService(dtoWebService, topics2, dtoTopic);
+                        Method equalTopic = this.FindEqualTopicForWebService(dtoWebService, sameNameTopics, dtoTopic);
                         // A name match with an equivalent topic is not enough. The tags must also
                         // match, and the comparer then returns the existing tags keyed by import
                         // ID for the mapping below.
@@ -551,10 +549,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
         private ModuleProject CreateModuleProject()
         {
             ModuleProject project = new ModuleProject();
-            var assembly = Assembly.GetExecutingAssembly().Location;
-            FileVersionInfo version = FileVersionInfo.GetVersionInfo(assembly);
-            string fv = version.FileVersion;
-            project.Version = fv;
+            var assemblyLocation = Assembly.GetExecutingAssembly().Location;
+            FileVersionInfo version = FileVersionInfo.GetVersionInfo(assemblyLocation);
+            project.Version = version.FileVersion;
             project.Name = _serviceIds.ConnectorServiceName;
             project.Category = ModuleProjectCategory.Connector;
             project.TypeId = _serviceIds.ConnectorTypeId;

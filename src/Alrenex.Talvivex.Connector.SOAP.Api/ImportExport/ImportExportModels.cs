@@ -1,3 +1,0 @@
-namespace Alrenex.Talvivex.Connector.SOAP.Api.ImportExport
-{
-}
