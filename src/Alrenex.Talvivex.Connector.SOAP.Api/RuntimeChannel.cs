@@ -94,8 +94,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
             byte[] requestPayload = Serializer.Serialize(request);
             // The second argument selects the runtime operation. Each request/response method here
             // uses a different value, so one must not be reused for another request type.
-            byte[] responsePayload = await _channel.SendAndReceiveAsync(14,
-                                                                        1,
+            byte[] responsePayload = await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdPlatformService,
+                                                                        CommonSOAP.OpIdRuntimeParseWsdl,
                                                                         requestPayload).ConfigureAwait(false);
             var response = Serializer.Deserialize<ParseWsdlResponse>(responsePayload);
             // If the payload deserializes to null, the caller gets null rather than an exception.
@@ -124,8 +124,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
             byte[] requestPayload = Serializer.Serialize(request);
             // Credentials and OAuth secrets travel inside the serialized request, so whatever
             // reads this payload sees them.
-            byte[] responsePayload = await _channel.SendAndReceiveAsync(14,
-                                                                        2,
+            byte[] responsePayload = await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdPlatformService,
+                                                                        CommonSOAP.OpIdRuntimeCallWebServiceMethod,
                                                                         requestPayload).ConfigureAwait(false);
             var response = Serializer.Deserialize<CallWebServiceMethodResponse>(responsePayload);
             return response?.Result;
@@ -148,8 +148,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
                 EnableCallLogs = enableCallLogs
             };
             byte[] requestPayload = Serializer.Serialize(request);
-            byte[] responsePayload = await _channel.SendAndReceiveAsync(14,
-                                                                        3,
+            byte[] responsePayload = await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdPlatformService,
+                                                                        CommonSOAP.OpIdRuntimeCreateEndpoint,
                                                                         requestPayload).ConfigureAwait(false);
             var response = Serializer.Deserialize<CreateEndpointResponse>(responsePayload);
             return response?.Result;
@@ -167,8 +167,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
             byte[] requestPayload = Serializer.Serialize(request);
             // The endpoint id must come from an earlier CreateEndpointAsync result. Null service
             // or method names are passed through unchanged.
-            byte[] responsePayload = await _channel.SendAndReceiveAsync(14,
-                                                                        5,
+            byte[] responsePayload = await _channel.SendAndReceiveAsync(CommonSOAP.TargetIdPlatformService,
+                                                                        CommonSOAP.OpIdRuntimeCallEndpointMethod,
                                                                         requestPayload).ConfigureAwait(false);
             var response = Serializer.Deserialize<CallEndpointMethodResponse>(responsePayload);
             return response?.Result;
@@ -182,8 +182,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
         {
             var request = new DestroyEndpointRequest();
             request.EndpointId = endpointId;
-            // Unlike the awaited calls, the route comes from the request contract and is not a
-            // literal.
+            // Unlike the awaited calls, the route comes from the request contract and is not
+            // given here.
             RpcRoute route = DestroyEndpointRequest.CreateRoute();
             byte[] requestPayload = Serializer.Serialize(request);
             _channel.Send(route, requestPayload);
