@@ -65,7 +65,7 @@ public class DataSinkService : DataSinkServiceBase, IDataSinkService, IDataSinkR
 
             if (method == null)
             {
-                throw new TalvivexException($"Invalid topic {dataTopic.Name}");;
+                throw new TalvivexException($"Invalid topic {dataTopic.Name}");
             }
             
             dtoTopics.Add(dataTopic, method);
@@ -94,7 +94,7 @@ public class DataSinkService : DataSinkServiceBase, IDataSinkService, IDataSinkR
         var dtoWebServices = new Dictionary<int, WebService>();      // id -> DTO
         // Several topics may share one web service; the service and its WSDL parts are loaded once
         // and cached by web service id.
-        var opsWebServices = new Dictionary<int, WebService>();      // topicId -> DTO
+        var topicWebServices = new Dictionary<int, WebService>();    // topicId -> DTO
         var dtoMethods = new Dictionary<int, Method>();              // topicId -> DTO
         foreach (var entry in dtoTopics)
         {
@@ -109,7 +109,7 @@ public class DataSinkService : DataSinkServiceBase, IDataSinkService, IDataSinkR
                     await unitOfWork.WsdlPartRepository.GetAllAsync(dtoWebService.Id).ConfigureAwait(false);
                 dtoWebServices.Add(method.WebServiceId, dtoWebService);
             }
-            opsWebServices[dataTopic.Id] = dtoWebService;
+            topicWebServices[dataTopic.Id] = dtoWebService;
             if (!dtoMethods.ContainsKey(dataTopic.Id))
                 dtoMethods.Add(dataTopic.Id, method);
         }
@@ -126,15 +126,15 @@ public class DataSinkService : DataSinkServiceBase, IDataSinkService, IDataSinkR
         {
             // Every topic here was resolved by FetchTopics, so this lookup only fails if the
             // request list changed.
-            var dtoOpsWebService = opsWebServices[dataTopic.Id];
-            if (!dtoMethods.TryGetValue(dataTopic.Id, out var dtoOpsMethod))
+            var topicWebService = topicWebServices[dataTopic.Id];
+            if (!dtoMethods.TryGetValue(dataTopic.Id, out var topicMethod))
             {
                 throw new TalvivexException(
                     string.Format("Invalid data sink topic '{0}'.", dataTopic.Name));
             }
 
-            Ops.Topic topic = MethodConverter.FromDataTopic(dataTopic, dtoOpsMethod.Name, dtoOpsMethod.MethodName,
-                dtoOpsWebService.Id, dtoOpsWebService.BindingName);
+            Ops.Topic topic = MethodConverter.FromDataTopic(dataTopic, topicMethod.Name, topicMethod.MethodName,
+                topicWebService.Id, topicWebService.BindingName);
             topic.Id = ++topicId;
             topic.Init(_logger);
             if (dataTopic.DataPoints == null || dataTopic.DataPoints.Count == 0)
@@ -150,9 +150,9 @@ public class DataSinkService : DataSinkServiceBase, IDataSinkService, IDataSinkR
             // Direction is keyed by name, so two parameters of the same name and direction make
             // Add throw. Any non-In direction counts as output, and a null output name is stored
             // under the empty key.
-            if (dtoOpsMethod.Params != null)
+            if (topicMethod.Params != null)
             {
-                foreach (var param in dtoOpsMethod.Params)
+                foreach (var param in topicMethod.Params)
                 {
                     if (param.Direction == MethodParam.ParamDirectionType.In)
                     {
@@ -176,19 +176,19 @@ public class DataSinkService : DataSinkServiceBase, IDataSinkService, IDataSinkR
                 Ops.Tag tag = new Ops.Tag();
                 tag.Id = ++tagId;
                 dataMap.Add(new GenericDataPointMapping(dataPoint.Id, tag.Id));
-                MethodParam? parm;
+                MethodParam? methodParam;
                 if (dataPoint.Direction == DataPoint.DirectionType.Input)
                 {
-                    inParams.TryGetValue(dataPoint.Name, out parm);
+                    inParams.TryGetValue(dataPoint.Name, out methodParam);
                 }
                 else
                 {
-                    outParams.TryGetValue(dataPoint.Name, out parm);
+                    outParams.TryGetValue(dataPoint.Name, out methodParam);
                 }
 
                 // A data point named "Result" falls back to the single output reference parameter
                 // without a property name. Zero or several candidates throw.
-                if (parm == null)
+                if (methodParam == null)
                 {
                     // Map the unnamed control parameter of the response to the 'Result' tag.
                     var found = 0;
@@ -200,7 +200,7 @@ public class DataSinkService : DataSinkServiceBase, IDataSinkService, IDataSinkR
                             if (outParam.Direction == MethodParam.ParamDirectionType.Result &&
                                 string.IsNullOrEmpty(outParam.PropertyName))
                             {
-                                parm = param.Value;
+                                methodParam = param.Value;
                                 found++;
                             }
                         }
@@ -213,15 +213,15 @@ public class DataSinkService : DataSinkServiceBase, IDataSinkService, IDataSinkR
                     }
                 }
 
-                if (parm == null)
+                if (methodParam == null)
                 {
                     throw new TalvivexException(
                         string.Format("Invalid data sink tag reference {0}.", dataPoint.Name));
                 }
                 
-                tag.DisplayName = parm.Name;
-                tag.PropertyName = parm.PropertyName ?? "";
-                tag.IsVirtual = parm.IsVirtual;
+                tag.DisplayName = methodParam.Name;
+                tag.PropertyName = methodParam.PropertyName ?? "";
+                tag.IsVirtual = methodParam.IsVirtual;
                 tag.TopicId = topic.Id;
 
                 SinkTag opTag = new SinkTag(topic, tag);
@@ -276,14 +276,12 @@ public class DataSinkService : DataSinkServiceBase, IDataSinkService, IDataSinkR
         // Tags are attached to topics before preparation, since the sink receives topics and
         // tagMap together.
         await dataSink.PrepareDataSink(opWebServices, opTopics, tagMap, credentials).ConfigureAwait(false);
-        var result = new PreparedDataSink()
+        return new PreparedDataSink()
         {
             DataSink = dataSink,
             PreparationResult =
                 new BeginReceiveResult(true, dataMap)
         };
-
-        return result;
     }
     
     public void KeepAlive(ModuleActiveStateType activeState)
