@@ -39,9 +39,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
         public async Task<int> GetTopicCount()
         {
             using var unitOfWork = _unitOfWorkFactory.Create();
-            int count = await unitOfWork.MethodRepository.GetCountAsync().ConfigureAwait(false);
-
-            return count;
+            return await unitOfWork.MethodRepository.GetCountAsync().ConfigureAwait(false);
         }
 
         public async Task<List<Method>?> GetTopicsAsync()
@@ -199,7 +197,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
             // name is unused.
             while (existingNames.Contains(newName))
             {
-                newName = $"{originalName}{" Copy"} ({counter})";
+                newName = $"{originalName} Copy ({counter})";
                 counter++;
             }
 

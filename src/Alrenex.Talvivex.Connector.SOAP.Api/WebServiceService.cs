@@ -213,11 +213,11 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
 			_activeState = activeState;
 		}
 
-		public async System.Threading.Tasks.Task<WebService> CloneWebServiceAsync(int WebServiceId)
+		public async System.Threading.Tasks.Task<WebService> CloneWebServiceAsync(int webServiceId)
 		{
 			using (var unitOfWork = _unitOfWorkFactory.Create())
 			{
-				var webService = await unitOfWork.WebServiceRepository.GetByIdDetachedAsync(WebServiceId).ConfigureAwait(false);
+				var webService = await unitOfWork.WebServiceRepository.GetByIdDetachedAsync(webServiceId).ConfigureAwait(false);
 				if (webService == null)
 				{
 					return null;
@@ -240,7 +240,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
 				{
 					if (existingNames.Contains(newName))
 					{
-						newName = $"{name}{" Copy"} ({x})";
+						newName = $"{name} Copy ({x})";
 						continue;
 					}
 					break;
@@ -341,12 +341,12 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api
 							}
 						}
 						List<WsdlPart> parts = new List<WsdlPart>();
-						foreach (dto.WsdlPart wwp in ws.WsdlParts)
+						foreach (dto.WsdlPart dtoPart in ws.WsdlParts)
 						{
-							WsdlPart wp = new WsdlPart();
-							wp.Content = wwp.Content;
-							wp.Url = wwp.Url;
-							parts.Add(wp);
+							WsdlPart part = new WsdlPart();
+							part.Content = dtoPart.Content;
+							part.Url = dtoPart.Url;
+							parts.Add(part);
 						}
 						var methodName = method.MethodName ?? method.Name;
 						var auth = Common.WebServiceConverter.DtoToContract(ws.Authentication);

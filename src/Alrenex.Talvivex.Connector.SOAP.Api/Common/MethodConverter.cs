@@ -185,22 +185,22 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
 
         /// <summary>
         /// Builds a ReadWrite topic with one data point per parameter. The method name, type names
-        /// and flags are not carried over. A null t throws.
+        /// and flags are not carried over. A null method throws.
         /// </summary>
-        public static Alrenex.Talvivex.Common.IPC.Contracts.DataTopic ToDataTopic(Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.Method t)
+        public static Alrenex.Talvivex.Common.IPC.Contracts.DataTopic ToDataTopic(Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.Method method)
         {
             Alrenex.Talvivex.Common.IPC.Contracts.DataTopic dt = new Alrenex.Talvivex.Common.IPC.Contracts.DataTopic()
             {
-                Id = t.Id,
-                Name = t.Name,
+                Id = method.Id,
+                Name = method.Name,
                 Generics = Alrenex.Talvivex.Common.IPC.Contracts.DataTopic.GenericsType.None,
                 DataPoints = new List<Alrenex.Talvivex.Common.IPC.Contracts.DataPoint>(),
                 Access = Alrenex.Talvivex.Common.IPC.Contracts.DataTopic.AccessType.ReadWrite
             };
 
-            if (t.Params != null)
+            if (method.Params != null)
             {
-                foreach (var mp in t.Params)
+                foreach (var mp in method.Params)
                 {
                     Alrenex.Talvivex.Common.IPC.Contracts.DataPoint dp = new Alrenex.Talvivex.Common.IPC.Contracts.DataPoint();
 
@@ -235,14 +235,14 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
         }
 
         /// <summary>
-        /// Only the id is taken from t. The name, method and web service come from the arguments,
+        /// Only the id is taken from dataTopic. The name, method and web service come from the arguments,
         /// and the tag lists start empty.
         /// </summary>
-        public static Topic FromDataTopic(Alrenex.Talvivex.Common.IPC.Contracts.DataTopic t, string name, string methodName, int webServiceId, string webServiceBindingName)
+        public static Topic FromDataTopic(Alrenex.Talvivex.Common.IPC.Contracts.DataTopic dataTopic, string name, string methodName, int webServiceId, string webServiceBindingName)
         {
-            Topic tp = new Topic()
+            return new Topic()
             {
-                Id = t.Id,
+                Id = dataTopic.Id,
                 Name = name,
                 MethodName = methodName,
                 WebServiceId = webServiceId,
@@ -250,24 +250,22 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
                 InputTags = new List<Ops.Tag>(),
                 OutputTags = new List<Ops.Tag>()
             };
-
-            return tp;
         }
 
         /// <summary>
         /// Only the id, name and method name are set. The tag lists and web-service fields keep
         /// their defaults.
         /// </summary>
-        public static Ops.Topic ContractToApiModel(Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.Method t)
+        public static Ops.Topic ContractToApiModel(Alrenex.Talvivex.Connector.SOAP.IPC.Contracts.Method method)
         {
-            if (t == null)
+            if (method == null)
                 return null;
 
             return new Ops.Topic
             {
-                Id = t.Id,
-                Name = t.Name,
-                MethodName = t.MethodName
+                Id = method.Id,
+                Name = method.Name,
+                MethodName = method.MethodName
             };
         }
 
@@ -280,7 +278,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
             if (dto == null)
                 return null;
 
-            Topic m = new Topic()
+            return new Topic()
             {
                 Id = dto.Id,
                 Name = dto.Name,
@@ -290,8 +288,6 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
                 InputTags = new List<Ops.Tag>(),
                 OutputTags = new List<Ops.Tag>()
             };
-
-            return m;
         }
     }
 }

@@ -35,7 +35,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
         /// parameter in b. On any mismatch it is null, or partly filled if the failure comes after
         /// pairing starts.
         /// </summary>
-        public static bool AreEquivalent(Dictionary<int, MethodParam> a, IEnumerable<Persistence.Interfaces.DTO.MethodParam> b, out Dictionary<int, Persistence.Interfaces.DTO.MethodParam> bTagsByAId)
+        public static bool AreEquivalent(Dictionary<int, MethodParam> a, IEnumerable<MethodParam> b, out Dictionary<int, MethodParam> bTagsByAId)
         {
             // Compare the collections 'a' and 'b', and return the lookup with the same indexes
 
@@ -64,10 +64,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
             }
 
             bTagsByAId = new Dictionary<int, MethodParam>();
-            foreach (KeyValuePair<int, MethodParam> tag_A in a)
+            foreach (KeyValuePair<int, MethodParam> entryA in a)
             {
-                int tagAId = tag_A.Key;
-                MethodParam tagA = tag_A.Value;
+                int tagAId = entryA.Key;
+                MethodParam tagA = entryA.Value;
 
                 MethodParam tagB;
 

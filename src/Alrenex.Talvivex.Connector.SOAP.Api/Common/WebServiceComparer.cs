@@ -8,7 +8,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
         /// Credential secrets (password and client secret) are not compared; only the user name and
         /// client id are. Nor are WSDL parts or methods. Null arguments throw.
         /// </summary>
-        public static bool AreEquivalent(Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.WebService a, Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.WebService b)
+        public static bool AreEquivalent(WebService a, WebService b)
         {
             if (a.Name != b.Name)
                 return false;

@@ -102,9 +102,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
         }
 
         // ── Contract → DTO ──────────────────────────────────────────
-        public static Persistence.Interfaces.DTO.WebService.AuthenticationType ContractToDto(WebService.AuthenticationType t)
+        public static Persistence.Interfaces.DTO.WebService.AuthenticationType ContractToDto(WebService.AuthenticationType authentication)
         {
-            switch (t)
+            switch (authentication)
             {
                 case WebService.AuthenticationType.None:
                     return Persistence.Interfaces.DTO.WebService.AuthenticationType.None;
@@ -201,14 +201,14 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.Common
         }
 
         // ── Contract → Ops-model ────────────────────────────────────
-        public static Ops.WebService ContractToApiModel(WebService t)
+        public static Ops.WebService ContractToApiModel(WebService webService)
         {
-            if (t == null)
+            if (webService == null)
                 return null;
             Ops.WebService result = new Ops.WebService();
-            result.Id = t.Id;
-            result.Name = t.Name;
-            result.ServiceUrl = t.ServiceUrl;
+            result.Id = webService.Id;
+            result.Name = webService.Name;
+            result.ServiceUrl = webService.ServiceUrl;
             return result;
         }
 

@@ -81,16 +81,16 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.ImportExport
             }
             return dto;
         }
-        static internal List<dto.Method> ImportExportToDto(ie.Topic[] topic)
+        static internal List<dto.Method> ImportExportToDto(ie.Topic[] topics)
         {
-            if (topic == null || topic.Count() == 0)
+            if (topics == null || topics.Count() == 0)
             {
                 return null;
             }
             List<dto.Method> list = new List<dto.Method>();
-            foreach (ie.Topic t in topic)
+            foreach (ie.Topic topic in topics)
             {
-                list.Add(MethodConverter.ImportExportToDto(t));
+                list.Add(MethodConverter.ImportExportToDto(topic));
             }
             return list;
         }

@@ -24,8 +24,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.ImportExport
             if (dto == null)
                 return null;
 
-            WebService ws;
-            ws = new WebService()
+            WebService ws = new WebService()
             {
                 Name = dto.Name,
                 ServiceUrl = dto.ServiceUrl,
@@ -110,12 +109,12 @@ namespace Alrenex.Talvivex.Connector.SOAP.Api.ImportExport
         /// Enum.Parse throws when Authentication is null or is not a name of AuthenticationType.
         /// The export side writes it with ToString, so exported names round-trip.
         /// </summary>
-        internal static Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.WebService ImportExportToDto(WebService ws)
+        internal static Persistence.Interfaces.DTO.WebService ImportExportToDto(WebService ws)
         {
             if (ws == null)
                 return null;
 
-            var dto = new Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.DTO.WebService()
+            var dto = new Persistence.Interfaces.DTO.WebService()
             {
                 Name = ws.Name,
                 ServiceUrl = ws.ServiceUrl,
