@@ -104,24 +104,24 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi.Common
             return list;
         }
 
-        public static Models.Method ContractToModel(Method t)
+        public static Models.Method ContractToModel(Method c)
         {
-            if (null == t)
+            if (null == c)
             {
                 return null;
             }
 
             Models.Method m = new Models.Method();
 
-            m.id = t.Id;
-            m.name = t.Name;
+            m.id = c.Id;
+            m.name = c.Name;
             // Falls back to Name when MethodName is null. For example, Name "GetOrder" with no
             // MethodName gives methodName "GetOrder".
-            m.methodName = t.MethodName ?? t.Name;
+            m.methodName = c.MethodName ?? c.Name;
 
             // Every direction must map to one of the three strings. A contract value outside them
             // throws, so a new DirectionType member needs a case here and in ModelToContract.
-            switch (t.Direction)
+            switch (c.Direction)
             {
                 case Method.DirectionType.Input:
                     m.access = "input";
@@ -136,11 +136,11 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi.Common
                     throw new System.InvalidOperationException("Invalid method access value.");
             }
 
-            if (null != t.Params)
+            if (null != c.Params)
             {
                 m.methodParams = new List<Models.MethodParam>();
 
-                foreach (MethodParam p in t.Params)
+                foreach (MethodParam p in c.Params)
                 {
                     Models.MethodParam mp = new Models.MethodParam();
                     mp.name = p.Name;
@@ -171,7 +171,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi.Common
                 }
             }
 
-            m.webServiceId = t.WebServiceId;
+            m.webServiceId = c.WebServiceId;
 
             return m;
         }

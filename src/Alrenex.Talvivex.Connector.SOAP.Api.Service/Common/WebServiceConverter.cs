@@ -14,9 +14,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi.Common
         /// Only the exact strings "none" and "oauth" are recognised. Anything else, including null,
         /// "Basic" or a typo, becomes Basic.
         /// </summary>
-        public static WebService.AuthenticationType AuthenticationToContract(string t)
+        public static WebService.AuthenticationType AuthenticationToContract(string authentication)
         {
-            switch (t)
+            switch (authentication)
             {
                 case "none": return WebService.AuthenticationType.None;
                 case "oauth": return WebService.AuthenticationType.OAuth;
@@ -80,7 +80,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi.Common
         /// <summary>
         /// Converts a list of models to a list of contracts, element by element.
         /// </summary>
-        public static List<WebService> ContractToModel(List<Models.WebService> webServices)
+        public static List<WebService> ModelToContract(List<Models.WebService> webServices)
         {
             if (webServices == null)
             {
@@ -100,9 +100,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi.Common
         /// <summary>
         /// Every enum value other than None and OAuth yields "basic".
         /// </summary>
-        public static string AuthenticationToModel(WebService.AuthenticationType t)
+        public static string AuthenticationToModel(WebService.AuthenticationType authentication)
         {
-            switch (t)
+            switch (authentication)
             {
                 case WebService.AuthenticationType.None: return "none";
                 case WebService.AuthenticationType.OAuth: return "oauth";
@@ -124,32 +124,32 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi.Common
             return mParts;
         }
 
-        public static Models.WebService ContractToModel(WebService t)
+        public static Models.WebService ContractToModel(WebService c)
         {
-            if (null == t)
+            if (null == c)
             {
                 return null;
             }
 
             Models.WebService m = new Models.WebService();
 
-            m.id = t.Id;
-            m.name = t.Name;
-            m.serviceUrl = t.ServiceUrl;
-            m.acceptAnyCertificate = t.AcceptAnyCertificate;
-            m.followRedirects = t.FollowRedirects;
-            m.enableCallLogs = t.EnableCallLogs;
-            m.bindingName = t.BindingName;
-            m.methods = MethodConverter.ContractToModel(t.Methods);
-            m.wsdlParts = WsdlPartsToModel(t.WsdlParts);
-            m.authentication = AuthenticationToModel(t.Authentication);
-            m.username = t.Username;
-            m.password = t.Password;
-            m.storeCredentials = t.StoreCredentials;
-            m.oauthAuthorizationUrl = t.OauthAuthorizationUrl;
-            m.oauthClientId = t.OauthClientId;
-            m.oauthClientSecret = t.OauthClientSecret;
-            m.methods = MethodConverter.ContractToModel(t.Methods);
+            m.id = c.Id;
+            m.name = c.Name;
+            m.serviceUrl = c.ServiceUrl;
+            m.acceptAnyCertificate = c.AcceptAnyCertificate;
+            m.followRedirects = c.FollowRedirects;
+            m.enableCallLogs = c.EnableCallLogs;
+            m.bindingName = c.BindingName;
+            m.methods = MethodConverter.ContractToModel(c.Methods);
+            m.wsdlParts = WsdlPartsToModel(c.WsdlParts);
+            m.authentication = AuthenticationToModel(c.Authentication);
+            m.username = c.Username;
+            m.password = c.Password;
+            m.storeCredentials = c.StoreCredentials;
+            m.oauthAuthorizationUrl = c.OauthAuthorizationUrl;
+            m.oauthClientId = c.OauthClientId;
+            m.oauthClientSecret = c.OauthClientSecret;
+            m.methods = MethodConverter.ContractToModel(c.Methods);
 
             return m;
         }
@@ -175,17 +175,17 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi.Common
         /// Parse results carry a list of services. Each one is converted with ContractToModel, so a
         /// single method with an unmapped direction makes the whole conversion throw.
         /// </summary>
-        public static Models.WsdlResult ContractToModel(ParseWsdlResult t)
+        public static Models.WsdlResult ContractToModel(ParseWsdlResult c)
         {
-            if (null == t)
+            if (null == c)
             {
                 return null;
             }
 
             Models.WsdlResult m = new Models.WsdlResult();
-            m.ResultCode = t.ResultCode;
-            m.ResultMessage = t.ResultMessage;
-            m.WebServices = ContractToModel(t.WebServices);
+            m.ResultCode = c.ResultCode;
+            m.ResultMessage = c.ResultMessage;
+            m.WebServices = ContractToModel(c.WebServices);
 
             return m;
         }

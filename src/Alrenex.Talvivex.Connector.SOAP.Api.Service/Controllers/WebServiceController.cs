@@ -136,8 +136,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi.Controllers
         public async Task<JsonResult> GetWebServiceMethods(int id)
         {
             // Lists only the methods owned by this web service.
-            var retrievedWebService = await _rpc.GetWebServiceMethodsAsync(id);
-            return new JsonResult(MethodConverter.ContractToModel(retrievedWebService));
+            var methods = await _rpc.GetWebServiceMethodsAsync(id);
+            return new JsonResult(MethodConverter.ContractToModel(methods));
         }
 
         /// <summary>
@@ -175,8 +175,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.WebApi.Controllers
 
             // Credentials given here are sent to the connector with each call; StoreCredentials
             // tells it whether to keep them.
-            var retrievedValues = await _rpc.CallMethod(webServiceId, methodId, callParams.Username, callParams.Password, callParams.StoreCredentials, paramValues);
-            var result = MethodConverter.ContractToModel(retrievedValues);
+            var callResult = await _rpc.CallMethod(webServiceId, methodId, callParams.Username, callParams.Password, callParams.StoreCredentials, paramValues);
+            var result = MethodConverter.ContractToModel(callResult);
             return new JsonResult(result);
         }
     }
