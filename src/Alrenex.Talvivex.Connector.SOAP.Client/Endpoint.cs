@@ -106,7 +106,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
 
         public bool EnableCallLogs  {  get { return _enableCallLogs; } }
 
-        public CodeCompileUnit Unit1 { get; set; }
+        public CodeCompileUnit CompileUnit { get; set; }
 
         //
         // Constructs a web proxy class and method lists for each service and method
@@ -525,16 +525,16 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
 
         private void TryLoad(WebClient client, Stream stream, Dictionary<string, string> cachedPartsByUrl)
         {
-            CodeCompileUnit unit1;
+            CodeCompileUnit compileUnit;
             List<WsdlPart> wsdlParts;
 
-            CreateCodeCompileUnit(client, stream, cachedPartsByUrl, out unit1, out wsdlParts);
+            CreateCodeCompileUnit(client, stream, cachedPartsByUrl, out compileUnit, out wsdlParts);
 
             // A null unit means the description was rejected or an import could not be found.
             // Nothing is loaded, and the caller still reports success with no services.
-            if (unit1 != null)
+            if (compileUnit != null)
             {
-                this.Unit1 = unit1;
+                this.CompileUnit = compileUnit;
 
                 var proxyBaseType = typeof(SoapHttpClientProtocol);
                 if (_authentication == AuthenticationType.OAuth)
@@ -542,7 +542,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                     // For OAuth, we'll reference a derived version of SoapHttpClientProtocol that provides
                     // hooks for dynamic retrieval of OAuth access tokens. To do this, we perform a AST transplant, effectively
                     // replacing the inherited class name right before compilation.
-                    foreach (CodeNamespace n in unit1.Namespaces)
+                    foreach (CodeNamespace n in compileUnit.Namespaces)
                     {
                         foreach (CodeTypeDeclaration d in n.Types)
                         {
@@ -566,7 +566,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                 // code uses must come from them.
                 CompilerParameters compilerParams = new CompilerParameters(
                     new string[] { "System.dll", "System.Web.Services.dll", "System.Web.dll", "System.Xml.dll", "System.Data.dll", "Alrenex.Talvivex.Connector.SOAP.Client.dll" });
-                CompilerResults results = provider.CompileAssemblyFromDom(compilerParams, unit1);
+                CompilerResults results = provider.CompileAssemblyFromDom(compilerParams, compileUnit);
                 if (results.Errors.Count > 0)
                 {
                     throw new Exception("Compile Error Occured calling webservice. Check Debug ouput window.");
@@ -776,23 +776,23 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                         // Each method gets one virtual bool input with a name that does not clash.
                         // For example, if "Trigger" and "_Trigger" are both taken, the name
                         // becomes "_Trigger0", then "_Trigger1", and so on.
-                        string step1 = "Trigger";
-                        if (existingParams.Contains(step1))
+                        string triggerBaseName = "Trigger";
+                        if (existingParams.Contains(triggerBaseName))
                         {
-                            step1 = "_Trigger";
+                            triggerBaseName = "_Trigger";
                         }
 
-                        string step2 = step1;
+                        string triggerName = triggerBaseName;
                         int i = 0;
-                        while (existingParams.Contains(step2))
+                        while (existingParams.Contains(triggerName))
                         {
-                            step2 = step1 + i.ToString();
+                            triggerName = triggerBaseName + i.ToString();
                             i++;
                         }
 
                         // The trigger has no property path and is marked virtual, so name
                         // simplification and binding skip it.
-                        MethodParam triggerParam = new MethodParam(typeof(bool), typeof(bool), step2, null, MethodParam.ParamDirectionType.In);
+                        MethodParam triggerParam = new MethodParam(typeof(bool), typeof(bool), triggerName, null, MethodParam.ParamDirectionType.In);
                         triggerParam.IsVirtual = true;
                         method.Params.Add(triggerParam);
                     }
@@ -800,13 +800,13 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
             }
         }
 
-        private void CreateCodeCompileUnit(WebClient client, Stream stream, Dictionary<string, string> cachedPartsByUrl, out CodeCompileUnit unit1, out List<WsdlPart> wsdlParts)
+        private void CreateCodeCompileUnit(WebClient client, Stream stream, Dictionary<string, string> cachedPartsByUrl, out CodeCompileUnit compileUnit, out List<WsdlPart> wsdlParts)
         {
             ServiceDescriptionImporter sdi = new ServiceDescriptionImporter();
 
             wsdlParts = new List<WsdlPart>();
 
-            unit1 = null;
+            compileUnit = null;
 
             //
             // Process the main WSDL file
@@ -852,8 +852,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                         {
                             if (!cachedPartsByUrl.TryGetValue(uri.AbsoluteUri, out nextWsdlContents))
                             {
-                                // A missing cached import ends the whole load with unit1 still
-                                // null, not just this schema.
+                                // A missing cached import ends the whole load with compileUnit
+                                // still null, not just this schema.
                                 return;
                             }
                             wsdlParts.Add(new WsdlPart(uri.AbsoluteUri, nextWsdlContents));
@@ -884,11 +884,11 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
             // part, name, etc
             CodeNamespace cn = new CodeNamespace();
 
-            unit1 = new CodeCompileUnit();
-            unit1.Namespaces.Add(cn);
+            compileUnit = new CodeCompileUnit();
+            compileUnit.Namespaces.Add(cn);
 
             // Analyze the ServiceDescription for potential errors that we might have trouble with.
-            var warnings = sdi.Import(cn, unit1);
+            var warnings = sdi.Import(cn, compileUnit);
 
             // Only a clean import or exactly OptionalExtensionsIgnored is accepted. Any other
             // warning, alone or combined with that one, drops the unit.
@@ -899,7 +899,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                 return;
             }
 
-            unit1 = null;
+            compileUnit = null;
         }
 
         /// <summary>
@@ -961,21 +961,21 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
 
                 string inputArgName = kvp.Key;
 
-                var ix = inputArgName.IndexOf('.');
-                if (ix >= 0)
+                var firstDot = inputArgName.IndexOf('.');
+                if (firstDot >= 0)
                 {
-                    var ix2 = inputArgName.IndexOf('.', ix + 1);
-                    if (ix2 >= 0)
+                    var secondDot = inputArgName.IndexOf('.', firstDot + 1);
+                    if (secondDot >= 0)
                     {
                         // Takes the text between the first and second dots. For example,
                         // "arg0.OrderHeader.SalesOrg" gives "OrderHeader". Keys with fewer than
                         // two dots are plain arguments and are skipped here.
-                        var arg0 = inputArgName.Substring(ix + 1, ix2 - ix - 1);
-                        if (!result.ContainsKey(arg0))
+                        var typeName = inputArgName.Substring(firstDot + 1, secondDot - firstDot - 1);
+                        if (!result.ContainsKey(typeName))
                         {
-                            cth = new ComplexTypeHierarchy(arg0, arg0 + ".");
+                            cth = new ComplexTypeHierarchy(typeName, typeName + ".");
                             cth.IsComplex = true;
-                            result.Add(arg0, cth);
+                            result.Add(typeName, cth);
                         }
                     }
                 }
@@ -1015,8 +1015,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                             complexParent.TypePrefix.Length,
                             remainder.Length - complexParent.TypePrefix.Length);
 
-                        var ix = propName.IndexOf('.');
-                        if (ix < 0)
+                        var childDot = propName.IndexOf('.');
+                        if (childDot < 0)
                         {
                             // A simple child's TypePrefix has no trailing dot.
                             // SetComplexChildValues later prepends the argument name to rebuild
@@ -1028,13 +1028,13 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
                         }
                         else
                         {
-                            string propName1 = propName.Substring(0, ix);
+                            string childName = propName.Substring(0, childDot);
                             // A nested complex child is built once, however many of its leaf keys
                             // appear. The recursive call then collects all of its leaves.
-                            if (!complexParent.Children.ContainsKey(propName1))
+                            if (!complexParent.Children.ContainsKey(childName))
                             {
-                                ComplexTypeHierarchy ch = new ComplexTypeHierarchy(propName1, complexParent.TypePrefix + propName1 + ".");
-                                complexParent.Children.Add(propName1, ch);
+                                ComplexTypeHierarchy ch = new ComplexTypeHierarchy(childName, complexParent.TypePrefix + childName + ".");
+                                complexParent.Children.Add(childName, ch);
                                 ch.IsComplex = true;
                                 BuildComplexTypeChildren(ch, inputValues);
                             }

@@ -11,10 +11,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.Client
         {
             WebRequest request = base.GetWebRequest(uri);
 
-            NetworkCredential networkCreedentials = request.Credentials as NetworkCredential;
+            NetworkCredential networkCredentials = request.Credentials as NetworkCredential;
 
-            if (networkCreedentials != null)
-                request.Headers.Add("Authorization", "Bearer " + networkCreedentials.Password);
+            if (networkCredentials != null)
+                request.Headers.Add("Authorization", "Bearer " + networkCredentials.Password);
 
             request.Credentials = null;
             return request;
