@@ -98,20 +98,20 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
       this._acceptInvalidCertificates = acceptInvalidCertificates;
       this._enableCallLogs = enableCallLogs;
 
-      List<IpcContracts.WsdlPart> wsdlParts2 = new List<IpcContracts.WsdlPart>();
+      List<IpcContracts.WsdlPart> ipcWsdlParts = new List<IpcContracts.WsdlPart>();
       foreach (WsdlPart part in wsdlParts) {
-        IpcContracts.WsdlPart part2 = new IpcContracts.WsdlPart {
+        IpcContracts.WsdlPart ipcPart = new IpcContracts.WsdlPart {
           Url = part.Url,
           Content = part.Content
         };
-        wsdlParts2.Add(part2);
+        ipcWsdlParts.Add(ipcPart);
       }
       // The first part's URL identifies the WSDL, so an empty list throws before the runtime is
       // called.
       String wsdlUrl = wsdlParts[0].Url;
       IpcContracts.CreateSoapEndpointResult createSoapEndpointResult = await this._runtimeService.CreateEndpointAsync(
         wsdlUrl: wsdlUrl,
-        wsdlParts: wsdlParts2,
+        wsdlParts: ipcWsdlParts,
         authentication: this._authentication,
         username: this._username!,
         password: this._password!,
@@ -164,7 +164,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
         valuesByPropertyName: valuesByPropertyName
       ).ConfigureAwait(false);
 
-      return (result != null) ? result : null;
+      return result;
     }
 
     public Task KeepAliveAsync() {

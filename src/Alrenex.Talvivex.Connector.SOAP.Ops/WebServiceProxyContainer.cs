@@ -47,7 +47,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops
 
                     foreach (KeyValuePair<int, WebServiceProxyRef> kv in _webServiceProxies)
                     {
-                        var webServiceProxy = kv.Value.WebServiveProxy;
+                        var webServiceProxy = kv.Value.WebServiceProxy;
                         // The task is discarded, so a failed reinitialization is not observed at
                         // this point.
                         _ = webServiceProxy.ReinitializeAsync();
@@ -114,13 +114,13 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops
         /// credentials or OAuth settings match the existing proxy, otherwise TalvivexException is
         /// thrown and the count is unchanged.
         /// </summary>
-        public void GetOrCreateProxy(int webServiceId, string name, WebService.AuthenticationType authentication, DataTerminalCredentials credentials, string oauthAuthorizationUrl, string oauthClientId, string oauthClietSecret, out IWebServiceProxy resultProxy, out bool isNewProxy)
+        public void GetOrCreateProxy(int webServiceId, string name, WebService.AuthenticationType authentication, DataTerminalCredentials credentials, string oauthAuthorizationUrl, string oauthClientId, string oauthClientSecret, out IWebServiceProxy resultProxy, out bool isNewProxy)
         {
             lock (_lock)
             {
                 if(!_webServiceProxies.TryGetValue(webServiceId, out var webServiceProxyRef))
                 {
-                    IPC.Contracts.WebService.AuthenticationType tempAuth;
+                    IPC.Contracts.WebService.AuthenticationType runtimeAuthentication;
                     string username = null;
                     string password = null;
                     // Username and password are passed on only for Basic; for OAuth and None they
@@ -129,18 +129,18 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops
                     {
                         username = credentials?.Username;
                         password = credentials?.Password;
-                        tempAuth = IPC.Contracts.WebService.AuthenticationType.Basic;
+                        runtimeAuthentication = IPC.Contracts.WebService.AuthenticationType.Basic;
                     }
                     else if (authentication == WebService.AuthenticationType.OAuth)
                     {
-                        tempAuth = IPC.Contracts.WebService.AuthenticationType.OAuth;
+                        runtimeAuthentication = IPC.Contracts.WebService.AuthenticationType.OAuth;
                     }
                     else
                     {
-                        tempAuth = IPC.Contracts.WebService.AuthenticationType.None;
+                        runtimeAuthentication = IPC.Contracts.WebService.AuthenticationType.None;
                     }
 
-                    webServiceProxyRef = new WebServiceProxyRef(new WebServiceProxy(_runtimeService, webServiceId, name, tempAuth, username, password, oauthAuthorizationUrl, oauthClientId, oauthClietSecret, _logger));
+                    webServiceProxyRef = new WebServiceProxyRef(new WebServiceProxy(_runtimeService, webServiceId, name, runtimeAuthentication, username, password, oauthAuthorizationUrl, oauthClientId, oauthClientSecret, _logger));
                     _webServiceProxies.Add(webServiceId, webServiceProxyRef);
                     isNewProxy = true;
 
@@ -154,20 +154,20 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops
                     // password, which are null when credentials is null.
                     if(authentication == WebService.AuthenticationType.OAuth)
                     {
-                        validationSuccess = webServiceProxyRef.WebServiveProxy.ValidateOAuthSettings(oauthAuthorizationUrl, oauthClientId, oauthClietSecret);
+                        validationSuccess = webServiceProxyRef.WebServiceProxy.ValidateOAuthSettings(oauthAuthorizationUrl, oauthClientId, oauthClientSecret);
                         if(!validationSuccess)
                         {
-                            throw new TalvivexException($"Inconsistent OAuth settings for web service \"{webServiceProxyRef.WebServiveProxy.Name}\".");
+                            throw new TalvivexException($"Inconsistent OAuth settings for web service \"{webServiceProxyRef.WebServiceProxy.Name}\".");
                         }
                     }
                     else
                     {
                         string username = credentials?.Username;
                         string password = credentials?.Password;
-                        validationSuccess = webServiceProxyRef.WebServiveProxy.ValidateCredentials(username, password);
+                        validationSuccess = webServiceProxyRef.WebServiceProxy.ValidateCredentials(username, password);
                         if (!validationSuccess)
                         {
-                            throw new TalvivexException($"Invalid credentials for web service \"{webServiceProxyRef.WebServiveProxy.Name}\".");
+                            throw new TalvivexException($"Invalid credentials for web service \"{webServiceProxyRef.WebServiceProxy.Name}\".");
                         }
                     }
 
@@ -177,7 +177,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops
                     isNewProxy = false;
                 }
 
-                resultProxy = webServiceProxyRef.WebServiveProxy;
+                resultProxy = webServiceProxyRef.WebServiceProxy;
             }
         }
 
@@ -191,7 +191,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops
             {
                 foreach(KeyValuePair<int, WebServiceProxyRef> kv in _webServiceProxies)
                 {
-                    var webServiceProxy = kv.Value.WebServiveProxy;
+                    var webServiceProxy = kv.Value.WebServiceProxy;
                     // ignore result
                     _ = webServiceProxy.KeepAliveAsync().ConfigureAwait(false);
                 }
@@ -213,7 +213,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops
                     if (refCount == 0)
                     {
                         _webServiceProxies.Remove(proxy.WebServiceId);
-                        disposedProxy = webServiceProxyRef.WebServiveProxy;
+                        disposedProxy = webServiceProxyRef.WebServiceProxy;
                     }
                 }
 
@@ -243,7 +243,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops
             {
                 if(_webServiceProxies.TryGetValue(webServiceId, out var webServiceProxy))
                 {
-                    return webServiceProxy.WebServiveProxy;
+                    return webServiceProxy.WebServiceProxy;
                 }
                 return null;
             }
@@ -259,7 +259,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops
             {
                 if (_webServiceProxies.TryGetValue(webServiceId, out var webServiceProxy))
                 {
-                    return webServiceProxy.WebServiveProxy.ValidateCredentials(username, password);
+                    return webServiceProxy.WebServiceProxy.ValidateCredentials(username, password);
                 }
 
                 // No proxy ==> nobody knows about this credentials
@@ -282,7 +282,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops
                 _refCount = 1;
             }
 
-            public WebServiceProxy WebServiveProxy
+            public WebServiceProxy WebServiceProxy
             {
                 get
                 {
