@@ -13,16 +13,16 @@ namespace Alrenex.Talvivex.Connector.SOAP.Persistence.Interfaces.Repositories
         int GetCount();
         Task<int> GetCountAsync();
         /// <summary>
-        /// The parameter names a method id despite being called topicId.
+        /// Looks up a method by its id.
         /// </summary>
-        Method GetById(int topicId);
-        Task<Method?> GetByIdAsync(int topicId);
+        Method GetById(int methodId);
+        Task<Method?> GetByIdAsync(int methodId);
         Task<IEnumerable<Method>> GetByNameAsync(string name);
         /// <summary>
         /// Detached lookup returns an untracked copy, so edits to it are not saved unless
         /// reattached.
         /// </summary>
-        Task<Method?> GetByIdDetachedAsync(int topicId);
+        Task<Method?> GetByIdDetachedAsync(int methodId);
 
         /// <summary>
         /// Create and Update take effect only once the unit of work saves.
