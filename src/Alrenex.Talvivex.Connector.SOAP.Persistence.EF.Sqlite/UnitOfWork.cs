@@ -16,7 +16,7 @@ public class UnitOfWork : IUnitOfWork
     private bool _disposed;
     private IWebServiceRepository? _webServiceRepository;
     private IWsdlPartRepository? _wsdlPartRepository;
-    private IMethodRepository _topicRepository;
+    private IMethodRepository _methodRepository;
 
     public UnitOfWork()
     {
@@ -47,9 +47,9 @@ public class UnitOfWork : IUnitOfWork
     {
         get
         {
-            if (_topicRepository is null) 
-                _topicRepository = new MethodRepository(_dbContext);
-            return _topicRepository;
+            if (_methodRepository is null) 
+                _methodRepository = new MethodRepository(_dbContext);
+            return _methodRepository;
         }
     }
 
