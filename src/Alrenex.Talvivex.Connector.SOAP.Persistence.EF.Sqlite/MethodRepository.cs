@@ -20,8 +20,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Persistence.EF.Sqlite
 
         public Task<List<Method>> GetAllAsync()
         {
-            var taskAll = _dbContext.Set<Method>().ToListAsync();
-            return taskAll;
+            return _dbContext.Set<Method>().ToListAsync();
         }
 
         /// <summary>
@@ -30,16 +29,14 @@ namespace Alrenex.Talvivex.Connector.SOAP.Persistence.EF.Sqlite
         /// </summary>
         public Task<List<Method>> GetAllAsyncWithParams()
         {
-            var taskAll = _dbContext.Set<Method>()
+            return _dbContext.Set<Method>()
                 .Include(x => x.Params)
                 .ToListAsync();
-            return taskAll;
         }
 
         public Task<List<Method>> GetAllAsync(int webServiceId)
         {
-            var taskAll = _dbContext.Set<Method>().Where(x=>x.WebServiceId==webServiceId).ToListAsync();
-            return taskAll;
+            return _dbContext.Set<Method>().Where(x=>x.WebServiceId==webServiceId).ToListAsync();
         }
 
         /// <summary>
@@ -47,11 +44,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.Persistence.EF.Sqlite
         /// </summary>
         public Task<Method> GetByIdAsync(int id)
         {
-            var task = _dbContext.Set<Method>()
+            return _dbContext.Set<Method>()
                 .Include(x => x.Params)
                 .FirstOrDefaultAsync(e => e.Id == id);
-
-            return task;
         }
 
         public Task<int> GetCountAsync()
@@ -73,11 +68,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.Persistence.EF.Sqlite
         /// </summary>
         public async Task<IEnumerable<Method>> GetByNameAsync(string name)
         {
-            var taskAll = _dbContext.Methods
+            return await _dbContext.Methods
                 .Include(x => x.Params)
                 .Where(x => x.Name == name).ToListAsync()
                 .ConfigureAwait(false);
-            return await taskAll;
         }
 
 
@@ -85,15 +79,13 @@ namespace Alrenex.Talvivex.Connector.SOAP.Persistence.EF.Sqlite
         /// The method and its Params are not tracked, so edits to them persist only after passing
         /// them to Update. Returns null when not found.
         /// </summary>
-        public async Task<Method> GetByIdDetachedAsync(int topicId)
+        public async Task<Method> GetByIdDetachedAsync(int methodId)
         {
             var allQuery = _dbContext.Methods
                 .AsNoTracking()
                 .Include(x => x.Params)
-                .Where(x => x.Id == topicId);
-            var res = await allQuery.FirstOrDefaultAsync().ConfigureAwait(false);
-
-            return res;
+                .Where(x => x.Id == methodId);
+            return await allQuery.FirstOrDefaultAsync().ConfigureAwait(false);
         }
 
 

@@ -21,8 +21,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Persistence.EF.Sqlite
 
         public Task<List<WebService>> GetAllAsync()
         {
-            var taskAll = _dbContext.Set<WebService>().ToListAsync();
-            return taskAll;
+            return _dbContext.Set<WebService>().ToListAsync();
         }
 
       
@@ -33,9 +32,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Persistence.EF.Sqlite
         /// </summary>
         public Task<WebService> GetByIdAsync(int id)
         {
-            var task = _dbContext.Set<WebService>()
+            return _dbContext.Set<WebService>()
                 .FirstOrDefaultAsync(e => e.Id == id);
-            return task;
         }
 
         public Task<int> GetCountAsync()
@@ -49,10 +47,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.Persistence.EF.Sqlite
         /// </summary>
         public Task<WebService> GetByIdWithMethodsAsync(int id)
         {
-            var task = _dbContext.Set<WebService>()
+            return _dbContext.Set<WebService>()
                 .Include(x => x.Methods).ThenInclude(x=>x.Params)
                 .FirstOrDefaultAsync(e => e.Id == id);
-            return task;
         }
 
         public void Update(WebService entity)
@@ -65,9 +62,8 @@ namespace Alrenex.Talvivex.Connector.SOAP.Persistence.EF.Sqlite
         /// </summary>
         public async Task<IEnumerable<WebService>> GetByNameAsync(string name)
         {
-            var taskAll = _dbContext.WebServices.Where(x => x.Name == name).ToListAsync()
+            return await _dbContext.WebServices.Where(x => x.Name == name).ToListAsync()
                 .ConfigureAwait(false);
-            return await taskAll;
         }
 
 
@@ -79,9 +75,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Persistence.EF.Sqlite
         {
             var allQuery = _dbContext.WebServices
                 .AsNoTracking().Where(x => x.Id == webServiceId);
-            var res = await allQuery.FirstOrDefaultAsync().ConfigureAwait(false);
-
-            return res;
+            return await allQuery.FirstOrDefaultAsync().ConfigureAwait(false);
         }
     }
 }

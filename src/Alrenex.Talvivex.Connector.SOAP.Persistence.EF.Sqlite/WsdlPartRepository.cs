@@ -15,8 +15,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Persistence.EF.Sqlite
         /// </summary>
         public IEnumerable<WsdlPart> GetAll(int webServiceId)
         {
-            var all = _dbContext.Set<WsdlPart>().Where(x=>x.WebServiceId==webServiceId).ToList();
-            return all;
+            return _dbContext.Set<WsdlPart>().Where(x=>x.WebServiceId==webServiceId).ToList();
         }
 
         /// <summary>
@@ -24,8 +23,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Persistence.EF.Sqlite
         /// </summary>
         public Task<List<WsdlPart>> GetAllAsync(int webServiceId)
         {
-            var taskAll = _dbContext.Set<WsdlPart>().Where(x=>x.WebServiceId==webServiceId).ToListAsync();
-            return taskAll;
+            return _dbContext.Set<WsdlPart>().Where(x=>x.WebServiceId==webServiceId).ToListAsync();
         }
 
         /// <summary>
@@ -33,8 +31,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Persistence.EF.Sqlite
         /// </summary>
         public Task<WsdlPart> GetByIdDetachedAsync(int id)
         {
-            var all = _dbContext.Set<WsdlPart>().Where(x => x.Id == id).FirstOrDefaultAsync();
-            return all;
+            return _dbContext.Set<WsdlPart>().Where(x => x.Id == id).FirstOrDefaultAsync();
         }
     }
 }
