@@ -58,7 +58,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Server
                 await _semLock.WaitAsync().ConfigureAwait(false);
                 // Only target 14 is served here; any other target ID throws after taking the lock,
                 // and the finally block still releases it.
-                if (route.TargetId == 14)
+                if (route.TargetId == CommonSOAP.TargetIdPlatformService)
                 {
                     // The lock is held for the whole awaited operation, so one slow remote call
                     // delays every other client.
