@@ -25,77 +25,77 @@ namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Server
             switch (route.OperationId)
             {
                 case (ushort)RuntimePlatformService64.Operations.ParseWsdl:
-                    ParseWsdlRequest request1 = Serializer.Deserialize<ParseWsdlRequest>(payload);
+                    ParseWsdlRequest parseRequest = Serializer.Deserialize<ParseWsdlRequest>(payload);
 
-                    var response1 = new ParseWsdlResponse();
+                    var parseResponse = new ParseWsdlResponse();
                     // The platform is cast to ISoapTestService or ISoapRuntimeService depending on
                     // the operation, so the object passed in must implement both or those
                     // operations throw InvalidCastException.
-                    response1.Result = await ((ISoapTestService)_platformService).ParseWsdlAsync(
-                        request1.WsdlUrl, request1.WsdlParts, request1.FollowRedirects, request1.AcceptAnyCertificate)
+                    parseResponse.Result = await ((ISoapTestService)_platformService).ParseWsdlAsync(
+                        parseRequest.WsdlUrl, parseRequest.WsdlParts, parseRequest.FollowRedirects, parseRequest.AcceptAnyCertificate)
                         .ConfigureAwait(false);
 
-                    var payload1 = Serializer.Serialize(response1);
-                    stream.Send(route, payload1);
+                    var parseResponsePayload = Serializer.Serialize(parseResponse);
+                    stream.Send(route, parseResponsePayload);
                     break;
 
                 case (ushort)RuntimePlatformService64.Operations.CallWebServiceMethod:
-                    CallWebServiceMethodRequest request2 = Serializer.Deserialize<CallWebServiceMethodRequest>(payload);
+                    CallWebServiceMethodRequest methodCallRequest = Serializer.Deserialize<CallWebServiceMethodRequest>(payload);
 
-                    var response2 = new CallWebServiceMethodResponse();
-                    response2.Result = await ((ISoapTestService)_platformService).CallWebServiceMethodAsync(
-                        request2.WsdlUrl, request2.WsdlParts, request2.ServiceName, request2.MethodName, request2.InputValues, 
-                        request2.Authentication, request2.Username, request2.Password, request2.OauthAuthorizationUrl, request2.OauthClientId, request2.OauthClientSecret,
-                        request2.FollowRedirects, request2.AcceptAnyCertificate, request2.EnableCallLogs)
+                    var methodCallResponse = new CallWebServiceMethodResponse();
+                    methodCallResponse.Result = await ((ISoapTestService)_platformService).CallWebServiceMethodAsync(
+                        methodCallRequest.WsdlUrl, methodCallRequest.WsdlParts, methodCallRequest.ServiceName, methodCallRequest.MethodName, methodCallRequest.InputValues, 
+                        methodCallRequest.Authentication, methodCallRequest.Username, methodCallRequest.Password, methodCallRequest.OauthAuthorizationUrl, methodCallRequest.OauthClientId, methodCallRequest.OauthClientSecret,
+                        methodCallRequest.FollowRedirects, methodCallRequest.AcceptAnyCertificate, methodCallRequest.EnableCallLogs)
                         .ConfigureAwait(false);
 
-                    var payload2 = Serializer.Serialize(response2);
-                    stream.Send(route, payload2);
+                    var methodCallResponsePayload = Serializer.Serialize(methodCallResponse);
+                    stream.Send(route, methodCallResponsePayload);
                     break;
 
                 case (ushort)RuntimePlatformService64.Operations.CreateEndpoint:
-                    CreateEndpointRequest request3 = Serializer.Deserialize<CreateEndpointRequest>(payload);
+                    CreateEndpointRequest createRequest = Serializer.Deserialize<CreateEndpointRequest>(payload);
 
-                    var response3 = new CreateEndpointResponse();
-                    response3.Result = await ((ISoapRuntimeService)_platformService).CreateEndpointAsync(
-                        request3.WsdlUrl, request3.WsdlParts,
-                        request3.Authentication, request3.Username, request3.Password, request3.OauthAuthorizationUrl, request3.OauthClientId, request3.OauthClientSecret,
-                        request3.FollowRedirects, request3.AcceptAnyCertificate, request3.EnableCallLogs)
+                    var createResponse = new CreateEndpointResponse();
+                    createResponse.Result = await ((ISoapRuntimeService)_platformService).CreateEndpointAsync(
+                        createRequest.WsdlUrl, createRequest.WsdlParts,
+                        createRequest.Authentication, createRequest.Username, createRequest.Password, createRequest.OauthAuthorizationUrl, createRequest.OauthClientId, createRequest.OauthClientSecret,
+                        createRequest.FollowRedirects, createRequest.AcceptAnyCertificate, createRequest.EnableCallLogs)
                         .ConfigureAwait(false);
 
-                    var payload3 = Serializer.Serialize(response3);
-                    stream.Send(route, payload3);
+                    var createResponsePayload = Serializer.Serialize(createResponse);
+                    stream.Send(route, createResponsePayload);
                     break;
 
                 // Keep-alive sends no response, so the client must not wait for one.
                 case (ushort)RuntimePlatformService64.Operations.KeepEndpointAlive:
-                    KeepEndpointAliveRequest request4 = Serializer.Deserialize<KeepEndpointAliveRequest>(payload);
+                    KeepEndpointAliveRequest keepAliveRequest = Serializer.Deserialize<KeepEndpointAliveRequest>(payload);
 
                     await ((ISoapRuntimeService)_platformService).KeepSoapEndpointAliveAsync(
-                        request4.EndpointId)
+                        keepAliveRequest.EndpointId)
                         .ConfigureAwait(false);
                     break;
 
                 case (ushort)RuntimePlatformService64.Operations.DestroyEndpoint:
                     // Destroy reuses KeepEndpointAliveRequest, so its payload has the same shape,
                     // carrying only the endpoint ID.
-                    KeepEndpointAliveRequest request6 = Serializer.Deserialize<KeepEndpointAliveRequest>(payload);
+                    KeepEndpointAliveRequest destroyRequest = Serializer.Deserialize<KeepEndpointAliveRequest>(payload);
 
                     await ((ISoapRuntimeService)_platformService).DestroySoapEndpointAsync(
-                        request6.EndpointId)
+                        destroyRequest.EndpointId)
                         .ConfigureAwait(false);
                     break;
 
                 case (ushort)RuntimePlatformService64.Operations.CallEndpointMethod:
-                    CallEndpointMethodRequest request5 = Serializer.Deserialize<CallEndpointMethodRequest>(payload);
+                    CallEndpointMethodRequest endpointCallRequest = Serializer.Deserialize<CallEndpointMethodRequest>(payload);
 
-                    var response5 = new CallEndpointMethodResponse();
-                    response5.Result = await ((ISoapRuntimeService)_platformService).CallEndpointMethodAsync(
-                        request5.EndpointId, request5.ServiceName, request5.MethodName, request5.ValuesByPropertyName)
+                    var endpointCallResponse = new CallEndpointMethodResponse();
+                    endpointCallResponse.Result = await ((ISoapRuntimeService)_platformService).CallEndpointMethodAsync(
+                        endpointCallRequest.EndpointId, endpointCallRequest.ServiceName, endpointCallRequest.MethodName, endpointCallRequest.ValuesByPropertyName)
                         .ConfigureAwait(false);
 
-                    var payload5 = Serializer.Serialize(response5);
-                    stream.Send(route, payload5);
+                    var endpointCallResponsePayload = Serializer.Serialize(endpointCallResponse);
+                    stream.Send(route, endpointCallResponsePayload);
                     break;
 
                 // Unknown operation IDs throw and send no reply; the caller of the dispatch
