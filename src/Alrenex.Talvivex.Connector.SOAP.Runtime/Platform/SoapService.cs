@@ -213,12 +213,12 @@ namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Platform
                                                 // Turns a CLR type name into a DataValue type name.
                                                 // For example, "System.Int32&" (a by-ref parameter)
                                                 // becomes "Int32".
-                                                string tNameStr = param.DataType.ToString().Replace("System.", "");
-                                                if (tNameStr.EndsWith("&"))
+                                                string typeName = param.DataType.ToString().Replace("System.", "");
+                                                if (typeName.EndsWith("&"))
                                                 {
-                                                    tNameStr = tNameStr.Substring(0, tNameStr.Length - 1);
+                                                    typeName = typeName.Substring(0, typeName.Length - 1);
                                                 }
-                                                var typeId = DataValue.GetTypeId(tNameStr);
+                                                var typeId = DataValue.GetTypeId(typeName);
                                                 paramRes.TypeName = DataValue.GetTypeName(typeId);
 
                                                 // Any direction other than In or Out maps to
@@ -316,20 +316,20 @@ namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Platform
             {
                 try
                 {
-                    var authentication2 = ToClientAuth(authentication);
-                    using (Endpoint wsClient = new Endpoint(_oauthClientFactory, wsdlUrl, parts, authentication2, username, password, oauthAuthorizationUrl, oauthClientId, oauthClientSecret, followRedirects, acceptInvalidCertificates, enableCallLogs))
+                    var clientAuthentication = ToClientAuth(authentication);
+                    using (Endpoint wsClient = new Endpoint(_oauthClientFactory, wsdlUrl, parts, clientAuthentication, username, password, oauthAuthorizationUrl, oauthClientId, oauthClientSecret, followRedirects, acceptInvalidCertificates, enableCallLogs))
                     {
-                        WebServiceResult r = wsClient.LoadFromParts();
-                        if (r == null)
+                        WebServiceResult loadResult = wsClient.LoadFromParts();
+                        if (loadResult == null)
                         {
                             callResult.ResultMessage = "Failed to load WSDL.";
                             return;
                         }
 
-                        if (r.ResultCode != 0)
+                        if (loadResult.ResultCode != 0)
                         {
-                            callResult.ResultCode = r.ResultCode;
-                            callResult.ResultMessage = r.ResultMessage;
+                            callResult.ResultCode = loadResult.ResultCode;
+                            callResult.ResultMessage = loadResult.ResultMessage;
                             return;
                         }
 
@@ -395,16 +395,16 @@ namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Platform
                     parts.Add(new Client.WsdlPart(wsdlPart.Url, wsdlPart.Content));
                 }
 
-                var authentication2 = ToClientAuth(authentication);
-                var endpoint = new Endpoint(_oauthClientFactory, wsdlUrl, parts, authentication2, username, password, oauthAuthorizationUrl, oauthClientId, oauthClientSecret, followRedirects, acceptInvalidCertificates, enableCallLogs);
+                var clientAuthentication = ToClientAuth(authentication);
+                var endpoint = new Endpoint(_oauthClientFactory, wsdlUrl, parts, clientAuthentication, username, password, oauthAuthorizationUrl, oauthClientId, oauthClientSecret, followRedirects, acceptInvalidCertificates, enableCallLogs);
                 // A null result from LoadFromParts throws here and is reported only through the
                 // catch.
-                var r = endpoint.LoadFromParts();
+                var loadResult = endpoint.LoadFromParts();
                 // On a load failure the endpoint is disposed and never registered.
-                if (r.ResultCode != 0)
+                if (loadResult.ResultCode != 0)
                 {
                     endpoint.Dispose();
-                    throw new Exception(r.ResultMessage);
+                    throw new Exception(loadResult.ResultMessage);
                 }
 
                 var endpointId = Guid.NewGuid();
@@ -436,9 +436,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.Runtime.Platform
 
             lock (_lockActiveEndpoints)
             {
-                if (_activeEndpoints.TryGetValue(endpointId, out SoapEndpointRef endpointE))
+                if (_activeEndpoints.TryGetValue(endpointId, out SoapEndpointRef endpointRef))
                 {
-                    endpoint = endpointE.Endpoint;
+                    endpoint = endpointRef.Endpoint;
                 }
             }
 
