@@ -2,42 +2,42 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
   using System;
   using System.Collections.Generic;
   using System.Threading.Tasks;
-  using global::Alrenex.Talvivex.Common.Interfaces;
-  using global::Alrenex.Talvivex.Connector.SOAP.IPC.Contracts;
+  using Alrenex.Talvivex.Common.Interfaces;
+  using Alrenex.Talvivex.Connector.SOAP.IPC.Contracts;
 
-  using IpcContracts = global::Alrenex.Talvivex.Connector.SOAP.IPC.Contracts;
+  using IpcContracts = Alrenex.Talvivex.Connector.SOAP.IPC.Contracts;
 
-  using OperationsContracts = global::Alrenex.Talvivex.Connector.SOAP.Ops.Interfaces;
+  using OperationsContracts = Alrenex.Talvivex.Connector.SOAP.Ops.Interfaces;
 
   public class WebServiceProxy : OperationsContracts.IWebServiceProxy, IDisposable {
     private ISoapRuntimeService _runtimeService;
     private int _webServiceId;
-    private String _name;
+    private string _name;
     private List<WsdlPart> _wsdlParts;
-    private Boolean _followRedirects;
-    private Boolean _acceptInvalidCertificates;
-    private Boolean _enableCallLogs;
+    private bool _followRedirects;
+    private bool _acceptInvalidCertificates;
+    private bool _enableCallLogs;
     private Guid _endpointId;
     private ILogger _logger;
     private IpcContracts.WebService.AuthenticationType _authentication;
-    private String? _username;
-    private String? _password;
-    private String? _oauthAuthorizationUrl;
-    private String? _oauthClientId;
-    private String? _oauthClientSecret;
-    private Boolean disposedValue;
+    private string? _username;
+    private string? _password;
+    private string? _oauthAuthorizationUrl;
+    private string? _oauthClientId;
+    private string? _oauthClientSecret;
+    private bool disposedValue;
     private DateTime _lastErrorUtc;
     private CallStatusType _callStatus;
     public WebServiceProxy(
       ISoapRuntimeService runtimeService,
-      Int32 webServiceId,
-      String name,
+      int webServiceId,
+      string name,
       IpcContracts.WebService.AuthenticationType authentication,
-      String? username,
-      String? password,
-      String? oauthAuthorizationUrl,
-      String? oauthClientId,
-      String? oauthClientSecret,
+      string? username,
+      string? password,
+      string? oauthAuthorizationUrl,
+      string? oauthClientId,
+      string? oauthClientSecret,
       ILogger logger
     ) {
       this._runtimeService = runtimeService;
@@ -51,7 +51,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
       // SecureStore can decrypt; otherwise construction fails.
       if (authentication == IpcContracts.WebService.AuthenticationType.Basic) {
         try {
-          if (String.IsNullOrEmpty(username) || String.IsNullOrEmpty(password)) {
+          if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password)) {
             throw new ArgumentException();
           }
           password = SecureStore.Data.Retrieve(Convert.FromBase64String(password));
@@ -70,7 +70,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
           // The URL must be absolute and the client id non-empty; the client secret may be null
           // and then stays null.
           if (!Uri.TryCreate(oauthAuthorizationUrl, UriKind.Absolute, out Uri? _)
-            || String.IsNullOrEmpty(oauthClientId)) {
+            || string.IsNullOrEmpty(oauthClientId)) {
             throw new ArgumentException();
           }
           this._oauthAuthorizationUrl = oauthAuthorizationUrl;
@@ -87,9 +87,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
 
     public async Task InitAsync(
       List<WsdlPart> wsdlParts,
-      Boolean followRedirects,
-      Boolean acceptInvalidCertificates,
-      Boolean enableCallLogs
+      bool followRedirects,
+      bool acceptInvalidCertificates,
+      bool enableCallLogs
     ) {
       // These settings are kept so that ReinitializeAsync can build the endpoint again with the
       // same inputs.
@@ -108,7 +108,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
       }
       // The first part's URL identifies the WSDL, so an empty list throws before the runtime is
       // called.
-      String wsdlUrl = wsdlParts[0].Url;
+      string wsdlUrl = wsdlParts[0].Url;
       IpcContracts.CreateSoapEndpointResult createSoapEndpointResult = await this._runtimeService.CreateEndpointAsync(
         wsdlUrl: wsdlUrl,
         wsdlParts: ipcWsdlParts,
@@ -148,14 +148,14 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
       );
     }
 
-    public Int32 WebServiceId { get => this._webServiceId; }
+    public int WebServiceId { get => this._webServiceId; }
 
-    public String Name { get => this._name; }
+    public string Name { get => this._name; }
 
     public async Task<SoapEndpointMethodCallResult?> CallEndpointMethodAsync(
-      String webServiceBindingName,
-      String methodName,
-      Dictionary<String, Common.IPC.Contracts.DataValue> valuesByPropertyName
+      string webServiceBindingName,
+      string methodName,
+      Dictionary<string, Common.IPC.Contracts.DataValue> valuesByPropertyName
     ) {
       SoapEndpointMethodCallResult? result = await this._runtimeService.CallEndpointMethodAsync(
         endpointId: this._endpointId,
@@ -174,7 +174,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
     /// <summary>
     /// A failure stamps the time that starts the 15-second pause read by IsOperational.
     /// </summary>
-    public void SetCallStatus(Boolean success) {
+    public void SetCallStatus(bool success) {
       if (success) {
         this._callStatus = CallStatusType.OK;
       }
@@ -188,7 +188,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
     /// This getter also resets the state. After an error at time t it returns false until t + 15 s,
     /// then switches back to OK.
     /// </summary>
-    public Boolean IsOperational {
+    public bool IsOperational {
       get {
         if (this._callStatus == CallStatusType.OK) {
           return true;
@@ -215,9 +215,9 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
     /// Decrypts the incoming password the same way as the constructor and compares it to the stored
     /// pair. Decoding failures yield false. For other authentication types, it always returns true.
     /// </summary>
-    public Boolean ValidateCredentials(
-      String username,
-      String password
+    public bool ValidateCredentials(
+      string username,
+      string password
     ) {
       if (this._authentication == IpcContracts.WebService.AuthenticationType.Basic) {
         try {
@@ -241,10 +241,10 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
     /// compared as it is, as the constructor keeps it. It returns false if decoding fails, and true
     /// when OAuth is not in use.
     /// </summary>
-    public Boolean ValidateOAuthSettings(
-      String oauthAuthorizationUrl,
-      String oauthClientId,
-      String oauthClientSecret
+    public bool ValidateOAuthSettings(
+      string oauthAuthorizationUrl,
+      string oauthClientId,
+      string oauthClientSecret
     ) {
       if (this._authentication == IpcContracts.WebService.AuthenticationType.OAuth) {
         try {
@@ -267,7 +267,7 @@ namespace Alrenex.Talvivex.Connector.SOAP.Ops {
       }
     }
 
-    protected virtual void Dispose(Boolean disposing) {
+    protected virtual void Dispose(bool disposing) {
       // The flag makes sure the endpoint is released and the release is logged at most once.
       if (!this.disposedValue) {
         if (disposing) {
